@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace BelriDex.Components
+{
+    public class CustomWindow : Window
+    {
+        public CustomWindow() { }
+    }
+}

@@ -1,0 +1,11 @@
+using PelriZa.Servers;
+
+namespace PelriZa.Models
+{
+    /// <summary>
+    /// Adds no fields and is serialized exactly as BaseClassModel.
+    /// </summary>
+    public class CreateClassRequest : BaseClassModel
+    {
+    }
+}

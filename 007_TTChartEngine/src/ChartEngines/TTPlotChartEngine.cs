@@ -88,10 +88,10 @@ namespace TTChartEngine.ChartEngines
 			public void AddPoint(PointF point)
 			{
 				PointCluster newPoint = new PointCluster(point);
-				// Coordinates are fractions of the image. Each must be at least 0 and below 1, or
-				// the cell index falls outside the grid.
-				int posX = (int)Math.Floor(point.X * divisions);
-				int posY = (int)Math.Floor(point.Y * divisions);
+				// Coordinates are fractions of the image, 0 to 1; a point on the far edge (1) goes
+				// in the last cell.
+				int posX = Math.Min((int)Math.Floor(point.X * divisions), divisions - 1);
+				int posY = Math.Min((int)Math.Floor(point.Y * divisions), divisions - 1);
 				clusters[posX, posY].Add(newPoint);
 			}
 

@@ -73,7 +73,7 @@ namespace TTChartEngine.ChartEngines
 		private SizeF dpiScale = new SizeF(1, 1);
 
 		#region default vlaues
-		private Color[] defaultColors =
+		internal static readonly Color[] defaultColors =
 		{
 			Color.Blue,
 			Color.Red,
@@ -105,6 +105,10 @@ namespace TTChartEngine.ChartEngines
 			_maxResult = 0;
 			_barCount = 0;
 			_sectionTotals.Clear();
+			_sectionLabels.Clear();
+			_dataLabelWidth = 0;
+			_miniumBarThickness = 10;
+			_marginThickness = 15;
 			#endregion
 
 			#region Translate
@@ -135,20 +139,21 @@ namespace TTChartEngine.ChartEngines
 			// branch.
 			if (_colors.Length < 10)
 			{
-				_colors = TTChartGenerator.GenerateColors(_colors, 10);
+				_colors = DrawingCommon.GenerateColors(_colors, 10);
 				if (_stopColors != null)
 				{
-					_stopColors = TTChartGenerator.GenerateColors(_stopColors, 10);
+					_stopColors = DrawingCommon.GenerateColors(_stopColors, 10);
 				}
 			}
 			#endregion
 
 			_image = new Bitmap(_imageWidth, _imageHeight);
 			_graphic = Graphics.FromImage(_image);
-			// Scale is relative to 96 DPI, so a 144 DPI bitmap gives 1.5. This bitmap is used for
-			// measuring; DrawChart creates the one returned.
-			dpiScale.Width = _image.HorizontalResolution / 96;
-			dpiScale.Height = _image.VerticalResolution / 96;
+			// Scale is relative to 96 DPI, so a 144 DPI surface gives 1.5. It is read from the
+			// Graphics, which libgdiplus sets to 96 where a new bitmap reports 0 DPI. This bitmap is
+			// used for measuring; DrawChart creates the one returned.
+			dpiScale.Width = _graphic.DpiX / 96;
+			dpiScale.Height = _graphic.DpiY / 96;
 			DpiAdjustments();
 			DetermineDataLimits();
 
@@ -526,7 +531,7 @@ namespace TTChartEngine.ChartEngines
 		/// Percent formats multiply by 100, so 0.256 gives "26%", "25.6%" or "25.60%". An unmatched
 		/// format returns an empty string.
 		/// </summary>
-		string FormatChartValue(ChartValueFormat format, double value)
+		internal static string FormatChartValue(ChartValueFormat format, double value)
 		{
 			var returnString = string.Empty;
 			

@@ -327,9 +327,9 @@ namespace LorvoniaAnalytics {
 
         //marks the end of polling the current slide.
         public static void PollingClosed() {
-            // A new slide has polling_end_time equal to polling_start_time, so this test decides
-            // which calls update the end time.
-            if (currentSlide != null && currentSlide.polling_end_time != currentSlide.polling_start_time) {
+            // A new slide's polling_end_time is not after its polling_start_time, so only the first
+            // call records the end time.
+            if (currentSlide != null && currentSlide.polling_end_time <= currentSlide.polling_start_time) {
                 currentSlide.polling_end_time = DateTime.Now;
             }
         }

@@ -18,7 +18,7 @@ namespace LanbeRo
         {
             get
             {
-                return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\EchoPoll";
+                return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "EchoPoll");
             }
         }
 

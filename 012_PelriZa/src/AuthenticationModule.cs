@@ -43,7 +43,7 @@ namespace PelriZa
 			return loggedIn;
 		}
 
-		public static void DoLogin(string userId, out string credentials)
+		public static void DoLogin(string userId, ref string credentials)
 		{
 			// Blocks until the login helper prints a line or exits. If it exits without output or
 			// cannot start, credentials stay empty.

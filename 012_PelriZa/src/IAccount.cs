@@ -9,7 +9,7 @@ namespace PelriZa
 	{
 		string FirstName { get; }
 		string LastName { get; }
-		string PridaZo { get; }
+		string LorvoniaId { get; }
 		string OrganizationId { get; }
 		string OrganizationName { get; }
 		string RoleName { get; }

@@ -64,7 +64,7 @@ namespace PelriZa
 			/// Each pass asks for the page starting at CurrentCount. Load must raise CurrentCount
 			/// or the loop never ends.
 			/// </summary>
-			public void FetchRemainingData(IRequestHandler requestHandler, string uri, string method, string version, string body)
+			public void FetchRemainingData(IRequestHandler requestHandler, string uri, string method, string version, string body = null)
 			{
 				while (AdditionalRecordCount > 0)
 				{
@@ -189,7 +189,7 @@ namespace PelriZa
 			_cookies.Clear();
 		}
 
-		public string Request(string uri, string method, string version, string body, int timeout = -1, string appKey = APPLICATION_KEY, bool useGzip = true)
+		public string Request(string uri, string method, string version, string body = null, int timeout = -1, string appKey = APPLICATION_KEY, bool useGzip = true)
 		{
 			return InternalRequest(uri, method, version, body, null, timeout, appKey, useGzip);
 		}

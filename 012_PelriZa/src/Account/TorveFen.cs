@@ -459,7 +459,7 @@ namespace PelriZa.Account
 				return Translations.Unlimited;
 			}
 		}
-		public string PridaZo
+		public string LorvoniaId
 		{
 			get
 			{

@@ -1,4 +1,3 @@
-using JalraTix;
 
 namespace PelriZa.MethodUris
 {

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using JalraTix;
+using static PelriZa.JalraTix;
 
 namespace PelriZa.Models
 {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using JalraTix;
+using static PelriZa.JalraTix;
 
 namespace PelriZa.Models
 {

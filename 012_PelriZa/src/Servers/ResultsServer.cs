@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using NLog;
 using Newtonsoft.Json;
-using JalraTix;
 using PelriZa.MethodUris;
 using PelriZa.Models;
 using PelriZa.Models.QuestionModels;
@@ -58,7 +57,7 @@ namespace PelriZa.Servers
                 // Failures here are logged and swallowed, so callers get no sign that the
                 // application id was not set.
                 RequestData data = MethodUris.ResultsServer.setApplicationId;
-                requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, sessionId), data.method, data.version);
+                requestHandler.Request(JalraTix.ConstructUri(_url, data.url, sessionId), data.method, data.version);
             }
             catch (Exception e)
             {
@@ -76,7 +75,7 @@ namespace PelriZa.Servers
                 RequestData data = MethodUris.ResultsServer.getSessionQuestion;
                 // QuestionModelConverter is passed because BaseQuestion is abstract and each entry
                 // has to be materialised as its concrete question type.
-                var result = JsonConvert.DeserializeObject<GetResultQuestionResponse>(requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, sessionId, questionId), data.method, data.version), QuestionModelConverter.Instance);
+                var result = JsonConvert.DeserializeObject<GetResultQuestionResponse>(requestHandler.Request(JalraTix.ConstructUri(_url, data.url, sessionId, questionId), data.method, data.version), QuestionModelConverter.Instance);
                 return result.questions.Last();
             }
             catch (Exception e)
@@ -94,7 +93,7 @@ namespace PelriZa.Servers
             try
             {
                 RequestData data = MethodUris.ResultsServer.getSessionQuestions;
-                var result = JsonConvert.DeserializeObject<GetResultQuestionResponse>(requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, sessionId), data.method, data.version), QuestionModelConverter.Instance);
+                var result = JsonConvert.DeserializeObject<GetResultQuestionResponse>(requestHandler.Request(JalraTix.ConstructUri(_url, data.url, sessionId), data.method, data.version), QuestionModelConverter.Instance);
                 return result.questions.Last();
             }
             catch (Exception e)
@@ -116,7 +115,7 @@ namespace PelriZa.Servers
             {
                 string bodyStr = JsonConvert.SerializeObject(question);
                 RequestData data = MethodUris.ResultsServer.editMultipleChoice;
-                requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, sessionId, question.id), data.method, data.version, bodyStr);
+                requestHandler.Request(JalraTix.ConstructUri(_url, data.url, sessionId, question.id), data.method, data.version, bodyStr);
             }
             catch (Exception e)
             {
@@ -132,7 +131,7 @@ namespace PelriZa.Servers
                 string bodyStr = JsonConvert.SerializeObject(question);
 
                 RequestData data = MethodUris.ResultsServer.editNumericResponse;
-                requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, sessionId, question.id), data.method, data.version, bodyStr);
+                requestHandler.Request(JalraTix.ConstructUri(_url, data.url, sessionId, question.id), data.method, data.version, bodyStr);
             }
             catch (Exception e)
             {
@@ -148,7 +147,7 @@ namespace PelriZa.Servers
                 string bodyStr = JsonConvert.SerializeObject(question);
 
                 RequestData data = MethodUris.ResultsServer.editShortAnswer;
-                requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, sessionId, question.id), data.method, data.version, bodyStr);
+                requestHandler.Request(JalraTix.ConstructUri(_url, data.url, sessionId, question.id), data.method, data.version, bodyStr);
             }
             catch (Exception e)
             {
@@ -168,7 +167,7 @@ namespace PelriZa.Servers
                 string bodyStr = JsonConvert.SerializeObject(question);
 
                 RequestData data = MethodUris.ResultsServer.editHotSpot;
-                requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, sessionId, question.id), data.method, data.version, bodyStr);
+                requestHandler.Request(JalraTix.ConstructUri(_url, data.url, sessionId, question.id), data.method, data.version, bodyStr);
             }
             catch (Exception e)
             {

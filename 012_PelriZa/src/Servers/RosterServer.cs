@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using NLog;
 using Newtonsoft.Json;
-using JalraTix;
 using PelriZa.MethodUris;
 using PelriZa.Models;
 
@@ -65,7 +64,7 @@ namespace PelriZa.Servers
             {
                 var bodyStr = JsonConvert.SerializeObject(body);
                 RequestData data = MethodUris.RosterServer.createManualCourse;
-                courseId = JsonConvert.DeserializeObject<GenericResponseWithId>(requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url), data.method, data.version, bodyStr)).id;
+                courseId = JsonConvert.DeserializeObject<GenericResponseWithId>(requestHandler.Request(JalraTix.ConstructUri(_url, data.url), data.method, data.version, bodyStr)).id;
                 DownloadCourses();
             }
             catch (Exception e)
@@ -87,9 +86,9 @@ namespace PelriZa.Servers
             try
             {
                 RequestData data = MethodUris.RosterServer.getCourses;
-                roster = JsonConvert.DeserializeObject<GetCourseListResponse>(requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url), data.method, data.version));
+                roster = JsonConvert.DeserializeObject<GetCourseListResponse>(requestHandler.Request(JalraTix.ConstructUri(_url, data.url), data.method, data.version));
 
-                roster.FetchRemainingData(requestHandler, JalraTix.JalraTix.ConstructUri(_url, data.url), data.method, data.version);
+                roster.FetchRemainingData(requestHandler, JalraTix.ConstructUri(_url, data.url), data.method, data.version);
 
                 result = roster.courses;
                 // result and courses are the same list, so the sort also reorders what the caller
@@ -121,7 +120,7 @@ namespace PelriZa.Servers
                 // convert given models into some format for what to post
                 string createClassRequest = JsonConvert.SerializeObject(newClass);
 
-                classId = JsonConvert.DeserializeObject<GenericResponseWithId>(requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, courseId), data.method, data.version, createClassRequest)).id;
+                classId = JsonConvert.DeserializeObject<GenericResponseWithId>(requestHandler.Request(JalraTix.ConstructUri(_url, data.url, courseId), data.method, data.version, createClassRequest)).id;
                 DownloadCourses();
             }
             catch (Exception e)
@@ -140,12 +139,11 @@ namespace PelriZa.Servers
             {
                 RequestData data = MethodUris.RosterServer.getClasses;
                 ApiParams pars = new ApiParams();
-                // Only classes whose state is IN_PROGRESS are requested; later pages are fetched
-                // without passing this filter again.
+                // Only classes whose state is IN_PROGRESS are requested, on every page.
                 pars.AddFilter("state", "IN_PROGRESS");
-                roster = JsonConvert.DeserializeObject<GetClassListResponse>(requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, courseId), data.method, data.version, null, pars));
+                roster = JsonConvert.DeserializeObject<GetClassListResponse>(requestHandler.Request(JalraTix.ConstructUri(_url, data.url, courseId), data.method, data.version, null, pars));
 
-                roster.FetchRemainingData(requestHandler, JalraTix.JalraTix.ConstructUri(_url, data.url, courseId), data.method, data.version);
+                roster.FetchRemainingDataWithParams(requestHandler, JalraTix.ConstructUri(_url, data.url, courseId), data.method, data.version, pars);
 
                 result = roster.classes;
             }

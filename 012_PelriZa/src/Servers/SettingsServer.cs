@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using NLog;
 using Newtonsoft.Json;
-using JalraTix;
 using PelriZa.MethodUris;
 using PelriZa.Models;
 
@@ -60,7 +59,7 @@ namespace PelriZa.Servers
             try
             {
                 RequestData data = MethodUris.SettingsServer.getSettings;
-                postResult = requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, "talsalix"), data.method, data.version, null, LONG_SETTINGS_POST_TIMEOUT, "YOUR_APP_ID", false);
+                postResult = requestHandler.Request(JalraTix.ConstructUri(_url, data.url, "talsalix"), data.method, data.version, null, LONG_SETTINGS_POST_TIMEOUT, "YOUR_APP_ID", false);
             }
             catch (WebException ex)
             {
@@ -90,7 +89,7 @@ namespace PelriZa.Servers
             try
             {
                 RequestData data = MethodUris.SettingsServer.setSettings;
-                requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, "talsalix"), data.method, data.version, settings, LONG_SETTINGS_POST_TIMEOUT, "YOUR_APP_ID", false);
+                requestHandler.Request(JalraTix.ConstructUri(_url, data.url, "talsalix"), data.method, data.version, settings, LONG_SETTINGS_POST_TIMEOUT, "YOUR_APP_ID", false);
 
                 settingsWritten = true;
             }
@@ -111,7 +110,7 @@ namespace PelriZa.Servers
             try
             {
                 RequestData data = MethodUris.SettingsServer.getSettings; 
-                postResult = requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url, "ACCOUNT_SETTINGS"), data.method, data.version, null, LONG_SETTINGS_POST_TIMEOUT, "YOUR_ACCOUNT_SETTINGS_APP_ID", false);
+                postResult = requestHandler.Request(JalraTix.ConstructUri(_url, data.url, "ACCOUNT_SETTINGS"), data.method, data.version, null, LONG_SETTINGS_POST_TIMEOUT, "YOUR_ACCOUNT_SETTINGS_APP_ID", false);
             }
             catch (WebException ex)
             {
@@ -139,7 +138,7 @@ namespace PelriZa.Servers
             try
             {
                 RequestData data = MethodUris.SettingsServer.getUpdates;
-                var settings = JsonConvert.DeserializeObject<GetUpdatesResponse>(requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url), data.method, data.version, null, QUICK_RESPONSE_TIMEOUT));
+                var settings = JsonConvert.DeserializeObject<GetUpdatesResponse>(requestHandler.Request(JalraTix.ConstructUri(_url, data.url), data.method, data.version, null, QUICK_RESPONSE_TIMEOUT));
 
                 // A response without a products list throws here and ends up as a logged error
                 // with a null result.

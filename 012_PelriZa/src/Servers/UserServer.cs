@@ -1,7 +1,6 @@
 using System;
 using NLog;
 using Newtonsoft.Json;
-using JalraTix;
 using PelriZa.MethodUris;
 using PelriZa.Models;
 using PelriZa.Models.UserModels;
@@ -52,7 +51,7 @@ namespace PelriZa.Servers
             try
             {
                 RequestData data = MethodUris.UserServer.getAuthenticatedUser;
-                user = JsonConvert.DeserializeObject<User>(requestHandler.Request(JalraTix.JalraTix.ConstructUri(_url, data.url), data.method, data.version));
+                user = JsonConvert.DeserializeObject<User>(requestHandler.Request(JalraTix.ConstructUri(_url, data.url), data.method, data.version));
                 return true;
             }
             catch (Exception e)

@@ -1,6 +1,4 @@
-using DojoPolling.Models.Answers;
 using DojoPolling.Models.Messages;
-using DojoPolling.Models.Reports;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NLog;
@@ -115,13 +113,12 @@ namespace DojoPolling
                 //Open connection using Websocket transport
                 _transport = new WebsocketTransport();
                 logger.Trace("Atmosphere using " + _transport.Name);
-                // An exception leaves shouldBeConnected at its previous value rather than forcing
-                // false.
-                shouldBeConnected = _transport.OpenConnection(url, cookies);
                 firstMessage = null;
+                shouldBeConnected = _transport.OpenConnection(url, cookies);
             }
             catch (Exception ex)
             {
+                shouldBeConnected = false;
                 logger.Error(ex, "Exception trying to open a websocket connection.");
             }
 
@@ -205,9 +202,7 @@ namespace DojoPolling
                 //build "length|message" sequence of messages
                 longMessage.Append(st.Length.ToString() + "|" + st);
             }
-            _transport.SendMessage(longMessage.ToString());
-            // The same combined text is also handed to local listeners as if it had been received.
-            ProcessMessage(longMessage.ToString());
+            SendMessage(longMessage.ToString());
         }
 
         /// <summary>
@@ -250,12 +245,19 @@ namespace DojoPolling
         }
 
         /// <summary>
-        /// Passes a full message received from the transport on to the consumer.
+        /// Passes a full message received from the transport on to the consumer; the first one after
+        /// connecting is the Atmosphere handshake "len|uuid|heartbeat interval|padding|" and is kept here.
         /// Exceptions raised while handling it are reported through ParsingError.
         /// </summary>
         /// <param name="message">The data read from the transport as is</param>
         private void ProcessMessage(string message)
         {
+            if (firstMessage == null)
+            {
+                firstMessage = message;
+                _lastMessageTime = DateTime.Now;
+                return;
+            }
             // Exceptions from consumers are reported through ParsingError, so they never reach the
             // transport's receive loop.
             try

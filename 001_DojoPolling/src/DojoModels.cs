@@ -1,12 +1,10 @@
 using Newtonsoft.Json.Linq;
 using System;
 using DojoPolling.Models.Messages;
-using DojoPolling.Models.Answers;
 using DojoPolling.Models.Questions;
 using DojoPolling.Enums;
 using Newtonsoft.Json;
 using NLog;
-using DojoPolling.Models.Reports;
 
 namespace DojoPolling
 {

@@ -68,6 +68,12 @@ internal class DojoMessageJSONConverter : JsonConverter
                     case "FAILED_ACK":
                         message = new FailedAckEvent();
                         break;
+                    case "ACK":
+                        message = new BundleAckEvent();
+                        break;
+                    case "NEW_PRESENTER":
+                        message = new NewPresenterMessage();
+                        break;
                     default:
                         message = new UnknownMessage();
                         break;
@@ -129,6 +135,9 @@ internal class QuestionJSONConverter : JsonConverter
                             break;
                         case PollingQuestionType.SHORT_ANSWER:
                             question = new ShortAnswerQuestion();
+                            break;
+                        case PollingQuestionType.WORD_CLOUD:
+                            question = new WordCloudQuestion();
                             break;
                         case PollingQuestionType.NUMERIC:
                             question = new NumericQuestion();

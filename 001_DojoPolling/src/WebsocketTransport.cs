@@ -1,8 +1,6 @@
 using DojoPolling.Enums;
-using DojoPolling.Models.Answers;
 using DojoPolling.Models.Messages;
 using DojoPolling.Models.Questions;
-using DojoPolling.Models.Reports;
 using Newtonsoft.Json;
 using NLog;
 using System;
@@ -190,9 +188,6 @@ namespace DojoPolling
                 socket.Options.Proxy = proxy;
                 logger.Warn("PollingServer using Default Proxy '" + proxy.GetProxy(url).ToString() + "'");
             }
-            else
-                if (socket.Options.Proxy != null)
-                logger.Warn("PollingServer using Proxy '" + socket.Options.Proxy.GetProxy(url).ToString() + "'");
 
             var token = cancelTokenSource.Token;
             // ConnectAsync is not awaited; the state is polled every 10 ms for up to 2 seconds. On
@@ -242,8 +237,8 @@ namespace DojoPolling
             return true;
         }
         /// <summary>
-        /// Does nothing when the socket is not open. The send is not awaited, so send errors go
-        /// unobserved.
+        /// Does nothing when the socket is not open. Sends are waited for one at a time, because
+        /// the socket allows only one pending send.
         /// </summary>
         public void SendMessage(string data)
         {
@@ -251,7 +246,8 @@ namespace DojoPolling
                 if (socket.State == System.Net.WebSockets.WebSocketState.Open)
                 {
                     ArraySegment<byte> buffer = new ArraySegment<byte>(Encoding.UTF8.GetBytes(data));
-                    socket.SendAsync(buffer, System.Net.WebSockets.WebSocketMessageType.Text, true, System.Threading.CancellationToken.None);
+                    lock (socket)
+                        socket.SendAsync(buffer, System.Net.WebSockets.WebSocketMessageType.Text, true, System.Threading.CancellationToken.None).Wait();
                 }
         }
         public void Abort()
@@ -346,6 +342,9 @@ namespace DojoPolling
             var buff = new ArraySegment<byte>(buffer);
             var token = cancelTokenSource.Token;
             StringBuilder sb = new StringBuilder();
+            // Keeps a character whose bytes are split between two fragments until it is complete.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[buffer.Length];
             string endValue = null;
 
             while (socket != null && socket.State == System.Net.WebSockets.WebSocketState.Open)
@@ -378,7 +377,7 @@ namespace DojoPolling
                         else
                         {
                             //Get UTF8 text from the buffer
-                            sb.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                            sb.Append(chars, 0, decoder.GetChars(buffer, 0, result.Count, chars, 0));
                         }
                     } while (!result.EndOfMessage);
 

@@ -11,5 +11,6 @@ namespace ValvoTia
         Zero_Based = 1,
         Alpha_Upper = 2,
         Alpha_Lower = 3,
+        Roman_Upper = 4,
     }
 }

@@ -15,6 +15,19 @@ namespace ValvoTia
         RESPONSESONLY = 9,
         M2M = 10,
         WORDCLOUD = 50,
-        HOTSPOT = 51
+        HOTSPOT = 51,
+        HORIZONTALSTACKBAR = 6,
+        VERTICALSTACKBAR = 7,
+        VARIABLESTACKBAR = 8,
+        HORIZONTALFULLSTACKBAR = 11,
+        VERTICALWITHPERCENTAGE = 12,
+        BAROFPIE = 13,
+        PIEOFPIE = 14,
+        PIEEXPLODED = 15,
+        LINE = 16,
+        RADAR = 17,
+        AREA = 18,
+        TIMESERIESSTICK = 19,
+        TIMESERIESREAD = 20
     }
 }

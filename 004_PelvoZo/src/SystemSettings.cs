@@ -514,9 +514,7 @@ namespace PelvoZo
                     }
                     else
                     {
-                        // Parsed with the current culture, unlike the resizable branch, though the
-                        // stored text is invariant.
-                        winBounds = new Rect(Convert.ToDouble(numericStrings[0]), Convert.ToDouble(numericStrings[1]),
+                        winBounds = new Rect(Convert.ToDouble(numericStrings[0], CultureInfo.InvariantCulture), Convert.ToDouble(numericStrings[1], CultureInfo.InvariantCulture),
                             window.Width, window.Height);
                     }
                     // Bounds that fit on no single screen are skipped, so the window keeps its

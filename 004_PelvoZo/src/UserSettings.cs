@@ -73,16 +73,16 @@ namespace PelvoZo {
 		{
 			public bool suppressRememberMe = false;
 			public bool rememberMe = false;
-			public TWChartType chartType = TWChartType.BAR;
+			public TWChartType chartType = TWChartType.VERTICAL;
 			public bool useBulletsOnChart = false;
 			public bool useBulletsOnChartAW = false;
-			public ChartValueFormat chartValueFormat = ChartValueFormat.PERCENTAGE;
-			public ChartValueFormat chartValueFormatAW = ChartValueFormat.PERCENTAGE;
+			public ChartValueFormat chartValueFormat = ChartValueFormat.PERCENT;
+			public ChartValueFormat chartValueFormatAW = ChartValueFormat.PERCENT;
 			public bool sendChartsToParticipants = true;
 			public bool sendChartsToParticipantsAW = true;
 			public bool sendScreenshotToParticipantsAW = true;
-			public TWColorType chartColorType = TWColorType.FULL;
-            public CAIType correctAnswerIndicator = CAIType.TickAndChart;
+			public TWColorType chartColorType = TWColorType.SCHEME;
+            public CAIType correctAnswerIndicator = CAIType.CHECKMARK;
 			public int defaultAnswerChoicesAW = 4;
 			public bool showbarAlwaysVisible = true;
 			public int countdownTime = 15;
@@ -96,8 +96,8 @@ namespace PelvoZo {
 			public string defaultCourse = null;
 			public bool autoUpdateCheck = true;
 			public string highestUsedVersion = null;
-		    public TWResultDisplay resultsDisplay = TWResultDisplay.ALLVISIBLE;
-		    public TWResultDisplay resultsDisplayAW = TWResultDisplay.ALLVISIBLE;
+		    public TWResultDisplay resultsDisplay = TWResultDisplay.DURING_POLLING;
+		    public TWResultDisplay resultsDisplayAW = TWResultDisplay.DURING_POLLING;
 		    public double correctPointsAW = 0.0;
 		    public bool showCountdownTimer = false;
 		    public bool autoStartCountdown = false;
@@ -176,10 +176,10 @@ namespace PelvoZo {
 
 			public JoinModeEnum joinMode = JoinModeEnum.COURSE_ROSTER;
 
-			public RosterServer.JoinFieldEnum email = RosterServer.JoinFieldEnum.Required;
-			public RosterServer.JoinFieldEnum firstName = RosterServer.JoinFieldEnum.Required;
-			public RosterServer.JoinFieldEnum lastName = RosterServer.JoinFieldEnum.Required;
-			public RosterServer.JoinFieldEnum userId = RosterServer.JoinFieldEnum.Required;
+			public RosterServer.JoinFieldEnum email = RosterServer.JoinFieldEnum.REQUIRED;
+			public RosterServer.JoinFieldEnum firstName = RosterServer.JoinFieldEnum.REQUIRED;
+			public RosterServer.JoinFieldEnum lastName = RosterServer.JoinFieldEnum.REQUIRED;
+			public RosterServer.JoinFieldEnum userId = RosterServer.JoinFieldEnum.REQUIRED;
 		}
 
 	    public enum JoinModeEnum
@@ -225,7 +225,7 @@ namespace PelvoZo {
 
 				switch(pollingType) {
 
-					case TWAPollingType.MULTIPLECHOICE: {
+					case TWAPollingType.MULTIPLE_CHOICE: {
 						TWMultipleChoiceQuestionModel mcQuestion = new TWMultipleChoiceQuestionModel();
 						// A null answer list is replaced with two answers and stored back on this
 						// object, so the change persists in later saves.
@@ -244,14 +244,14 @@ namespace PelvoZo {
 						break;
 					}
 
-					case TWAPollingType.SHORTANSWER:
+					case TWAPollingType.SHORT_ANSWER:
 						//+++ FALLTHROUGH
 					case TWAPollingType.WORDCLOUD: {
 						newQuestion = new TWShortAnswerQuestionModel();
 						break;
 					}
 
-					case TWAPollingType.NUMERICRESPONSE: {
+					case TWAPollingType.NUMERIC_RESPONSE: {
 						newQuestion = new TWNumericResponseQuestionModel();
 						break;
 					}

@@ -204,7 +204,7 @@ namespace PelvoZo {
 	    public static bool UseBulletsOnChart
 	    {
 	        // Under an override, bullets mean exactly the NUMBER label format.
-	        get { return Override != null ? Override.ChartLabelFormat == TWLabelFormat.NUMBER : Instance.useBulletsOnChart; }
+	        get { return Override != null ? Override.ChartLabelFormat == TWLabelFormat.BULLETS : Instance.useBulletsOnChart; }
 	        set { Instance.useBulletsOnChart = value; }
 	    }
 
@@ -421,7 +421,7 @@ namespace PelvoZo {
 		
 		public static bool UseBulletsOnChartAW
 	    {
-	        get { return Override != null ? Override.ChartLabelFormat == TWLabelFormat.NUMBER : Instance.useBulletsOnChartAW; }
+	        get { return Override != null ? Override.ChartLabelFormat == TWLabelFormat.BULLETS : Instance.useBulletsOnChartAW; }
 	        set { Instance.useBulletsOnChartAW = value; }
 	    }
 		

@@ -33,6 +33,14 @@ namespace PollingSources
                     {
                         dojoMessage = new BundleMessage();
                     }
+                    else if (type == BundleAckEvent.TYPE)
+                    {
+                        dojoMessage = new BundleAckEvent();
+                    }
+                    else if (type == FailedAckEvent.TYPE)
+                    {
+                        dojoMessage = new FailedAckEvent();
+                    }
                     else
                     {
                         // Any type other than the bundle still becomes an object, so one

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using CefSharp;
+using Cookie = System.Net.Cookie;
 
 namespace EllaRia
 {

@@ -24,7 +24,7 @@ namespace EllaRia
 
         private event RedirectEventHandler Redirect;
 
-        public RequestHandler(string cultureCode, RedirectEventHandler redirect)
+        public RequestHandler(string cultureCode, RedirectEventHandler redirect = null)
         {
             _cultureCode = cultureCode;
             Redirect = redirect;

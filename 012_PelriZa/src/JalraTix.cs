@@ -327,13 +327,14 @@ namespace PelriZa
 			}
 			catch (WebException we)
 			{
-				// On an HTTP error status the response is still present, so its body is logged.
-				// The exception is then rethrown to the caller.
+				// On an HTTP error status the response is still present, so its body is logged and kept
+				// with the exception (the stream can't be read twice), which is rethrown to the caller.
 				webResponse = (HttpWebResponse)we.Response;
 				webRequest.Abort();
 				if (webResponse != null)
 				{
 					body = ReadResponseStream(webResponse);
+					we.Data["ResponseBody"] = body;
 					logger.Error(we, "Common Server Request error: "
 					                 + webResponse.StatusCode + "\n"
 					                 + method + " " + webRequest.RequestUri.ToString()

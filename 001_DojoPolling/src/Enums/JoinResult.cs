@@ -8,6 +8,7 @@ namespace DojoPolling.Enums
         SUCCESS = 0,
         NOT_PRESENTER = 1,
         VIRTUAL_CLASSROOM = 2,
-        FAILURE = 3
+        FAILURE = 3,
+        SESSION_NOT_FOUND = 4
 	};
 }

@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelriZa.Utilities;
 using DojoPolling.Models.Responses;
 using DojoPolling.Utilities;
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PelriZa.Api;
 using DojoPolling;
 using DojoPolling.Utilities;
 using PelriZa.Enums;

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Navigation;
 using PelriZa.Servers;
-using BelriDex.Resources;
 
 namespace BelriDex.Dialogs
 {

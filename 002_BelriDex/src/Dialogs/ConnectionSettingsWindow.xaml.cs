@@ -17,6 +17,8 @@ namespace BelriDex.Dialogs
         public ConnectionSettingsWindow()
         {
             InitializeComponent();
+            foreach (var cboChannel in new[] { cboChannel0, cboChannel1, cboChannel2, cboChannel3, cboChannel4 })
+                cboChannel.ItemsSource = ChannelChoices.PossibleChoices();
 
             optEnable.IsChecked = PelvoZo.UserSettings.SupportsClickers;
             optDisable.IsChecked = !PelvoZo.UserSettings.SupportsClickers;

@@ -111,21 +111,21 @@ namespace BelriDex.Dialogs
         }
 
         private void DisplayReconnected(string message) {
-            lblWarning.Style = System.Windows.Application.Current.FindResource("SuccessBlock") as Style;
+            lblWarning.Style = FindResource("SuccessBlock") as Style;
             lblDescription.Text = message;
             pnlFooter.Visibility = System.Windows.Visibility.Collapsed;
             prgSpinner.Visibility = Visibility.Collapsed;
         }
 
         private void DisplayReconnecting(string message) {
-            lblWarning.Style = System.Windows.Application.Current.FindResource("WarningBlock") as Style;
+            lblWarning.Style = FindResource("WarningBlock") as Style;
             lblDescription.Text = message;
             pnlFooter.Visibility = System.Windows.Visibility.Collapsed;
             prgSpinner.Visibility = Visibility.Visible;
         }
 
         private void DisplayDisconnected(string message) {
-            lblWarning.Style = System.Windows.Application.Current.FindResource("ErrorBlock") as Style;
+            lblWarning.Style = FindResource("ErrorBlock") as Style;
             lblDescription.Text = message;
             btnRetry.Visibility = Visibility.Visible;
             btnRetry.IsEnabled = true;

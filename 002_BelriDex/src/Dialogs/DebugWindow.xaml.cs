@@ -79,7 +79,8 @@ namespace BelriDex.Dialogs
             // attached after the window closes; isDisposed makes those late calls do nothing.
             DebugWindowTarget.NewLogEntry += DebugWindowTarget_NewLogEntry;
             UIContext = context;
-            chkDebugMode.IsChecked = SystemSettings.DebugMode;
+            // The saved setting, not DebugMode, which is also on under the temporary -debug switch.
+            chkDebugMode.IsChecked = SystemSettings.debugMode;
             if (SystemSettings.LogLevel == LogLevel.Debug)
                 itemDebug.IsSelected = true;
             else if (SystemSettings.LogLevel == LogLevel.Trace)
@@ -192,8 +193,8 @@ namespace BelriDex.Dialogs
 
         private void chkDebugMode_Checked(object sender, RoutedEventArgs e)
         {
-            // Bound to both Checked and Unchecked, so it saves on every toggle, including the one
-            // caused by setting IsChecked in the constructor.
+            // Bound to both Checked and Unchecked, so it saves on every toggle; the constructor's
+            // preselect writes back the saved value unchanged.
             SystemSettings.debugMode = chkDebugMode.IsChecked.GetValueOrDefault(false);
             SystemSettings.Save();
         }

@@ -191,13 +191,13 @@ namespace BelriDex.Dialogs
 			{
 				switch (PelvoZo.UserSettings.AccountSettings.participantJoin.joinMode)
 				{
-					case UserSettings.JoinModeEnum.Roster:
+					case UserSettings.JoinModeEnum.ENTIRE_ORGANIZATION:
 						cboParticipants.SelectedIndex = 1;
 						break;
-					case UserSettings.JoinModeEnum.Guest:
+					case UserSettings.JoinModeEnum.AUTHENTICATED:
 						cboParticipants.SelectedIndex = 2;
 						break;
-					case UserSettings.JoinModeEnum.Public:
+					case UserSettings.JoinModeEnum.ANYONE:
 						cboParticipants.SelectedIndex = 3;
 						break;
 					default:
@@ -218,9 +218,9 @@ namespace BelriDex.Dialogs
 			{
 				cboParticipants.SelectedIndex = 2;
 
-				convertToCombo(cboEmailPrompt, RosterServer.JoinFieldEnum.Optional);
-				convertToCombo(cboFirstNamePrompt, RosterServer.JoinFieldEnum.Optional);
-				convertToCombo(cboLastNamePrompt, RosterServer.JoinFieldEnum.Optional);
+				convertToCombo(cboEmailPrompt, RosterServer.JoinFieldEnum.OPTIONAL);
+				convertToCombo(cboFirstNamePrompt, RosterServer.JoinFieldEnum.OPTIONAL);
+				convertToCombo(cboLastNamePrompt, RosterServer.JoinFieldEnum.OPTIONAL);
 			}
 		}
 
@@ -414,7 +414,7 @@ namespace BelriDex.Dialogs
 					classInfo.id = classId;
 					// A freshly created class is treated as inactive, so it is started rather than
 					// recovered.
-					classInfo.state = PelriZa.Enums.ClassState.INACTIVE;
+					classInfo.state = PelriZa.Enums.ClassState.READY;
 				}
                 catch (Exception ex)
                 {
@@ -469,11 +469,11 @@ namespace BelriDex.Dialogs
 		private RosterServer.JoinFieldEnum convertFromCombo(ComboBox sender)
 		{
 			if (sender.SelectedIndex == 0)
-				return RosterServer.JoinFieldEnum.Ignored;
+				return RosterServer.JoinFieldEnum.HIDDEN;
 			else if (sender.SelectedIndex == 1)
-				return RosterServer.JoinFieldEnum.Optional;
+				return RosterServer.JoinFieldEnum.OPTIONAL;
 			else
-				return RosterServer.JoinFieldEnum.Required;
+				return RosterServer.JoinFieldEnum.REQUIRED;
 
 		}
 
@@ -481,10 +481,10 @@ namespace BelriDex.Dialogs
 		{
 			switch (value)
 			{
-				case RosterServer.JoinFieldEnum.Ignored:
+				case RosterServer.JoinFieldEnum.HIDDEN:
 					sender.SelectedIndex = 0;
 					break;
-				case RosterServer.JoinFieldEnum.Required:
+				case RosterServer.JoinFieldEnum.REQUIRED:
 					sender.SelectedIndex = 2;
 					break;
 				// Any value other than Ignored or Required shows as Optional.
@@ -634,7 +634,7 @@ namespace BelriDex.Dialogs
 						cboJoinCode.SelectedIndex = 0;
 					}
 
-					if(classInfo.state == PelriZa.Enums.ClassState.INACTIVE)
+					if(classInfo.state == PelriZa.Enums.ClassState.READY)
 					{
 						btnStart.Content = "Start";
 						// An existing class keeps its own settings, so they are locked whether it
@@ -668,8 +668,8 @@ namespace BelriDex.Dialogs
 		{
 			switch(emailPrompt)
 			{
-				case RosterServer.JoinFieldEnum.Optional: return 1;
-				case RosterServer.JoinFieldEnum.Required: return 2;
+				case RosterServer.JoinFieldEnum.OPTIONAL: return 1;
+				case RosterServer.JoinFieldEnum.REQUIRED: return 2;
 				default: return 0;
 			}
 		}
@@ -806,7 +806,7 @@ namespace BelriDex.Dialogs
 
 			if (cboClass.SelectedIndex > 0)
 			{
-				if (((ClassInfoModel)((ComboBoxItem)cboClass.SelectedItem).Tag).state == PelriZa.Enums.ClassState.INACTIVE)
+				if (((ClassInfoModel)((ComboBoxItem)cboClass.SelectedItem).Tag).state == PelriZa.Enums.ClassState.READY)
 				{
 					btnStart.Content = "Start";
 				}

@@ -200,7 +200,7 @@ namespace BelriDex.Dialogs
         }
 
         /// <summary>
-        /// Wired only to Checked, so unticking the box does not reset SuppressState to false.
+        /// Wired to Checked and Unchecked, so SuppressState follows the box.
         /// </summary>
         private void chkSuprress_Checked(object sender, RoutedEventArgs e)
         {

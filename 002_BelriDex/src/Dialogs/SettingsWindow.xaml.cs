@@ -80,7 +80,7 @@ namespace BelriDex.Dialogs
                 : System.Threading.Thread.CurrentThread.CurrentUICulture.Parent.NativeName;
             // Reads RegionsServer.SelectedRegion without a null check, unlike
             // DisplayAdminSettings.
-            lblAboutLine1.Content = string.Format(Translations.AboutLine1, version.ToString(), this.Language, RegionsServer.SelectedRegion.DisplayName);
+            lblAboutLine1.Content = string.Format(Translations.AboutLine1, string.Empty, version.ToString(), culture, RegionsServer.SelectedRegion.DisplayName);
 
             BelriDex.UserInterface.Behaviors.WindowBehavior.TrySetOwner(this);
         }
@@ -140,15 +140,15 @@ namespace BelriDex.Dialogs
 
         public void DisplayAnywhereSettings() 
         {
-            if (userSettings.resultsDisplayAW == TWResultDisplay.Wait)
+            if (userSettings.resultsDisplayAW == TWResultDisplay.AFTER_POLLING)
                 cboShowChartAW.SelectedIndex = 0;
-            else if (userSettings.resultsDisplayAW == TWResultDisplay.Auto)
+            else if (userSettings.resultsDisplayAW == TWResultDisplay.DURING_POLLING)
                 cboShowChartAW.SelectedIndex = 1;
             else
                 cboShowChartAW.SelectedIndex = 2;
 
             cboSendResultsAW.SelectedIndex = (userSettings.sendChartsToParticipantsAW) ? 0 : 1;
-            cboChartValuesAW.SelectedIndex = (userSettings.chartValueFormatAW == ChartValueFormat.Absolute) ? 0 : 1;
+            cboChartValuesAW.SelectedIndex = (userSettings.chartValueFormatAW == ChartValueFormat.COUNT) ? 0 : 1;
 
             chkSendScreenshots.IsChecked = userSettings.sendScreenshotToParticipantsAW;
 
@@ -160,12 +160,12 @@ namespace BelriDex.Dialogs
         public void SetAnywhereSettings()
         {
             if (cboShowChartAW.SelectedIndex == 0)
-                userSettings.resultsDisplayAW = TWResultDisplay.Wait;
+                userSettings.resultsDisplayAW = TWResultDisplay.AFTER_POLLING;
             else
-                userSettings.resultsDisplayAW = (cboShowChartAW.SelectedIndex == 1) ? TWResultDisplay.Auto : TWResultDisplay.None;
+                userSettings.resultsDisplayAW = (cboShowChartAW.SelectedIndex == 1) ? TWResultDisplay.DURING_POLLING : TWResultDisplay.HIDE;
 
             userSettings.sendChartsToParticipantsAW = (cboSendResultsAW.SelectedIndex == 0);
-            userSettings.chartValueFormatAW = (cboChartValuesAW.SelectedIndex == 0) ? ChartValueFormat.Absolute : ChartValueFormat.Percentage;
+            userSettings.chartValueFormatAW = (cboChartValuesAW.SelectedIndex == 0) ? ChartValueFormat.COUNT : ChartValueFormat.PERCENT;
 
             userSettings.sendScreenshotToParticipantsAW = (chkSendScreenshots.IsChecked == true);
 
@@ -185,9 +185,9 @@ namespace BelriDex.Dialogs
 
             // This tab lists Automatically first, so Wait is index 1 and Auto is index 0, the
             // opposite of the Anywhere tab.
-            if (userSettings.resultsDisplay == TWResultDisplay.Wait)
+            if (userSettings.resultsDisplay == TWResultDisplay.AFTER_POLLING)
                 cboShowChart.SelectedIndex = 1;
-            else if (userSettings.resultsDisplay == TWResultDisplay.Auto)
+            else if (userSettings.resultsDisplay == TWResultDisplay.DURING_POLLING)
                 cboShowChart.SelectedIndex = 0;
             else
                 cboShowChart.SelectedIndex = 2;
@@ -195,7 +195,7 @@ namespace BelriDex.Dialogs
             optSendResults.IsChecked = userSettings.sendChartsToParticipants;
             optDontSendResults.IsChecked = !userSettings.sendChartsToParticipants;
 
-            if (userSettings.chartValueFormat == ChartValueFormat.Percentage)
+            if (userSettings.chartValueFormat == ChartValueFormat.PERCENT)
                 cboChartDisplay.SelectedIndex = 1;
             else
                 cboChartDisplay.SelectedIndex = 0;
@@ -204,19 +204,19 @@ namespace BelriDex.Dialogs
             // same.
             switch (userSettings.chartType)
             {
-                case TWChartType.Vertical:
+                case TWChartType.VERTICAL:
                     chartVertical.IsSelected = true;
                     break;
-                case TWChartType.Horizontal:
+                case TWChartType.HORIZONTAL:
                     chartHorizontal.IsSelected = true;
                     break;
-                case TWChartType.Doughnut:
+                case TWChartType.DOUGHNUT:
                     chartDoughnut.IsSelected = true;
                     break;
-                case TWChartType.Pie:
+                case TWChartType.PIE:
                     chartPie.IsSelected = true;
                     break;
-                case TWChartType.ResponsesOnly:
+                case TWChartType.RESPONSESONLY:
                     chartResponsesOnly.IsSelected = true;
                     break;
                 default:
@@ -238,24 +238,24 @@ namespace BelriDex.Dialogs
             userSettings.sendNonPollingSlides = (optAllSlides.IsChecked == true);
 
             if (cboShowChart.SelectedIndex == 1)
-                userSettings.resultsDisplay = TWResultDisplay.Wait;
+                userSettings.resultsDisplay = TWResultDisplay.AFTER_POLLING;
             else
-                userSettings.resultsDisplay = (cboShowChart.SelectedIndex == 2) ? TWResultDisplay.None : TWResultDisplay.Auto;
+                userSettings.resultsDisplay = (cboShowChart.SelectedIndex == 2) ? TWResultDisplay.HIDE : TWResultDisplay.DURING_POLLING;
 
             userSettings.sendChartsToParticipants = (optSendResults.IsChecked == true);
-            userSettings.chartValueFormat = (cboChartDisplay.SelectedIndex == 0) ? ChartValueFormat.Absolute : ChartValueFormat.Percentage;
+            userSettings.chartValueFormat = (cboChartDisplay.SelectedIndex == 0) ? ChartValueFormat.COUNT : ChartValueFormat.PERCENT;
             
             // The cast is safe because ComboBoxItem.IsSelected is a plain bool.
             if ((bool)chartResponsesOnly.IsSelected)
-                userSettings.chartType = TWChartType.ResponsesOnly;
+                userSettings.chartType = TWChartType.RESPONSESONLY;
             else if ((bool)chartHorizontal.IsSelected)
-                userSettings.chartType = TWChartType.Horizontal;
+                userSettings.chartType = TWChartType.HORIZONTAL;
             else if ((bool)chartDoughnut.IsSelected)
-                userSettings.chartType = TWChartType.Doughnut;
+                userSettings.chartType = TWChartType.DOUGHNUT;
             else if ((bool)chartPie.IsSelected)
-                userSettings.chartType = TWChartType.Pie;
+                userSettings.chartType = TWChartType.PIE;
             else
-                userSettings.chartType = TWChartType.Vertical;
+                userSettings.chartType = TWChartType.VERTICAL;
 
             userSettings.useBulletsOnChart = (cboBullets.SelectedIndex == 0) ? true : false;
 

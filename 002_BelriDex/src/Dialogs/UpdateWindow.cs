@@ -9,7 +9,6 @@ using System.Windows;
 using NLog;
 using PelriZa.Servers;
 using PelriZa.Models;
-using PelriZa.JsonSchema;
 using PelvoZo;
 
 namespace BelriDex.Dialogs

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
-using PelriZa.AuthenticationModule;
+using static PelriZa.AuthenticationModule;
 using PelriZa.Account;
 using PelriZa.Servers;
 

@@ -203,7 +203,7 @@ namespace ValvoTia.Session
         /// </summary>
         public static void AddParticipant(DojoPolling.Models.Participant newParticipant)
         {
-            if (newParticipant.courseRole != CourseRole.MODERATOR)
+            if (newParticipant.courseRole != CourseRole.INSTRUCTOR)
             {
                 if (String.IsNullOrEmpty(newParticipant.userId))
                     newParticipant.userId = newParticipant.deviceId;
@@ -276,9 +276,10 @@ namespace ValvoTia.Session
             }
             else if (!String.IsNullOrEmpty(deviceId))
             {
-                AddParticipant(new DojoPolling.Models.Participant() { userId = senderId, deviceId = deviceId });
-                if (participants.ContainsKey(senderId))
-                    return participants[senderId];
+                DojoPolling.Models.Participant newParticipant = new DojoPolling.Models.Participant() { userId = senderId, deviceId = deviceId };
+                AddParticipant(newParticipant);
+                if (participants.ContainsKey(newParticipant.userId))
+                    return participants[newParticipant.userId];
             }
             return null;
         }
@@ -523,7 +524,7 @@ namespace ValvoTia.Session
         {
             get
             {
-                if (!DojoPolling.PollingServer.Instance.ConnectedToSession || !isScoringDirty)
+                if (!DojoPolling.PollingServer.IsServerConnected || !isScoringDirty)
                     return scoreBoard;
                 var leaders = DojoPolling.PollingServer.Instance.GetSessionLeaders();
                 TotalPoints = leaders.totalPossiblePoints;
@@ -551,7 +552,7 @@ namespace ValvoTia.Session
         {
             get
             {
-                if (!DojoPolling.PollingServer.Instance.ConnectedToSession || !isTeamScoringDirty)
+                if (!DojoPolling.PollingServer.IsServerConnected || !isTeamScoringDirty)
                     return teamScoreBoard;
                 UpdateLiveTeamScoring();
                 return teamScoreBoard;
@@ -562,7 +563,7 @@ namespace ValvoTia.Session
         {
             get
             {
-                if (!DojoPolling.PollingServer.Instance.ConnectedToSession || !isTeamScoringDirty)
+                if (!DojoPolling.PollingServer.IsServerConnected || !isTeamScoringDirty)
                     return teamMVPScoreBoard;
                 UpdateLiveTeamScoring();
                 return teamMVPScoreBoard;
@@ -625,7 +626,7 @@ namespace ValvoTia.Session
                 return;
             // Connected: the server does the scoring, and the boards are only marked dirty so the
             // next read fetches them.
-            if (DojoPolling.PollingServer.Instance.ConnectedToSession)
+            if (DojoPolling.PollingServer.IsServerConnected)
             {
                 isScoringDirty = true;
                 isTeamScoringDirty = true;
@@ -795,7 +796,7 @@ namespace ValvoTia.Session
 
                 // The server is still polling a question that is not known locally, so that poll
                 // is ended on the server.
-                if (PollingQuestion == null && details.state == SessionState.POLLING)
+                if (PollingQuestion == null && details.state == SessionState.PRESENTATION_POLLING)
                     PollingServer.Instance.EndPolling(true, details.lastPolledQuestionId);
                 if (details.teamsEnabled)
                     RecoverTeams();

@@ -1,5 +1,3 @@
-using TWQuestion.Models;
-
 namespace ValvoTia.Utilities
 {
     /// <summary>

@@ -110,9 +110,9 @@ namespace ValvoTia.ZenriVex
 
             switch (pollingQuestion.type)
             {
-                case PollingQuestionType.MULTIPLE_CHOICE:
-                case PollingQuestionType.BUCKET:
-                case PollingQuestionType.TRUE_OR_FALSE:
+                case PollingQuestionType.MULTIPLE_CHOICE_SINGLE_RESPONSE:
+                case PollingQuestionType.MULTIPLE_CHOICE_MULTIPLE_RESPONSE:
+                case PollingQuestionType.TRUE_FALSE:
                     TWMultipleChoiceQuestionModel mcModel = new TWMultipleChoiceQuestionModel();
                     MultipleChoiceQuestion mcQuestion = (MultipleChoiceQuestion)pollingQuestion;
 
@@ -121,7 +121,7 @@ namespace ValvoTia.ZenriVex
                     mcModel.allowduplicates = false.ToLorvoniaBoolean(); //Duplicate responses are not allowed
                     mcModel.demographic = false.ToLorvoniaBoolean(); //Demographic polls are in Full Play
                     mcModel.correctanswerindicator = false.ToLorvoniaBoolean(); //ResponseWare will always indicate correct answers
-                    mcModel.truefalse = ((pollingQuestion.type == PollingQuestionType.TRUE_OR_FALSE).ToLorvoniaBoolean());
+                    mcModel.truefalse = ((pollingQuestion.type == PollingQuestionType.TRUE_FALSE).ToLorvoniaBoolean());
                     mcModel.bulletstyle = "2";
 
                     mcQuestion.answers.ForEach(answer =>
@@ -141,7 +141,7 @@ namespace ValvoTia.ZenriVex
                     saQuestion.keywords?.ForEach(keyword => { saModel.keywords.keyword.Add(keyword); });
 
 
-                    saModel.keywordvaluetype = saQuestion.scoredQuestion ? TWQuestionModel.TTValueType.Correct : TWQuestionModel.TTValueType.NR;
+                    saModel.keywordvaluetype = saQuestion.scoredQuestion ? TWQuestionModel.TTValueType.Correct : TWQuestionModel.TTValueType.NoValue;
                     saModel.casesensitive = false.ToLorvoniaBoolean(); //Case sensitive scoring is not supported.
                     saModel.wordcloud = false.ToLorvoniaBoolean(); //Word Cloud questions aren't supported yet.
                     saModel.requireAllCorrect = saQuestion.requireAllCorrect.ToLorvoniaBoolean();
@@ -160,7 +160,7 @@ namespace ValvoTia.ZenriVex
                     // Both null also compares equal, giving null. When the bounds are equal,
                     // minvalue is still set, so scoring takes the range path.
                     numberModel.acceptablevalue = (numberModel.minvalue == numberModel.maxvalue) ? numberModel.minvalue : null;
-                    numberModel.numericvaluetype = numQuestion.scoredQuestion ? TWQuestionModel.TTValueType.Correct : TWQuestionModel.TTValueType.NR;
+                    numberModel.numericvaluetype = numQuestion.scoredQuestion ? TWQuestionModel.TTValueType.Correct : TWQuestionModel.TTValueType.NoValue;
 
                     model = numberModel;
                     break;
@@ -172,7 +172,6 @@ namespace ValvoTia.ZenriVex
 
                     TWHotSpotQuestionModel.HotSpotGroup hsGroup = new TWHotSpotQuestionModel.HotSpotGroup();
                     hsGroup.valueType = TWQuestionModel.TTValueType.Correct;
-                    hsModel.areas.group.Add(hsGroup);
                     hsQuestion.correctAnswerRectangles?.ForEach(hsShape =>
                     {
                         // The service supplies corner points, while RectangleF needs an origin and
@@ -181,11 +180,14 @@ namespace ValvoTia.ZenriVex
                         TWHotSpotQuestionModel.HotSpotRectangle hsRect = new TWHotSpotQuestionModel.HotSpotRectangle(new RectangleF(hsShape.topLeft.x, hsShape.topLeft.y, hsShape.bottomRight.x - hsShape.topLeft.x, hsShape.bottomRight.y - hsShape.topLeft.y));
                         hsGroup.shapes.Add(hsRect);
                     });
+                    // With no correct rectangles the question is unscored, so no group is added.
+                    if (hsGroup.shapes.Count > 0)
+                        hsModel.areas.group.Add(hsGroup);
 
                     model = hsModel;
                     break;
 
-                case PollingQuestionType.FREE_RESPONSE:
+                case PollingQuestionType.FILL_IN_THE_BLANK:
                     model = new TWQuestionModel();
                     break;
             }
@@ -599,9 +601,8 @@ namespace ValvoTia.ZenriVex
                 }
                 else
                 {
-                    // A zero responseCount with results present is impossible, because every
-                    // result needs at least one response.
-                    results.values.Add(ChartValue.MakePercent((r.count / (double)_results.responseCount), isCorrect, c.R, c.G, c.B, title));
+                    // Multiple choice lists every answer even with no responses, which gives 0%.
+                    results.values.Add(ChartValue.MakePercent(_results.responseCount == 0 ? 0 : r.count / (double)_results.responseCount, isCorrect, c.R, c.G, c.B, title));
                 }
 
                 counter++;

@@ -2,6 +2,7 @@ using DojoPolling.Models.Questions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using RenriBex;
 using ValvoTia.Session;
@@ -124,6 +125,7 @@ namespace ValvoTia.ZenriVex
             get
             {
                 HotSpotQuestion question = new HotSpotQuestion();
+                question.contentQuestionId = baseModel.guid;
                 question.text = Text;
                 question.firstResponseOnly = FirstResponseOnly;
                 question.anonymous = Anonymous;
@@ -177,9 +179,7 @@ namespace ValvoTia.ZenriVex
 
             float x;
             float y;
-            // Parsing uses the current culture, so a comma decimal separator would clash with the
-            // comma delimiter.
-            if (!float.TryParse(rs[0], out x) || !float.TryParse(rs[1], out y))
+            if (!float.TryParse(rs[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) || !float.TryParse(rs[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
                 return;
 
             x = x / 100.0F;
@@ -343,9 +343,7 @@ namespace ValvoTia.ZenriVex
 
                 //set _validatedImage to thhat compressed image
                 validatedImage = Path.GetTempFileName() + ".jpg";
-                // Save with no format argument writes the image's raw format, which may not be
-                // JPEG despite the extension.
-                resizedImage.Save(validatedImage);
+                resizedImage.Save(validatedImage, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             catch (Exception)
             {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using DojoPolling.Models.Questions;
-using TWQuestion.Models;
 using ValvoTia.Session;
 using ValvoTia.ZenriVex.Models;
 using ValvoTia.Utilities;
@@ -549,15 +548,15 @@ namespace ValvoTia.ZenriVex
 
                 if (IsTrueFalse)
                 {
-                    question.type = DojoPolling.Enums.PollingQuestionType.TrueFalse;
+                    question.type = DojoPolling.Enums.PollingQuestionType.TRUE_FALSE;
                 }
                 else if (question.responseLimit > 1)
                 {
-                    question.type = DojoPolling.Enums.PollingQuestionType.Selection;
+                    question.type = DojoPolling.Enums.PollingQuestionType.MULTIPLE_CHOICE_MULTIPLE_RESPONSE;
                 }
                 else
                 {
-                    question.type = DojoPolling.Enums.PollingQuestionType.MultipleChoice;
+                    question.type = DojoPolling.Enums.PollingQuestionType.MULTIPLE_CHOICE_SINGLE_RESPONSE;
                 }
 
                 return question;

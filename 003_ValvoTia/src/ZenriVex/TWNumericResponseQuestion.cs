@@ -3,6 +3,7 @@ using DojoPolling.Models;
 using DojoPolling.Models.Questions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using ValvoTia.Session;
 using ValvoTia.ZenriVex.Models;
 using ValvoTia.Utilities;
@@ -110,7 +111,7 @@ namespace ValvoTia.ZenriVex
                     bool isCorrect = false;
                     // Unparseable text is skipped entirely. It is not scored, not counted as
                     // correct and not tallied, yet it still counts toward responseCount above.
-                    if (double.TryParse(text, out num))
+                    if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out num))
                     {
                         // With no minimum, the question is an exact-value question. If
                         // acceptablevalue is also null, the lifted comparison is false and nothing
@@ -135,13 +136,10 @@ namespace ValvoTia.ZenriVex
                             }
                         }
 
+                        responses[deviceId].isCorrect = isCorrect;
                         if (isCorrect)
                         {
                             results.correctCount++;
-                            // isCorrect is only ever set to true here, never reset. A response
-                            // that was correct on an earlier pass keeps the flag after its answer
-                            // changes.
-                            responses[deviceId].isCorrect = true;
                             responses[deviceId].score = Points;
                         }
                         else
@@ -173,7 +171,7 @@ namespace ValvoTia.ZenriVex
                 {
                     results.correctLabel = Translations.RangeX;
                     results.correctCountLabel = Translations.CorrectResponsesX;
-                    results.correctText = string.Format(Translations.XtoY, string.Empty, data.minvalue.ToString(), data.maxvalue.ToString());
+                    results.correctText = string.Format(Translations.XtoY, data.minvalue.ToString(), data.maxvalue.ToString());
                 }
             }
             finally
@@ -220,7 +218,7 @@ namespace ValvoTia.ZenriVex
             double dummy;
             // Rejects non-numeric answers before they are stored. This throws if the array is
             // empty.
-            return double.TryParse(response[0], out dummy);
+            return double.TryParse(response[0], NumberStyles.Float, CultureInfo.InvariantCulture, out dummy);
         }
 
         #endregion
@@ -254,6 +252,7 @@ namespace ValvoTia.ZenriVex
             {
                 NumericQuestion question = new NumericQuestion();
 
+                question.contentQuestionId = baseModel.guid;
                 question.text = Text;
                 question.firstResponseOnly = FirstResponseOnly;
                 question.anonymous = Anonymous;

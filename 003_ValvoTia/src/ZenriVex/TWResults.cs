@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 
-namespace ValvoTia.ZenriVex
+namespace ValvoTia.ZenriVex.Models
 {
     public class TWResults
     {

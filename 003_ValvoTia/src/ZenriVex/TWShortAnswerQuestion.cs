@@ -121,11 +121,8 @@ namespace ValvoTia.ZenriVex
                         if (isCorrect)
                         {
                             results.correctCount++;
-                            // Like the numeric question, the flag is only ever set and never
-                            // cleared.
-                            responses[deviceId].isCorrect = isCorrect;
-
                         }
+                        responses[deviceId].isCorrect = isCorrect;
 
                         responses[deviceId].score = isCorrect ? Points : IncorrectPoints;
                     }
@@ -236,6 +233,7 @@ namespace ValvoTia.ZenriVex
                 {
                     question = new ShortAnswerQuestion();
                 }
+                question.contentQuestionId = baseModel.guid;
                 question.text = Text;
                 question.firstResponseOnly = FirstResponseOnly;
                 question.anonymous = Anonymous;

@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using PollingSources.Models;
-using Dojo360Polling.models;
 using System.Net.NetworkInformation;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -162,9 +161,9 @@ namespace PollingSources.RemotePoll
                 var response = requestHandler.Request(JalraTix.ConstructUri(_url, req.url, new string[] { joinCode }), req.method, req.version, JsonConvert.SerializeObject(joinRequest), 10000, APP_KEY);
                 JoinResponse jr = JsonConvert.DeserializeObject<JoinResponse>(response);
 
-                // The result of OpenConnection is ignored, so the session id is returned even when
-                // the websocket did not open.
-                OpenConnection(JalraTix.ConstructUri(_url, "polling-server/remotePollParticipant/v01/websocket"), requestHandler.GetCookies());
+                // A websocket that does not open fails the join.
+                if (!OpenConnection(JalraTix.ConstructUri(_url, "polling-server/remotePollParticipant/v01/websocket"), requestHandler.GetCookies()))
+                    throw new WebSocketException("RemotePoll websocket did not open");
 
                 return jr.responseWareSessionId;
             }
@@ -326,8 +325,6 @@ namespace PollingSources.RemotePoll
                 socket.Options.Proxy = proxy;
                 logger.Warn("PollingServer using Default Proxy '" + proxy.GetProxy(new Uri(uri)).ToString() + "'");
             }
-            else if (socket.Options.Proxy != null)
-                logger.Warn("PollingServer using Proxy '" + socket.Options.Proxy.GetProxy(new Uri(uri)).ToString() + "'");
             
 			//Setup CancellationToken for Open
 			CancellationToken taskToken = cancelTokenSource.Token;

@@ -1,9 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelriZa.Utilities;
 using System.Security.Cryptography;
-using PelriZa.Api;
 using DojoPolling.Models.Responses;
 using DojoPolling;
 using DojoPolling.Enums;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelriZa.Utilities;
 using System.Security.Cryptography;
 using DojoPolling.Models.Responses;
 using DojoPolling;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelriZa.Utilities;
 using System.Security.Cryptography;
 using DojoPolling.Models.Requests;
 

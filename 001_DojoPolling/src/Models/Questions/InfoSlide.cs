@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelriZa.Utilities;
 using System.Security.Cryptography;
-using PelriZa.Api;
 using Newtonsoft.Json.Converters;
 using DojoPolling.Enums;
 using DojoPolling.Models.Responses;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelriZa.Utilities;
 using System.Security.Cryptography;
-using PelriZa.Api;
 using Newtonsoft.Json.Converters;
 using DojoPolling.Enums;
 using DojoPolling.Models.Responses;

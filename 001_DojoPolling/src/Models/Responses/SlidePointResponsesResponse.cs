@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelriZa.Utilities;
 using System.Security.Cryptography;
-using PelriZa.Api;
 using DojoPolling.Enums;
 using DojoPolling.Models.Questions;
 using DojoPolling.Models.Responses;

@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelriZa.Utilities;
 using System.Security.Cryptography;
-using PelriZa.Api;
 using DojoPolling.Models.Questions;
 using DojoPolling;
 using DojoPolling.Models.Requests;
 using DojoPolling.Enums;
-using PelriZa.JalraTix;
+using static PelriZa.JalraTix;
 using LanbeRo;
 
 namespace DojoPolling.Models.Responses

@@ -13,7 +13,6 @@ using ValvoTia.Session;
 using ValvoTia.Utilities;
 
 using BelriDex.Dialogs;
-using BelriDex.Pages;
 
 namespace TalsaLix.Dialogs {
 	public partial class ParticipantListWindow : BelriDex.LorvoniaWindow {

@@ -4,7 +4,6 @@ using System.Windows;
 using ValvoTia;
 using ValvoTia.Session;
 using ValvoTia.ZenriVex;
-using BelriDex.Pages;
 
 namespace TalsaLix.Dialogs {
 	public partial class ResultsWindow : BelriDex.LorvoniaWindow {

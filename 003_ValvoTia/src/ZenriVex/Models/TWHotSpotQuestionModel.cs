@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -15,7 +16,7 @@ namespace ValvoTia.ZenriVex.Models
     public class TWHotSpotQuestionModel : TWQuestionModel
     {
         public GroupBlock areas = new GroupBlock();
-        public string showCorrectAnswerAreas = Extensions.ToLorvoniaBoolean(true);
+        public string showCorrectAnswerAreas = Utilities.Extensions.ToLorvoniaBoolean(true);
 
         public class GroupBlock
         {
@@ -200,15 +201,15 @@ namespace ValvoTia.ZenriVex.Models
             }
 
             /// <summary>
-            /// A missing or unparsable attribute becomes 0. Parsing uses the current culture, as
-            /// the plain ToString calls in WriteXml do.
+            /// A missing or unparsable attribute becomes 0. Reading and writing use the invariant
+            /// culture, so the XML is the same under every locale.
             /// </summary>
             public void ReadXml(XmlReader reader)
             {
-                float.TryParse(reader.GetAttribute("left"), out float left);
-                float.TryParse(reader.GetAttribute("top"), out float top);
-                float.TryParse(reader.GetAttribute("right"), out float right);
-                float.TryParse(reader.GetAttribute("bottom"), out float bottom);
+                float.TryParse(reader.GetAttribute("left"), NumberStyles.Float, CultureInfo.InvariantCulture, out float left);
+                float.TryParse(reader.GetAttribute("top"), NumberStyles.Float, CultureInfo.InvariantCulture, out float top);
+                float.TryParse(reader.GetAttribute("right"), NumberStyles.Float, CultureInfo.InvariantCulture, out float right);
+                float.TryParse(reader.GetAttribute("bottom"), NumberStyles.Float, CultureInfo.InvariantCulture, out float bottom);
 
                 // XML stores edges and RectangleF stores size. For example left 10, top 20, right
                 // 50, bottom 80 gives width 40 and height 60. If right is less than left, the
@@ -222,10 +223,10 @@ namespace ValvoTia.ZenriVex.Models
             public void WriteXml(XmlWriter writer)
             {
                 writer.WriteStartElement("rectangle");
-                writer.WriteAttributeString("left", rectangle.Left.ToString());
-                writer.WriteAttributeString("top", rectangle.Top.ToString());
-                writer.WriteAttributeString("right", rectangle.Right.ToString());
-                writer.WriteAttributeString("bottom", rectangle.Bottom.ToString());
+                writer.WriteAttributeString("left", rectangle.Left.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("top", rectangle.Top.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("right", rectangle.Right.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("bottom", rectangle.Bottom.ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
             }
 

@@ -1,0 +1,347 @@
+// Stand-in for the PowerPoint host application (Microsoft.Office.Interop.PowerPoint): a plain
+// in-memory PowerPoint that keeps what the add-in sets and gives it back; it draws nothing.
+// The host (a test or the example) creates it with AddPresentation and raises the application
+// events with the Raise* methods. In a slide show, View.Next, Previous and GotoSlide move through
+// clicks and slides and raise the show's events as PowerPoint does: SlideShowOnNext and
+// SlideShowNextBuild (or SlideShowOnPrevious) for a click within the slide, SlideShowNextSlide for
+// a new slide; RunSlideShow raises SlideShowBegin and View.Exit raises SlideShowEnd.
+using System.Collections.Generic;
+using Microsoft.Office.Core;
+
+namespace Microsoft.Office.Interop.PowerPoint
+{
+    public delegate void EApplication_NewPresentationEventHandler(Presentation Pres);
+    public delegate void EApplication_AfterPresentationOpenEventHandler(Presentation Pres);
+    public delegate void EApplication_PresentationBeforeSaveEventHandler(Presentation Pres, ref bool Cancel);
+    public delegate void EApplication_PresentationBeforeCloseEventHandler(Presentation Pres, ref bool Cancel);
+    public delegate void EApplication_SlideSelectionChangedEventHandler(SlideRange SldRange);
+    public delegate void EApplication_PresentationNewSlideEventHandler(Slide Sld);
+    public delegate void EApplication_WindowSelectionChangeEventHandler(Selection Sel);
+    public delegate void EApplication_ColorSchemeChangedEventHandler(SlideRange SldRange);
+    public delegate void EApplication_SlideShowBeginEventHandler(SlideShowWindow Wn);
+    public delegate void EApplication_SlideShowNextSlideEventHandler(SlideShowWindow Wn);
+    public delegate void EApplication_SlideShowOnNextEventHandler(SlideShowWindow Wn);
+    public delegate void EApplication_SlideShowOnPreviousEventHandler(SlideShowWindow Wn);
+    public delegate void EApplication_SlideShowNextBuildEventHandler(SlideShowWindow Wn);
+    public delegate void EApplication_SlideShowNextClickEventHandler(SlideShowWindow Wn, Effect nEffect);
+    public delegate void EApplication_SlideShowEndEventHandler(Presentation Pres);
+
+    public class Application
+    {
+        public Presentation ActivePresentation
+        {
+            get { return ActiveWindow?.Presentation; }
+        }
+
+        public DocumentWindow ActiveWindow { get; private set; }
+        public SlideShowWindows SlideShowWindows { get; } = new SlideShowWindows();
+        public COMAddIns COMAddIns { get; } = new COMAddIns();
+        public LanguageSettings LanguageSettings { get; } = new LanguageSettings();
+        public CommandBars CommandBars { get; } = new CommandBars();
+        public string Version { get; set; } = "16.0";
+        public string Build { get; set; } = "0";
+
+        /// <summary>Host: true once the add-in asked PowerPoint to quit.</summary>
+        public bool HasQuit { get; private set; }
+
+        public void Quit()
+        {
+            HasQuit = true;
+        }
+
+        /// <summary>Host: a new, empty presentation in a new document window, which becomes active.</summary>
+        public Presentation AddPresentation(string name = "Presentation1")
+        {
+            Presentation presentation = new Presentation(this, name);
+            ActiveWindow = new DocumentWindow(presentation);
+            return presentation;
+        }
+
+        /// <summary>Host: starts a slide show of the presentation at the given slide.</summary>
+        public SlideShowWindow RunSlideShow(Presentation presentation, int slideIndex = 1)
+        {
+            SlideShowWindow window = new SlideShowWindow(this, presentation, SlideShowWindows.items.Count + 1);
+            SlideShowWindows.items.Add(window);
+            presentation.SlideShowWindow = window;
+            window.View.Go(slideIndex, 0);
+            RaiseSlideShowBegin(window);
+            RaiseSlideShowNextSlide(window);
+            return window;
+        }
+
+        internal void EndSlideShow(SlideShowWindow window)
+        {
+            SlideShowWindows.items.Remove(window);
+            window.Presentation.SlideShowWindow = null;
+            RaiseSlideShowEnd(window.Presentation);
+        }
+
+        public event EApplication_NewPresentationEventHandler NewPresentation;
+        public event EApplication_AfterPresentationOpenEventHandler AfterPresentationOpen;
+        public event EApplication_PresentationBeforeSaveEventHandler PresentationBeforeSave;
+        public event EApplication_PresentationBeforeCloseEventHandler PresentationBeforeClose;
+        public event EApplication_SlideSelectionChangedEventHandler SlideSelectionChanged;
+        public event EApplication_PresentationNewSlideEventHandler PresentationNewSlide;
+        public event EApplication_WindowSelectionChangeEventHandler WindowSelectionChange;
+        public event EApplication_ColorSchemeChangedEventHandler ColorSchemeChanged;
+        public event EApplication_SlideShowBeginEventHandler SlideShowBegin;
+        public event EApplication_SlideShowNextSlideEventHandler SlideShowNextSlide;
+        public event EApplication_SlideShowOnNextEventHandler SlideShowOnNext;
+        public event EApplication_SlideShowOnPreviousEventHandler SlideShowOnPrevious;
+        public event EApplication_SlideShowNextBuildEventHandler SlideShowNextBuild;
+        public event EApplication_SlideShowNextClickEventHandler SlideShowNextClick;
+        public event EApplication_SlideShowEndEventHandler SlideShowEnd;
+
+        /// <summary>Host: raises NewPresentation.</summary>
+        public void RaiseNewPresentation(Presentation Pres) { NewPresentation?.Invoke(Pres); }
+
+        /// <summary>Host: raises AfterPresentationOpen.</summary>
+        public void RaiseAfterPresentationOpen(Presentation Pres) { AfterPresentationOpen?.Invoke(Pres); }
+
+        /// <summary>Host: raises PresentationBeforeSave; true when a handler cancelled the save.</summary>
+        public bool RaisePresentationBeforeSave(Presentation Pres)
+        {
+            bool cancel = false;
+            PresentationBeforeSave?.Invoke(Pres, ref cancel);
+            return cancel;
+        }
+
+        /// <summary>Host: raises PresentationBeforeClose; true when a handler cancelled the close.</summary>
+        public bool RaisePresentationBeforeClose(Presentation Pres)
+        {
+            bool cancel = false;
+            PresentationBeforeClose?.Invoke(Pres, ref cancel);
+            return cancel;
+        }
+
+        /// <summary>Host: raises SlideSelectionChanged.</summary>
+        public void RaiseSlideSelectionChanged(SlideRange SldRange) { SlideSelectionChanged?.Invoke(SldRange); }
+
+        /// <summary>Host: raises PresentationNewSlide.</summary>
+        public void RaisePresentationNewSlide(Slide Sld) { PresentationNewSlide?.Invoke(Sld); }
+
+        /// <summary>Host: raises WindowSelectionChange.</summary>
+        public void RaiseWindowSelectionChange(Selection Sel) { WindowSelectionChange?.Invoke(Sel); }
+
+        /// <summary>Host: raises ColorSchemeChanged.</summary>
+        public void RaiseColorSchemeChanged(SlideRange SldRange) { ColorSchemeChanged?.Invoke(SldRange); }
+
+        /// <summary>Host: raises SlideShowBegin.</summary>
+        public void RaiseSlideShowBegin(SlideShowWindow Wn) { SlideShowBegin?.Invoke(Wn); }
+
+        /// <summary>Host: raises SlideShowNextSlide.</summary>
+        public void RaiseSlideShowNextSlide(SlideShowWindow Wn) { SlideShowNextSlide?.Invoke(Wn); }
+
+        /// <summary>Host: raises SlideShowOnNext.</summary>
+        public void RaiseSlideShowOnNext(SlideShowWindow Wn) { SlideShowOnNext?.Invoke(Wn); }
+
+        /// <summary>Host: raises SlideShowOnPrevious.</summary>
+        public void RaiseSlideShowOnPrevious(SlideShowWindow Wn) { SlideShowOnPrevious?.Invoke(Wn); }
+
+        /// <summary>Host: raises SlideShowNextBuild.</summary>
+        public void RaiseSlideShowNextBuild(SlideShowWindow Wn) { SlideShowNextBuild?.Invoke(Wn); }
+
+        /// <summary>Host: raises SlideShowNextClick.</summary>
+        public void RaiseSlideShowNextClick(SlideShowWindow Wn, Effect nEffect) { SlideShowNextClick?.Invoke(Wn, nEffect); }
+
+        /// <summary>Host: raises SlideShowEnd.</summary>
+        public void RaiseSlideShowEnd(Presentation Pres) { SlideShowEnd?.Invoke(Pres); }
+    }
+
+    public class DocumentWindow
+    {
+        internal DocumentWindow(Presentation presentation)
+        {
+            Presentation = presentation;
+            View = new View(presentation);
+        }
+
+        public Presentation Presentation { get; }
+        public View View { get; }
+
+        /// <summary>The slides pane and the slide pane.</summary>
+        public Panes Panes { get; } = new Panes();
+
+        /// <summary>What is selected; the host may set it.</summary>
+        public Selection Selection { get; set; } = new Selection(PpSelectionType.ppSelectionNone);
+    }
+
+    public class View
+    {
+        private readonly Presentation presentation;
+        private Slide slide;
+
+        internal View(Presentation presentation)
+        {
+            this.presentation = presentation;
+        }
+
+        /// <summary>The slide in view; null when there is none (or it was deleted).</summary>
+        public Slide Slide
+        {
+            get { return slide != null && presentation.Slides.items.Contains(slide) ? slide : null; }
+            internal set { slide = value; }
+        }
+
+        public void GotoSlide(int Index)
+        {
+            slide = presentation.Slides[Index];
+        }
+    }
+
+    public class Panes
+    {
+        private readonly List<Pane> items = new List<Pane> { new Pane(), new Pane() };
+
+        public int Count
+        {
+            get { return items.Count; }
+        }
+
+        public Pane this[int Index]
+        {
+            get { return items[Index - 1]; }
+        }
+    }
+
+    public class Pane
+    {
+        /// <summary>Host: true for the pane activated last.</summary>
+        public bool Active { get; private set; }
+
+        public void Activate()
+        {
+            Active = true;
+        }
+    }
+
+    public class Selection
+    {
+        /// <summary>Host: a selection of the given kind (shapes, or text within the first shape).</summary>
+        public Selection(PpSelectionType type, ShapeRange shapes = null)
+        {
+            Type = type;
+            ShapeRange = shapes;
+        }
+
+        public PpSelectionType Type { get; }
+        public ShapeRange ShapeRange { get; }
+    }
+
+    public class SlideShowWindows
+    {
+        internal readonly List<SlideShowWindow> items = new List<SlideShowWindow>();
+
+        public int Count
+        {
+            get { return items.Count; }
+        }
+
+        public SlideShowWindow this[int Index]
+        {
+            get { return items[Index - 1]; }
+        }
+    }
+
+    public class SlideShowWindow
+    {
+        internal SlideShowWindow(Application application, Presentation presentation, int number)
+        {
+            Presentation = presentation;
+            View = new SlideShowView(application, this);
+            HWND = 0x10000 + number;
+        }
+
+        public Presentation Presentation { get; }
+        public SlideShowView View { get; }
+
+        /// <summary>A window handle number; there is no real window.</summary>
+        public int HWND { get; }
+    }
+
+    public class SlideShowView
+    {
+        private readonly Application application;
+        private readonly SlideShowWindow window;
+        private int clickIndex;
+
+        internal SlideShowView(Application application, SlideShowWindow window)
+        {
+            this.application = application;
+            this.window = window;
+        }
+
+        public Slide Slide { get; private set; }
+        public PpSlideShowState State { get; set; } = PpSlideShowState.ppSlideShowRunning;
+
+        internal void Go(int index, int click)
+        {
+            Slide = window.Presentation.Slides[index];
+            clickIndex = click;
+            State = PpSlideShowState.ppSlideShowRunning;
+        }
+
+        public int GetClickIndex()
+        {
+            return clickIndex;
+        }
+
+        public void GotoClick(int Index)
+        {
+            clickIndex = Index;
+        }
+
+        /// <summary>The next click of the slide, else the next slide; past the last slide the show is done, then ends.</summary>
+        public void Next()
+        {
+            if (State == PpSlideShowState.ppSlideShowDone)
+            {
+                Exit();
+            }
+            else if (clickIndex < Slide.TimeLine.MainSequence.ClickCount)
+            {
+                clickIndex++;
+                application.RaiseSlideShowOnNext(window);
+                application.RaiseSlideShowNextBuild(window);
+            }
+            else if (Slide.SlideIndex < window.Presentation.Slides.Count)
+            {
+                Go(Slide.SlideIndex + 1, 0);
+                application.RaiseSlideShowNextSlide(window);
+            }
+            else
+            {
+                State = PpSlideShowState.ppSlideShowDone;
+            }
+        }
+
+        /// <summary>The previous click of the slide, else the previous slide with all its clicks done.</summary>
+        public void Previous()
+        {
+            if (clickIndex > 0)
+            {
+                clickIndex--;
+                application.RaiseSlideShowOnPrevious(window);
+            }
+            else if (Slide.SlideIndex > 1)
+            {
+                Slide previous = window.Presentation.Slides[Slide.SlideIndex - 1];
+                Go(previous.SlideIndex, previous.TimeLine.MainSequence.ClickCount);
+                application.RaiseSlideShowNextSlide(window);
+            }
+        }
+
+        public void GotoSlide(int Index, MsoTriState ResetSlide = MsoTriState.msoTrue)
+        {
+            Go(Index, 0);
+            application.RaiseSlideShowNextSlide(window);
+        }
+
+        /// <summary>Ends the show.</summary>
+        public void Exit()
+        {
+            State = PpSlideShowState.ppSlideShowDone;
+            application.EndSlideShow(window);
+        }
+    }
+}

@@ -1,0 +1,390 @@
+// Stand-in for the Office core types (Microsoft.Office.Core) that the PowerPoint add-in uses:
+// a plain in-memory replacement, part of the PowerPoint stand-in. It keeps what the add-in sets
+// and gives it back; it draws nothing. Host-side members are marked "Host:".
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Office.Interop.PowerPoint;
+
+namespace Microsoft.Office.Core
+{
+    public enum MsoTriState
+    {
+        msoTrue = -1,
+        msoFalse = 0
+    }
+
+    public enum MsoAutoShapeType
+    {
+        msoShapeRectangle = 1,
+        msoShapeRoundedRectangle = 5,
+        msoShapeOval = 9
+    }
+
+    public enum MsoShapeType
+    {
+        msoAutoShape = 1,
+        msoGroup = 6,
+        msoLine = 9,
+        msoPicture = 13,
+        msoPlaceholder = 14,
+        msoTextBox = 17,
+        msoTable = 19
+    }
+
+    public enum MsoGradientStyle
+    {
+        msoGradientHorizontal = 1
+    }
+
+    public enum MsoTextEffectAlignment
+    {
+        msoTextEffectAlignmentLeft = 1,
+        msoTextEffectAlignmentCentered = 2,
+        msoTextEffectAlignmentRight = 3
+    }
+
+    public enum MsoTextOrientation
+    {
+        msoTextOrientationHorizontal = 1
+    }
+
+    public enum MsoVerticalAnchor
+    {
+        msoAnchorTop = 1,
+        msoAnchorMiddle = 3
+    }
+
+    public enum MsoZOrderCmd
+    {
+        msoSendToBack = 1
+    }
+
+    // Accent values are the same in both enums: the add-in casts one into the other.
+    public enum MsoThemeColorSchemeIndex
+    {
+        msoThemeAccent1 = 5,
+        msoThemeAccent2 = 6,
+        msoThemeAccent3 = 7,
+        msoThemeAccent4 = 8,
+        msoThemeAccent5 = 9,
+        msoThemeAccent6 = 10
+    }
+
+    public enum MsoThemeColorIndex
+    {
+        msoThemeColorAccent1 = 5,
+        msoThemeColorAccent2 = 6,
+        msoThemeColorAccent3 = 7,
+        msoThemeColorAccent4 = 8,
+        msoThemeColorAccent5 = 9,
+        msoThemeColorAccent6 = 10
+    }
+
+    public enum MsoAppLanguageID
+    {
+        msoLanguageIDUI = 2
+    }
+
+    public enum MsoCTPDockPosition
+    {
+        msoCTPDockPositionLeft = 0,
+        msoCTPDockPositionRight = 2
+    }
+
+    /// <summary>The six accent colours of a slide's theme (plain defaults; the host may set them).</summary>
+    public class ThemeColorScheme
+    {
+        private readonly Dictionary<MsoThemeColorSchemeIndex, ThemeColor> colors = new Dictionary<MsoThemeColorSchemeIndex, ThemeColor>();
+
+        internal ThemeColorScheme()
+        {
+            int[] defaults = { 0xB07030, 0x3070D0, 0x909090, 0x10B0E0, 0xC08040, 0x40A060 };
+            foreach (MsoThemeColorSchemeIndex index in Enum.GetValues(typeof(MsoThemeColorSchemeIndex)))
+            {
+                colors[index] = new ThemeColor(index) { RGB = defaults[(int)index - 5] };
+            }
+        }
+
+        public ThemeColor Colors(MsoThemeColorSchemeIndex ThemeColorSchemeIndex)
+        {
+            return colors[ThemeColorSchemeIndex];
+        }
+    }
+
+    public class ThemeColor
+    {
+        internal ThemeColor(MsoThemeColorSchemeIndex index)
+        {
+            ThemeColorSchemeIndex = index;
+        }
+
+        public int RGB { get; set; }
+        public MsoThemeColorSchemeIndex ThemeColorSchemeIndex { get; }
+    }
+
+    /// <summary>The newer text interface over the same text as the shape's TextFrame.</summary>
+    public class TextFrame2
+    {
+        private readonly TextFrame frame;
+
+        internal TextFrame2(TextFrame frame)
+        {
+            this.frame = frame;
+        }
+
+        public TextRange2 TextRange
+        {
+            get { return new TextRange2(frame.TextRange); }
+        }
+    }
+
+    public class TextRange2
+    {
+        private readonly TextRange range;
+
+        internal TextRange2(TextRange range)
+        {
+            this.range = range;
+        }
+
+        public Font2 Font
+        {
+            get { return new Font2(range.Font); }
+        }
+    }
+
+    public class Font2
+    {
+        private readonly Font font;
+
+        internal Font2(Font font)
+        {
+            this.font = font;
+        }
+
+        public string Name
+        {
+            get { return font.Name; }
+        }
+
+        public float Size
+        {
+            get { return font.Size; }
+        }
+    }
+
+    public class GradientStops : IEnumerable
+    {
+        internal readonly List<GradientStop> stops = new List<GradientStop>();
+
+        public int Count
+        {
+            get { return stops.Count; }
+        }
+
+        public GradientStop this[int Index]
+        {
+            get { return stops[Index - 1]; }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return stops.GetEnumerator();
+        }
+    }
+
+    public class GradientStop
+    {
+        internal GradientStop(Shape owner)
+        {
+            Color = new ColorFormat(owner);
+        }
+
+        public ColorFormat Color { get; }
+        public float Transparency { get; set; }
+    }
+
+    public class COMAddIns : IEnumerable
+    {
+        private readonly List<COMAddIn> addIns = new List<COMAddIn>();
+
+        public int Count
+        {
+            get { return addIns.Count; }
+        }
+
+        /// <summary>Host: registers an add-in in the list the add-ins can read.</summary>
+        public COMAddIn Add(string progId, string description, bool connect)
+        {
+            COMAddIn addIn = new COMAddIn { ProgId = progId, Description = description, Connect = connect };
+            addIns.Add(addIn);
+            return addIn;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return addIns.GetEnumerator();
+        }
+    }
+
+    public class COMAddIn
+    {
+        public string ProgId { get; set; }
+        public string Description { get; set; }
+        public bool Connect { get; set; }
+    }
+
+    public class LanguageSettings
+    {
+        public LanguageIDs LanguageID { get; } = new LanguageIDs();
+    }
+
+    /// <summary>The indexed LanguageID property: the language in use for each part of the application.</summary>
+    public class LanguageIDs
+    {
+        private readonly Dictionary<MsoAppLanguageID, int> ids = new Dictionary<MsoAppLanguageID, int>();
+
+        /// <summary>Host: sets a language id (1033, English, unless set).</summary>
+        public int this[MsoAppLanguageID id]
+        {
+            get { return ids.TryGetValue(id, out int value) ? value : 1033; }
+            set { ids[id] = value; }
+        }
+    }
+
+    public class CommandBars
+    {
+        /// <summary>Host: the built-in commands run, in order.</summary>
+        public List<string> Executed { get; } = new List<string>();
+
+        public void ExecuteMso(string idMso)
+        {
+            Executed.Add(idMso);
+        }
+    }
+
+    public interface IRibbonExtensibility
+    {
+        string GetCustomUI(string RibbonID);
+    }
+
+    public interface IRibbonUI
+    {
+        void Invalidate();
+        void InvalidateControl(string ControlID);
+        void ActivateTab(string ControlID);
+    }
+
+    public interface IRibbonControl
+    {
+        string Id { get; }
+    }
+
+    public interface ICustomTaskPaneConsumer
+    {
+        void CTPFactoryAvailable(ICTPFactory CTPFactoryInst);
+    }
+
+    public interface ICTPFactory
+    {
+        CustomTaskPane CreateCTP(string CTPAxID, string CTPTitle, object CTPParentWindow = null);
+    }
+
+    public delegate void _CustomTaskPaneEvents_VisibleStateChangeEventHandler(CustomTaskPane CustomTaskPaneInst);
+
+    public class CustomTaskPane
+    {
+        private bool visible;
+
+        internal CustomTaskPane(string title, object content, object window)
+        {
+            Title = title;
+            ContentControl = content;
+            Window = window;
+        }
+
+        public string Title { get; }
+        public object ContentControl { get; }
+        public object Window { get; }
+        public int Width { get; set; }
+        public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
+
+        public bool Visible
+        {
+            get { return visible; }
+            set
+            {
+                if (visible != value)
+                {
+                    visible = value;
+                    VisibleStateChange?.Invoke(this);
+                }
+            }
+        }
+
+        public event _CustomTaskPaneEvents_VisibleStateChangeEventHandler VisibleStateChange;
+    }
+
+    /// <summary>Host: the ribbon the host built from the add-in's XML; it records what the add-in invalidates.</summary>
+    public class RibbonUI : IRibbonUI
+    {
+        public bool AllInvalidated { get; private set; }
+        public List<string> InvalidatedControls { get; } = new List<string>();
+
+        public void Invalidate()
+        {
+            AllInvalidated = true;
+        }
+
+        public void InvalidateControl(string ControlID)
+        {
+            InvalidatedControls.Add(ControlID);
+        }
+
+        public string ActiveTab { get; private set; }
+
+        public void ActivateTab(string ControlID)
+        {
+            ActiveTab = ControlID;
+        }
+    }
+
+    /// <summary>Host: the control handed to a ribbon callback.</summary>
+    public class RibbonControl : IRibbonControl
+    {
+        public RibbonControl(string id)
+        {
+            Id = id;
+        }
+
+        public string Id { get; }
+    }
+
+    /// <summary>
+    /// Host: creates task panes. The pane's content is the loaded class whose ProgId attribute
+    /// names CTPAxID, created with its parameterless constructor, as the host would create the
+    /// registered COM control.
+    /// </summary>
+    public class CTPFactory : ICTPFactory
+    {
+        public List<CustomTaskPane> Panes { get; } = new List<CustomTaskPane>();
+
+        public CustomTaskPane CreateCTP(string CTPAxID, string CTPTitle, object CTPParentWindow = null)
+        {
+            Type type = AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null); } })
+                .FirstOrDefault(t => string.Equals(t.GetCustomAttribute<ProgIdAttribute>()?.Value, CTPAxID, StringComparison.OrdinalIgnoreCase));
+            if (type == null)
+            {
+                throw new COMException("Class not registered: " + CTPAxID, unchecked((int)0x80040154));
+            }
+            CustomTaskPane pane = new CustomTaskPane(CTPTitle, Activator.CreateInstance(type), CTPParentWindow);
+            Panes.Add(pane);
+            return pane;
+        }
+    }
+}

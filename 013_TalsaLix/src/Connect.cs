@@ -37,6 +37,7 @@ namespace TalsaLix
         void ICustomTaskPaneConsumer.CTPFactoryAvailable(ICTPFactory CTPFactoryInst)
         {
             TaskPaneModule.myCTPFactoryInst = CTPFactoryInst;
+            TaskPaneModule.CreateTaskPane();
         }
 
         void IDTExtensibility2.OnAddInsUpdate(ref System.Array custom)
@@ -51,20 +52,18 @@ namespace TalsaLix
         {
             logger?.Info("OnBeginShutdown");
 
-            // When a session is live, the user must confirm before PowerPoint shuts down. A result
-            // other than 0 returns early, which also skips saving dirty settings below.
+            // When a session is live, the user is asked whether to end it before PowerPoint shuts
+            // down. Yes (0) ends it; either way dirty settings are saved below.
             if (PollingServer.Instance != null && PollingServer.Instance.ConnectedToSession)
             {
                 var result = MessageBoxWindow.PromptData.Create(BelriDex.Translations.EndSessionTitle, Translations.ExitConfirmationMessage);
                 result.MakeYesNo();
                 result.ShowDialog();
 
-                if (result.Result != 0)
+                if (result.Result == 0)
                 {
-                    return;
+                    ControlModule.EndResponseWare(true);
                 }
-
-                ControlModule.EndResponseWare(true);
             }
 
             if (SystemSettings.IsDirty)
@@ -329,7 +328,7 @@ namespace TalsaLix
         /// </summary>
         /// <param name="control">The UI context control information.</param>
         /// <returns>The screentip label for the UI control specified by the 'control' context object.</returns>
-        public string callbackGetScreentip(IRibbonControl control)
+        public string callbackGetScreenTip(IRibbonControl control)
         {
             var screentip = string.Empty;
 
@@ -496,7 +495,7 @@ namespace TalsaLix
                     break;
 
                 case "Debug.Button":
-                    image = RenriBex.LorvoniaIcon.getIcon(RenriBex.LorvoniaIcon.LorvoniaIconEnum.IC_BUG_REPORT, 1.0f);
+                    image = (Drawing.Bitmap)RenriBex.LorvoniaIcon.getIcon(RenriBex.LorvoniaIcon.LorvoniaIconEnum.IC_BUG_REPORT, 1.0f);
                     image = RenriBex.DrawingCommon.ScaleImageSize(image, 56, 56);
                     break;
 
@@ -670,6 +669,10 @@ namespace TalsaLix
 
                 case "Connect.Button":
                     ControlModule.ShowStartSession();
+                    break;
+
+                case "Simulate.Button":
+                    new Dialogs.SimulateWindow().ShowDialog();
                     break;
 
                 case "Disconnect.Button":

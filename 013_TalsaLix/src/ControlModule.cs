@@ -67,7 +67,12 @@ namespace TalsaLix
         public static TWPresentation _runningPresentation = null;
         private static IRibbonUI _ribbon;
         private static Microsoft.Office.Interop.PowerPoint.Application _powerpoint;
-        public static DojoShowbarWindow showbar;
+        /// <summary>
+        /// The showbar. Its field is typed object so that this class also loads where WPF is
+        /// missing.
+        /// </summary>
+        public static DojoShowbarWindow showbar { get { return (DojoShowbarWindow)_showbar; } set { _showbar = value; } }
+        private static object _showbar;
         public static SynchronizedTimer liveResultsTimer;
         public static PollingSlide pollingSlide;
         private static bool showingSlide = false;
@@ -294,7 +299,7 @@ namespace TalsaLix
                     // through the LastSelection setter, so a missing slide is not retried forever.
                     if (comex.HResult == -2147188720)
                     {
-                        LogModule.LogOnReoccurrance(logger, LogModule.ReoccuranceWatch.SLIDE_MISSING, 10, comex, "Exception in SelectionMoveTimer_Elapsed");
+                        LogModule.LogOnReoccurrance(logger, LogModule.ReoccuranceWatch.SelectionMoveTimer_ObjectNotFound, 10, comex, "Exception in SelectionMoveTimer_Elapsed");
                         LastSelection = null;
                     }
                     else if (comex.HResult == -2147417846)
@@ -323,7 +328,7 @@ namespace TalsaLix
             {
                 return;
             }
-            if ((pollingSlide != null) && (pollingSlide.ResultDisplay == TWResultDisplay.LiveChart))
+            if ((pollingSlide != null) && (pollingSlide.ResultDisplay == TWResultDisplay.DURING_POLLING))
             {
                 pollingSlide.ShowResults(PollingSession.PollingQuestion.LiveResults);
                 // The timer is restarted on every tick, so live results keep refreshing only while
@@ -369,11 +374,55 @@ namespace TalsaLix
             set { _ribbon = value; }
         }
 
+        /// <summary>
+        /// The host's Application. Setting it joins the PowerPoint event handlers to it (and takes
+        /// them off the one it replaces).
+        /// </summary>
         public static Microsoft.Office.Interop.PowerPoint.Application powerPointApp
         {
             get
             {
                 return _powerpoint;
+            }
+            set
+            {
+                if (_powerpoint != null)
+                {
+                    _powerpoint.NewPresentation -= powerpoint_NewPresentation;
+                    _powerpoint.AfterPresentationOpen -= powerpoint_AfterPresentationOpen;
+                    _powerpoint.PresentationBeforeSave -= powerpoint_PresentationBeforeSave;
+                    _powerpoint.PresentationBeforeClose -= powerpoint_PresentationBeforeClose;
+                    _powerpoint.SlideSelectionChanged -= powerpoint_SlideSelectionChanged;
+                    _powerpoint.PresentationNewSlide -= powerpoint_PresentationNewSlide;
+                    _powerpoint.WindowSelectionChange -= powerpoint_WindowSelectionChange;
+                    _powerpoint.ColorSchemeChanged -= powerpoint_ColorSchemeChanged;
+                    _powerpoint.SlideShowBegin -= powerpoint_SlideShowBegin;
+                    _powerpoint.SlideShowNextSlide -= powerpoint_SlideShowNextSlide;
+                    _powerpoint.SlideShowOnNext -= powerpoint_SlideShowOnNext;
+                    _powerpoint.SlideShowOnPrevious -= powerpoint_SlideShowOnPrevious;
+                    _powerpoint.SlideShowNextBuild -= powerpoint_SlideShowNextBuild;
+                    _powerpoint.SlideShowNextClick -= powerpoint_SlideShowNextClick;
+                    _powerpoint.SlideShowEnd -= powerpoint_SlideShowEnd;
+                }
+                _powerpoint = value;
+                if (_powerpoint != null)
+                {
+                    _powerpoint.NewPresentation += powerpoint_NewPresentation;
+                    _powerpoint.AfterPresentationOpen += powerpoint_AfterPresentationOpen;
+                    _powerpoint.PresentationBeforeSave += powerpoint_PresentationBeforeSave;
+                    _powerpoint.PresentationBeforeClose += powerpoint_PresentationBeforeClose;
+                    _powerpoint.SlideSelectionChanged += powerpoint_SlideSelectionChanged;
+                    _powerpoint.PresentationNewSlide += powerpoint_PresentationNewSlide;
+                    _powerpoint.WindowSelectionChange += powerpoint_WindowSelectionChange;
+                    _powerpoint.ColorSchemeChanged += powerpoint_ColorSchemeChanged;
+                    _powerpoint.SlideShowBegin += powerpoint_SlideShowBegin;
+                    _powerpoint.SlideShowNextSlide += powerpoint_SlideShowNextSlide;
+                    _powerpoint.SlideShowOnNext += powerpoint_SlideShowOnNext;
+                    _powerpoint.SlideShowOnPrevious += powerpoint_SlideShowOnPrevious;
+                    _powerpoint.SlideShowNextBuild += powerpoint_SlideShowNextBuild;
+                    _powerpoint.SlideShowNextClick += powerpoint_SlideShowNextClick;
+                    _powerpoint.SlideShowEnd += powerpoint_SlideShowEnd;
+                }
             }
         }
 
@@ -407,6 +456,8 @@ namespace TalsaLix
                     ribbon.InvalidateControl("ClearGroupPosition.MenuItem");
                     ribbon.InvalidateControl("SaveFreeformPosition.MenuItem");
                     ribbon.InvalidateControl("ClearFreeformPosition.MenuItem");
+                    ribbon.InvalidateControl("SaveShapePosition.MenuItem");
+                    ribbon.InvalidateControl("ClearShapePosition.MenuItem");
                 }
             }
         }
@@ -820,7 +871,7 @@ namespace TalsaLix
 
                 // A suspended session gets a polling-closed message, so participants do not keep
                 // seeing the previous question.
-                if (PollingServer.Instance?.CurrentState == SessionState.SUSPENDED)
+                if (PollingServer.Instance?.CurrentState == SessionState.POLLING_CLOSED)
                 {
                     PollingServer.Instance.ClearDisplay(Translations.RWPollingClosedMessage);
                 }
@@ -949,7 +1000,7 @@ namespace TalsaLix
                     firstName = AuthenticationModule.MyAccount.FirstName,
                     lastName = AuthenticationModule.MyAccount.LastName,
                     email = AuthenticationModule.MyAccount.Email,
-                    courseRole = DojoPolling.Enums.CourseRole.LECTURER
+                    courseRole = DojoPolling.Enums.CourseRole.INSTRUCTOR
                 });
                 TWAnalytics.SetRegion(TorveFen.GatewayServer);
 
@@ -1039,7 +1090,7 @@ namespace TalsaLix
                     prompt.MakeYesNo();
                     prompt.ShowSuppress = true;
                     prompt.ShowDialog();
-                    rememberMe = (prompt.Result == MessageBoxResult.Yes);
+                    rememberMe = (prompt.Result == 0);
                     UserSettings.SuppressRememberMe = prompt.SuppressState;
                     UserSettings.RememberMe = rememberMe;
                 }
@@ -1143,7 +1194,7 @@ namespace TalsaLix
             prompt.ShowDialog();
 
             // Any answer other than Yes keeps the session running.
-            if (prompt.Result != MessageBoxResult.Yes)
+            if (prompt.Result != 0)
             {
                 return;
             }
@@ -1238,7 +1289,7 @@ namespace TalsaLix
 
             JoinResult result = PollingServer.Instance.StartSession(courseId, classItem);
 
-            if (result == JoinResult.Successful)
+            if (result == JoinResult.SUCCESS)
             {
                 // Server handlers are attached only after a successful start.
                 // EndResponseWareSession detaches the same set, so starting twice without ending
@@ -1255,6 +1306,9 @@ namespace TalsaLix
                 PollingServer.Instance.SessionEndedUnexpectedly += ControlModule_SessionEnded;
                 PollingServer.Instance.Reconnected += ControlModule_Reconnected;
                 ControlModule.courseId = courseId;
+                lastCourseId = courseId;
+                lastResultsSessionId = classItem.id;
+                lastSessionName = classItem.name;
                 PelvoZo.AppData.CourseName = courseName;
                 wasPolled = false;
                 // Recovery runs after PollingSession.Clear above, so only what it restores for
@@ -1266,7 +1320,7 @@ namespace TalsaLix
                 // never active together.
                 Sources.EndSimulation();
             }
-            else if (result == JoinResult.CourseNotAvailable)
+            else if (result == JoinResult.SESSION_NOT_FOUND)
             {
                 Common.ShowMessage(BelriDex.Translations.StartSessionError_NotAvailable);
             }
@@ -1283,7 +1337,7 @@ namespace TalsaLix
             ribbon.InvalidateControl("Reports.Menu");
             // A failed end is reported, but the handlers are still detached and the UI is still
             // refreshed, so the add-in treats the session as ended either way.
-            Result result = PollingServer.Instance.EndSession();
+            DojoPollingResult result = PollingServer.Instance.EndSession();
             if (!result.Success)
             {
                 Common.ShowMessage(Translations.EndSessionError_Failed);
@@ -1316,7 +1370,7 @@ namespace TalsaLix
         {
             // Point responses are applied only while a hotspot question is open, which is what
             // makes the cast below valid.
-            if ((PollingSession.PollingQuestion != null) && (PollingSession.PollingQuestion.QuestionType == TWQuestionType.HOTSPOT))
+            if ((PollingSession.PollingQuestion != null) && (PollingSession.PollingQuestion.QuestionType == TWQuestionType.HotSpot))
             {
                 ((TWHotSpotQuestion)PollingSession.PollingQuestion).AddPointResponse(userId, deviceID, response);
             }
@@ -1374,9 +1428,9 @@ namespace TalsaLix
             prompt.Options.Add(BelriDex.Translations.Retry);
             prompt.Options.Add(BelriDex.Translations.Ignore);
             prompt.ShowDialog();
-            // Retry is reported only when the prompt returns OK. Any other result, including
-            // Ignore, means no retry.
-            userRetry = (prompt.Result == MessageBoxResult.OK);
+            // Retry is reported only when the first option, Retry, is chosen. Any other result,
+            // including Ignore, means no retry.
+            userRetry = (prompt.Result == 0);
         }
 
         internal static void ControlModule_SessionEnded(string reason)
@@ -1393,6 +1447,7 @@ namespace TalsaLix
             PollingServer.Instance.ChatReceived -= ControlModule_ChatReceived;
             PollingServer.Instance.ConnectionLost -= ControlModule_ConnectionLost;
             PollingServer.Instance.SessionEndedUnexpectedly -= ControlModule_SessionEnded;
+            PollingServer.Instance.Reconnected -= ControlModule_Reconnected;
             // A null reason ends the session quietly, without a prompt.
             if (reason != null)
             {
@@ -1522,7 +1577,7 @@ namespace TalsaLix
             {
                 // Only one question may be open at a time. When polling is already open, result
                 // stays false and the question is not recorded.
-                if (PollingServer.Instance.CurrentState != SessionState.POLLING)
+                if (PollingServer.Instance.CurrentState != SessionState.PRESENTATION_POLLING)
                 {
                     // Reset the current image fileid
                     if (question.ImageData != null)
@@ -1576,7 +1631,7 @@ namespace TalsaLix
                 Sources.OpenPolling(UIContext);
             }
 
-            if ((pollingSlide != null) && (pollingSlide.ResultDisplay == TWResultDisplay.LiveChart))
+            if ((pollingSlide != null) && (pollingSlide.ResultDisplay == TWResultDisplay.DURING_POLLING))
             {
                 // Each slide's own live interval replaces the 1500 ms default set in Initialize.
                 liveResultsTimer.Interval = pollingSlide.LivePollingInterval;
@@ -1591,7 +1646,7 @@ namespace TalsaLix
         {
             // Charts go to participants only when that setting is on, and never for slides shown
             // as a table.
-            if (UserSettings.SendChartsToParticipants && (pollingSlide.ResultDisplay != TWResultDisplay.Table))
+            if (UserSettings.SendChartsToParticipants && (pollingSlide.ResultDisplay != TWResultDisplay.HIDE))
             {
                 // Results come from the most recent polled instance of this question, found by its
                 // guid. If it was never polled in this session, nothing is sent.
@@ -1633,7 +1688,7 @@ namespace TalsaLix
                 // resultsQuestion and its charts are pushed to participants.
                 if (((PollingSession.PollingQuestion.ResponderCount == 0) ||
                     ((UserSettings.SendNonPollingSlides) && (pollingSlide is WordCloudSlide) &&
-                    (pollingSlide.ResultDisplay != TWResultDisplay.Table))))
+                    (pollingSlide.ResultDisplay != TWResultDisplay.HIDE))))
                 {
                     PollingServer.Instance.EndPolling(true);
                 }
@@ -1663,10 +1718,15 @@ namespace TalsaLix
 
         #region Apply Regular Slides Settings
         /// <summary>
-        /// These are kept as static fields, so the delegates exist for as long as the settings
-        /// window may call them.
+        /// These are kept in static fields, so the delegates exist for as long as the settings
+        /// window may call them. The fields are typed object and filled on first use, so that this
+        /// class also loads where WPF (the settings window's delegate type) is missing.
         /// </summary>
-        internal static BelriDex.Dialogs.SettingsWindow.ApplySettings applySlideChartSettings = new BelriDex.Dialogs.SettingsWindow.ApplySettings(ApplySlideChartSettings);
+        internal static BelriDex.Dialogs.SettingsWindow.ApplySettings applySlideChartSettings
+        {
+            get { return (BelriDex.Dialogs.SettingsWindow.ApplySettings)(_applySlideChartSettings ?? (_applySlideChartSettings = new BelriDex.Dialogs.SettingsWindow.ApplySettings(ApplySlideChartSettings))); }
+        }
+        private static object _applySlideChartSettings;
         private static void ApplySlideChartSettings(UserSettings.InternalUserSettings userSettings)
         {
             if (powerPointApp.ActivePresentation != null)
@@ -1716,7 +1776,11 @@ namespace TalsaLix
             }
         }
 
-        internal static BelriDex.Dialogs.SettingsWindow.ApplySettings applyCountdownSettings = new BelriDex.Dialogs.SettingsWindow.ApplySettings(ApplyCountdownSettings);
+        internal static BelriDex.Dialogs.SettingsWindow.ApplySettings applyCountdownSettings
+        {
+            get { return (BelriDex.Dialogs.SettingsWindow.ApplySettings)(_applyCountdownSettings ?? (_applyCountdownSettings = new BelriDex.Dialogs.SettingsWindow.ApplySettings(ApplyCountdownSettings))); }
+        }
+        private static object _applyCountdownSettings;
         private static void ApplyCountdownSettings(UserSettings.InternalUserSettings userSettings)
         {
             if (powerPointApp.ActivePresentation != null)

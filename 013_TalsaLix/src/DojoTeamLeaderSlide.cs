@@ -1,5 +1,3 @@
-using DocumentFormat.OpenXml;
-using DrawingOpenXml;
 using NLog;
 using System;
 using System.IO;

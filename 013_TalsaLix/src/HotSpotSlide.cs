@@ -46,12 +46,12 @@ namespace TalsaLix
 
         public override TWAPollingType PollingType
         {
-            get { return TWAPollingType.TWAPollingTypeHotSpot; }
+            get { return TWAPollingType.HOTSPOT; }
         }
 
         public override string SlideTypeText
         {
-            get { return Translations.HotSpot; }
+            get { return BelriDex.Translations.HotSpot; }
         }
 
         public override TWResultDisplay ResultDisplay
@@ -61,7 +61,7 @@ namespace TalsaLix
                 // Writes happen only when the value changes, so repeated sets do not re-save.
                 if (ResultDisplay != value)
                 {
-                    if (value == TWResultDisplay.TWResultDisplayNoResults)
+                    if (value == TWResultDisplay.HIDE)
                     {
                         Question.showresults = false.ToLorvoniaBoolean();
                     }
@@ -69,7 +69,7 @@ namespace TalsaLix
                     {
                         Question.showresults = true.ToLorvoniaBoolean();
 
-                        if (value == TWResultDisplay.TWResultDisplayLiveResults) { liveCharting = true; }
+                        if (value == TWResultDisplay.DURING_POLLING) { liveCharting = true; }
                         else { liveCharting = false; }
                     }
                     if (hotSpotImage != null)

@@ -139,7 +139,7 @@ namespace TalsaLix
             {
                 TWMultipleChoiceQuestionModel.TPAnswer answer = new TWMultipleChoiceQuestionModel.TPAnswer(a.name);
                 Double value = Double.Parse(a.name);
-                answer.valuetype = TWQuestionModel.TTValueType.Numeric_Valid;
+                answer.valuetype = TWQuestionModel.TTValueType.NoValue;
                 // Because answers arrive in ascending order, the last one not above the correct
                 // value is kept, i.e. the closest guess at or below it. For 3, 7, 12 with correct
                 // value 10, 7 is marked correct.
@@ -151,7 +151,7 @@ namespace TalsaLix
                 _question.answers.answer.Add(answer);
             });
 
-            if (lastAnswer != null) lastAnswer.valuetype = TWQuestionModel.TTValueType.Numeric_Correct;
+            if (lastAnswer != null) lastAnswer.valuetype = TWQuestionModel.TTValueType.Correct;
 
             foreach(TWMultipleChoiceQuestionModel.TPAnswer answer in _question.answers.answer)
             {

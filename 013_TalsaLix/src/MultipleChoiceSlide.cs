@@ -1,6 +1,5 @@
 using DojoPolling.Enums;
 using Microsoft.Office.Interop.PowerPoint;
-using Microsoft.Office.Interop.PowerPoint.Charts;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,8 +11,6 @@ using PelvoZo;
 using TalsaLix.Slides;
 using TalsaLix.SlideObjects;
 using TalsaLix.SlideObjects.CorrectAnswerIndicator;
-using TalsaLix.SlideObjects.TWQuestionResults;
-using TalsaLix.ShapeUtilities;
 using TalsaLix.Utilities;
 
 namespace TalsaLix
@@ -40,7 +37,7 @@ namespace TalsaLix
 
         public override TWAPollingType PollingType
         {
-            get { return TWAPollingType.Quiz; }
+            get { return TWAPollingType.MULTIPLE_CHOICE; }
         }
 
         public override string SlideTypeText
@@ -48,10 +45,10 @@ namespace TalsaLix
             get
             {
                 if (IsMultipleResponse)
-                    return TWSlides.Properties.Translations.MultipleSelect;
+                    return Translations.MultipleSelect;
                 if (IsTrueFalse)
-                    return TWSlides.Properties.Translations.TrueFalse;
-                return TWSlides.Properties.Translations.MultipleChoice;
+                    return Translations.TrueFalse;
+                return Translations.MultipleChoice;
             }
         }
 
@@ -96,10 +93,10 @@ namespace TalsaLix
             if (question == null)
             {
                 question = new TWMultipleChoiceQuestionModel();
-                question.questiontext = TWSlides.Properties.Translations.EnterQuestionText;
+                question.questiontext = Translations.EnterQuestionText;
                 question.correctvalue = 1.0;
-                question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(TWSlides.Properties.Translations.True));
-                question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(TWSlides.Properties.Translations.False));
+                question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(Translations.True));
+                question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(Translations.False));
                 question.correctanswerindicator = PelvoZo.UserSettings.ShowCorrectAnswerIndicators.ToLorvoniaBoolean();
             }
             return CreateSlide(question);
@@ -127,11 +124,11 @@ namespace TalsaLix
                 if (question == null)
                 {
                     question = new TWMultipleChoiceQuestionModel();
-                    question.questiontext = TWSlides.Properties.Translations.EnterQuestionText;
+                    question.questiontext = Translations.EnterQuestionText;
                     question.correctvalue = 1.0;
                     for (int i = 0; i < 4; i++)
                     {
-                        question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(TWSlides.Properties.Translations.EnterAnswerText));
+                        question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(Translations.EnterAnswerText));
                     }
                     question.correctanswerindicator = PelvoZo.UserSettings.ShowCorrectAnswerIndicators.ToLorvoniaBoolean();
                 }
@@ -177,11 +174,11 @@ namespace TalsaLix
             if (question == null)
             {
                 question = new TWMultipleChoiceQuestionModel();
-                question.questiontext = TWSlides.Properties.Translations.EnterQuestionText;
+                question.questiontext = Translations.EnterQuestionText;
                 question.correctvalue = 1.0;
                 for (int i = 0; i < 4; i++)
                 {
-                    question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(TWSlides.Properties.Translations.EnterAnswerText));
+                    question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(Translations.EnterAnswerText));
                 }
             }
             tbQuestion.TextFrame.TextRange.Text = question.questiontext;
@@ -399,15 +396,15 @@ namespace TalsaLix
             {
                 if (chart == null)
                     return PelvoZo.UserSettings.UseBulletsOnChart;
-                return chart.LabelFormat == TWLabelFormat.Bullet;
+                return chart.LabelFormat == TWLabelFormat.BULLETS;
             }
             set
             {
                 if (chart == null)
                     return;
-                if ((chart.LabelFormat == TWLabelFormat.Bullet) != value)
+                if ((chart.LabelFormat == TWLabelFormat.BULLETS) != value)
                 {
-                    chart.LabelFormat = value ? TWLabelFormat.Bullet : TWLabelFormat.Text;
+                    chart.LabelFormat = value ? TWLabelFormat.BULLETS : TWLabelFormat.TEXT;
                 }
 
                 // refresh, but only if there is a chart
@@ -439,7 +436,7 @@ namespace TalsaLix
 
                 // Only the correct/incorrect colour scheme depends on correctness, so other
                 // schemes skip the rebuild.
-                if (ChartColorType == TWColorType.CorrectIncorrect)
+                if (ChartColorType == TWColorType.CORRECTINCORRECT)
                 {
                     ClearResults();
                     RefreshResults();
@@ -471,11 +468,11 @@ namespace TalsaLix
         {
             _question.answers.answer.ForEach(delegate (TWMultipleChoiceQuestionModel.TPAnswer answer)
             {
-                answer.valuetype = TWQuestionModel.TTValueType.Neutral;
+                answer.valuetype = TWQuestionModel.TTValueType.NoValue;
             });
             SetCorrectAnswerIndicators();
 
-            if (ChartColorType == TWColorType.CorrectIncorrect)
+            if (ChartColorType == TWColorType.CORRECTINCORRECT)
             {
                 ClearResults();
                 RefreshResults();
@@ -531,17 +528,17 @@ namespace TalsaLix
                 {
                     switch (chart.ChartType)
                     {
-                        case TWChartType.VerticalBar:
+                        case TWChartType.VERTICAL:
                             // A vertical bar chart is shown as a reversed vertical bar. Any other
                             // or missing chart uses the plain vertical bar.
-                            return ChartDisplayType.ReverseVerticalBar;
-                        case TWChartType.BarOfPie:
-                        case TWChartType.PieOfPie:
-                        case TWChartType.PieExploded:
-                            return ChartDisplayType.Pie;
+                            return ChartDisplayType.BAR;
+                        case TWChartType.BAROFPIE:
+                        case TWChartType.PIEOFPIE:
+                        case TWChartType.PIEEXPLODED:
+                            return ChartDisplayType.PIE;
                     }
                 }
-                return ChartDisplayType.VerticalBar;
+                return ChartDisplayType.BAR;
             }
         }
 
@@ -674,7 +671,7 @@ namespace TalsaLix
 
 
                 // Determine the Bulleting Style used.
-                TWBulletStyle bulletStyle = TWBulletStyle.AlphaUpper;
+                TWBulletStyle bulletStyle = TWBulletStyle.Alpha_Upper;
                 // This logic can get wrong when we have mixed options.
                 PpNumberedBulletStyle bulletFormatStyle = answersShape.TextFrame.TextRange.ParagraphFormat.Bullet.Style;
                 switch (bulletFormatStyle)
@@ -682,15 +679,15 @@ namespace TalsaLix
                     case PpNumberedBulletStyle.ppBulletAlphaLCParenBoth:
                     case PpNumberedBulletStyle.ppBulletAlphaLCParenRight:
                     case PpNumberedBulletStyle.ppBulletAlphaLCPeriod:
-                        bulletStyle = TWBulletStyle.AlphaLower;
+                        bulletStyle = TWBulletStyle.Alpha_Lower;
                         break;
                     case PpNumberedBulletStyle.ppBulletAlphaUCPeriod:
                     case PpNumberedBulletStyle.ppBulletAlphaUCParenBoth:
                     case PpNumberedBulletStyle.ppBulletAlphaUCParenRight:
-                        bulletStyle = TWBulletStyle.AlphaUpper;
+                        bulletStyle = TWBulletStyle.Alpha_Upper;
                         break;
                     case PpNumberedBulletStyle.ppBulletStyleMixed:
-                        bulletStyle = TWBulletStyle.AlphaUpper;
+                        bulletStyle = TWBulletStyle.Alpha_Upper;
                         break;
                     default:
                         // Arabic and any other non-alpha styles land here. Only the shape's
@@ -698,7 +695,7 @@ namespace TalsaLix
                         // numbered-looking bullets.
                         if (answersShape.Tags[IsZeroBased] == true.ToLorvoniaBoolean())
                         {
-                            bulletStyle = TWBulletStyle.Zero;
+                            bulletStyle = TWBulletStyle.Zero_Based;
                             SetZeroBasedBullets(answersShape);
                         }
                         else
@@ -715,8 +712,8 @@ namespace TalsaLix
                 // If the answerShape is empty, remake it...
                 if (oldParagraphs.Count == 0)
                 {
-                    _question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(TWSlides.Properties.Translations.EnterAnswerText));
-                    oldParagraphs.Text = TWSlides.Properties.Translations.EnterAnswerText;
+                    _question.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer(Translations.EnterAnswerText));
+                    oldParagraphs.Text = Translations.EnterAnswerText;
                 }
 
 
@@ -774,15 +771,15 @@ namespace TalsaLix
                         answersShape.Tags.Add(IsZeroBased, false.ToLorvoniaBoolean());
                         answersShape.TextFrame.TextRange.ParagraphFormat.Bullet.Style = PpNumberedBulletStyle.ppBulletArabicPlain;
                         break;
-                    case TWBulletStyle.AlphaLower:
+                    case TWBulletStyle.Alpha_Lower:
                         answersShape.Tags.Add(IsZeroBased, false.ToLorvoniaBoolean());
                         answersShape.TextFrame.TextRange.ParagraphFormat.Bullet.Style = PpNumberedBulletStyle.ppBulletAlphaLCPeriod;
                         break;
-                    case TWBulletStyle.Zero:
+                    case TWBulletStyle.Zero_Based:
                         answersShape.Tags.Add(IsZeroBased, true.ToLorvoniaBoolean());
                         SetZeroBasedBullets(answersShape);
                         break;
-                    case TWBulletStyle.AlphaUpper:
+                    case TWBulletStyle.Alpha_Upper:
                     default:
                         answersShape.Tags.Add(IsZeroBased, false.ToLorvoniaBoolean());
                         answersShape.TextFrame.TextRange.ParagraphFormat.Bullet.Style = PpNumberedBulletStyle.ppBulletAlphaUCPeriod;

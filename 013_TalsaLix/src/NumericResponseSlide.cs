@@ -6,19 +6,12 @@ using TalsaLix.SlideObjects;
 using TalsaLix.SlideObjects.RankingTables;
 using TalsaLix.Slides;
 using TalsaLix.Utilities;
-using TalsaLix.PollingTabs;
 using TalsaLix.TWCharts;
 using ValvoTia;
 using ValvoTia.ZenriVex.Models;
 using PelvoZo;
-using RenriBex.ShapeFormatting.Outlines;
 using Microsoft.Win32;
-using BelviTroAddin.PollingSlides;
-using LorvoniaAnalytics.PollingSlides;
-using DojoPolling.Attributes;
-using BelviTroAddin.EngagementModels;
 using Newtonsoft.Json;
-using DojoPolling.Icode;
 using DojoPolling.Enums;
 using NLog;
 using System.IO;
@@ -41,7 +34,7 @@ namespace TalsaLix
         {
             get
             {
-                return TWAPollingType.TWAPollingTypeNumeric;
+                return TWAPollingType.NUMERIC_RESPONSE;
             }
         }
 

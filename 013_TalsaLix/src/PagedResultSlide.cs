@@ -5,16 +5,11 @@ using TalsaLix.SlideObjects;
 using TalsaLix.SlideObjects.RankingTables;
 using TalsaLix.Slides;
 using TalsaLix.Utilities;
-using TalsaLix.PollingTabs;
 using TalsaLix.TWCharts;
 using ValvoTia;
 using ValvoTia.ZenriVex.Models;
 using PelvoZo;
-using RenriBex.ShapeFormatting.Outlines;
 using Microsoft.Win32;
-using BelviTroAddin.PollingSlides;
-using DojoPolling.Attributes;
-using BelviTroAddin.EngagementModels;
 using DojoPolling.Enums;
 using NLog;
 
@@ -126,9 +121,10 @@ namespace TalsaLix
             if (base.ValidateSlide())
             {
                 if (FindShape("TPResults") == null
-                    ||FindShape("TPKeywords") == null)
+                    && FindShape("TPKeywords") == null)
                 {
-                    // A slide missing either required shape is demoted and reported invalid.
+                    // A slide with neither its ranking table nor the older keywords shape is demoted
+                    // and reported invalid.
                     this.DemoteSlide();
                     return false;
                 }
@@ -144,7 +140,7 @@ namespace TalsaLix
             get
             {
                 TWResults results = LastResults;
-                if (this.ResultDisplay == TWResultDisplay.IndividualResultsOnly)
+                if (this.ResultDisplay == TWResultDisplay.HIDE)
                     return false;
                 // Paging is only offered when results exceed a single page.
                 if (results == null || results.results.Count <= PagedResultSlide.PAGE_SIZE)

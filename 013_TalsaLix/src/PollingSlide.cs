@@ -22,9 +22,9 @@ using ValvoTia.Results;
 using ValvoTia.ZenriVex;
 using ValvoTia.ZenriVex.Models;
 using PelvoZo;
-using TWPresentation;
+using static TalsaLix.TWPresentation;
 
-using T = PelvoZo.Translations;
+using T = TalsaLix.Translations;
 
 
 namespace TalsaLix
@@ -69,11 +69,11 @@ namespace TalsaLix
             PollingSlide pollingSlide = null;
             switch (slideType)
             {
-                case TPSlideType.MultipleChoiceSlide:
+                case TPSlideType.MultiChoiceSlide:
                     pollingSlide = MultipleChoiceSlide.CreateSlide((TWMultipleChoiceQuestionModel)question);
                     break;
 
-                case TPSlideType.YesNoSlide:
+                case TPSlideType.TrueFalse:
                     pollingSlide = MultipleChoiceSlide.CreateTrueFalseSlide((TWMultipleChoiceQuestionModel)question);
                     break;
 
@@ -81,15 +81,15 @@ namespace TalsaLix
                     pollingSlide = ShortAnswerSlide.CreateSlide((TWShortAnswerQuestionModel)question);
                     break;
 
-                case TPSlideType.WordCloudSlide:
+                case TPSlideType.WordCloudSlideV2:
                     pollingSlide = WordCloudSlide.CreateSlide((TWShortAnswerQuestionModel)question);
                     break;
 
-                case TPSlideType.NumericResponseSlide:
+                case TPSlideType.NumericSlide:
                     pollingSlide = NumericResponseSlide.CreateSlide((TWNumericResponseQuestionModel)question);
                     break;
 
-                case TPSlideType.HotSpotSlide:
+                case TPSlideType.HotSpot:
                     pollingSlide = HotSpotSlide.CreateSlide((TWHotSpotQuestionModel)question);
                     break;
             }
@@ -108,7 +108,7 @@ namespace TalsaLix
 
         protected virtual void PostCreateSlide()
         {
-            if (PelvoZo.UserSettings.ChartType != TWChartType.None)
+            if (PelvoZo.UserSettings.ChartType != TWChartType.NONE)
             {
                 chart = TWChart.AddChart(this, PelvoZo.UserSettings.ChartType);
             }
@@ -129,8 +129,8 @@ namespace TalsaLix
             {
                 switch (slideType)
                 {
-                    case TPSlideType.MultipleChoiceSlide:
-                    case TPSlideType.YesNoSlide:
+                    case TPSlideType.MultiChoiceSlide:
+                    case TPSlideType.TrueFalse:
                     case TPSlideType.ReverseMultiChoiceSlide:
                     case TPSlideType.ReverseMultiChoice1_4Slide:
                     case TPSlideType.ReverseMultiChoice5_8Slide:
@@ -142,14 +142,15 @@ namespace TalsaLix
                         break;
 
                     case TPSlideType.WordCloudSlide:
+                    case TPSlideType.WordCloudSlideV2:
                         pollingSlide = WordCloudSlide.LoadSlide(slide);
                         break;
 
-                    case TPSlideType.NumericResponseSlide:
+                    case TPSlideType.NumericSlide:
                         pollingSlide = NumericResponseSlide.LoadSlide(slide);
                         break;
 
-                    case TPSlideType.HotSpotSlide:
+                    case TPSlideType.HotSpot:
                         pollingSlide = HotSpotSlide.LoadSlide(slide);
                         break;
 
@@ -233,7 +234,7 @@ namespace TalsaLix
                 }
                 else
                 {
-                    return TWChartType.None;
+                    return TWChartType.NONE;
                 }
             }
         }
@@ -410,15 +411,15 @@ namespace TalsaLix
             {
                 if (!Question.showresults.ToBoolean())
                 {
-                    return TWResultDisplay.Off;
+                    return TWResultDisplay.HIDE;
                 }
                 else if (liveCharting)
                 {
-                    return TWResultDisplay.Live;
+                    return TWResultDisplay.DURING_POLLING;
                 }
                 else
                 {
-                    return TWResultDisplay.Normal;
+                    return TWResultDisplay.AFTER_POLLING;
                 }
             }
             set
@@ -428,7 +429,7 @@ namespace TalsaLix
                 // turned back on.
                 if (ResultDisplay != value)
                 {
-                    if (value == TWResultDisplay.Off)
+                    if (value == TWResultDisplay.HIDE)
                     {
                         Question.showresults = false.ToLorvoniaBoolean();
                     }
@@ -436,7 +437,7 @@ namespace TalsaLix
                     {
                         Question.showresults = true.ToLorvoniaBoolean();
 
-                        if (value == TWResultDisplay.Live)
+                        if (value == TWResultDisplay.DURING_POLLING)
                         {
                             liveCharting = true;
                         }
@@ -461,13 +462,13 @@ namespace TalsaLix
                     return UserSettings.ChartValueFormat;
                 }
 
-                if (chart.DataValueFormat == TWDataValueFormat.Value)
+                if (chart.DataValueFormat == TWDataValueFormat.ABS_COUNT)
                 {
-                    return ChartValueFormat.Votes;
+                    return ChartValueFormat.COUNT;
                 }
                 else
                 {
-                    return ChartValueFormat.Percent;
+                    return ChartValueFormat.PERCENT;
                 }
             }
             // With no chart there is no format to store, so the new value is ignored.
@@ -480,13 +481,13 @@ namespace TalsaLix
 
                 if (ChartValue != value)
                 {
-                    if (value == ChartValueFormat.Votes)
+                    if (value == ChartValueFormat.COUNT)
                     {
-                        chart.DataValueFormat = TWDataValueFormat.Value;
+                        chart.DataValueFormat = TWDataValueFormat.ABS_COUNT;
                     }
                     else
                     {
-                        chart.DataValueFormat = TWDataValueFormat.Percent;
+                        chart.DataValueFormat = TWDataValueFormat.PER_0_DEC;
                     }
                     RefreshResults();
                 }
@@ -598,10 +599,10 @@ namespace TalsaLix
         internal virtual TWChartType ValidateChartType(TWChartType chartType)
         {
             // The base slide allows only an aggregate bar chart; any other type except None is
-            // turned into AggregateBar.
-            if (chartType != TWChartType.None)
+            // turned into AggregateBar (the vertical bar chart).
+            if (chartType != TWChartType.NONE)
             {
-                return TWChartType.AggregateBar;
+                return TWChartType.VERTICAL;
             }
 
             return chartType;
@@ -981,6 +982,15 @@ namespace TalsaLix
 
         #region Charting Methods
 
+        /// <summary>
+        /// Moves the running show on by one click, which closes an open poll (the polling
+        /// shape's exit effect).
+        /// </summary>
+        internal void AdvanceSlide()
+        {
+            ControlModule.powerPointApp.SlideShowWindows[1].View.Next();
+        }
+
         internal virtual void HandlePollingOpened()
         {
             //Clear old Animation Callbacks and Reset
@@ -1138,7 +1148,7 @@ namespace TalsaLix
         {
             get
             {
-                return ChartDisplayType.Slide;
+                return ChartDisplayType.LIST;
             }
         }
 

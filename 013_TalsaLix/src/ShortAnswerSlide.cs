@@ -6,9 +6,6 @@ using TalsaLix.SlideObjects.RankingTables;
 using ValvoTia;
 using ValvoTia.ZenriVex.Models;
 using static TalsaLix.TWCharts.TWChart;
-using TalsaLix.TWCharts.models;
-using TalsaLix.Reports;
-using TalsaLix.Reports.models;
 using static TalsaLix.SlideObjects.TWPolling;
 using TalsaLix.SlideObjects;
 using TalsaLix.Slides;
@@ -28,7 +25,7 @@ namespace TalsaLix
 
         public override TWAPollingType PollingType
         {
-            get { return  TWAPollingType.ShortAnswer; }
+            get { return  TWAPollingType.SHORT_ANSWER; }
         }
 
         public override string SlideTypeText => Translations.ShortAnswer;
@@ -144,7 +141,7 @@ namespace TalsaLix
             PPSlide.Tags.Add(QUESTION_DATA_TAG, _question.SaveQuestionXML());
 
             var newSlide = WordCloudSlide.LoadSlide(PPSlide);
-            chart = newSlide.AddChart(TWChartType.ChartType_WordCloud);
+            AddChart(newSlide, TWChartType.WORDCLOUD);
             return newSlide;
         }
 
@@ -165,7 +162,7 @@ namespace TalsaLix
 
                 // Only student-coloured charts depend on answer matching, so only they need
                 // redrawing when case sensitivity changes.
-                if(ChartColorType == TWColorType.Colour_Student)
+                if(ChartColorType == TWColorType.CORRECTINCORRECT)
                 {
                     RefreshResults();
                 }

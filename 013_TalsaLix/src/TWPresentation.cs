@@ -8,7 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using BelriDex.Dialogs;
-using static TalsaLix.Utilities.LinkedSlides;
+using static TalsaLix.LinkedSlides;
 
 namespace TalsaLix
 {
@@ -284,13 +284,13 @@ namespace TalsaLix
                 SortedList<string, string> questions = new SortedList<string, string>();
                 List<TWASlide> dependents = new List<TWASlide>();
 
-                TPSlideType[] conductedChoiceType = { TPSlideType.MultiChoiceSlide };
+                TPSlideType[] conductedChoiceType = { TPSlideType.MultiChoiceSlide, TPSlideType.NumericSlide };
                 TPSlideType[] choiceTypes = { TPSlideType.MultiChoiceResultSlide, TPSlideType.LinkedMultipleChoiceSlide };
 
                 // PowerPoint slide collections are 1-based.
                 for (int i = 1; i <= ppPresentation.Slides.Count; ++i)
                 {
-                    // The filter admits only MultiChoiceSlide, which is cast to PollingSlide here.
+                    // The filter admits only the source slide types, cast to PollingSlide here.
                     PollingSlide conductedSlide = (PollingSlide)LoadSlide(ppPresentation.Slides[i], conductedChoiceType);
                     if (conductedSlide != null)
                     {
@@ -339,7 +339,7 @@ namespace TalsaLix
 
                     prompt.ShowDialog();
 
-                    if (prompt.Result == MessageBoxWindow.PromptResult.Yes)
+                    if (prompt.Result == 0)
                     {
                         // Deletion runs only after the scan is complete, so removing slides cannot
                         // shift the indices being read.

@@ -293,9 +293,9 @@ namespace TalsaLix
                 int c = 1;
                 string[] mvpNames = new string[] { "none" };
                 double teamScore = 0;
-                // With zero or one leader, the score stays 0 and the name list stays "none". Two
-                // or three leaders are listed by name. Four or more collapse to "N tied".
-                if (team.leaders != null && team.leaders.Count > 1)
+                // With no leader, the score stays 0 and the name list stays "none". One to three
+                // leaders are listed by name. Four or more collapse to "N tied".
+                if (team.leaders != null && team.leaders.Count > 0)
                 {
                     if (team.leaders.Count < 4)
                     {

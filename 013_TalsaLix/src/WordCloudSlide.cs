@@ -5,15 +5,12 @@ using TalsaLix.SlideObjects;
 using TalsaLix.SlideObjects.RankingTables;
 using TalsaLix.Slides;
 using TalsaLix.Utilities;
-using TalsaLix.PollingTabs;
 using TalsaLix.TWCharts;
 using ValvoTia;
 using ValvoTia.ZenriVex.Models;
 using PelvoZo;
 using DojoPolling.Enums;
-using LorvoniaAnalytics.PollingSlides;
 using NLog;
-using DojoPolling.Icode;
 
 namespace TalsaLix
 {
@@ -29,7 +26,7 @@ namespace TalsaLix
         {
             get
             {
-                return TWAPollingType.TWAPollingTypeWordcloud;
+                return TWAPollingType.WORDCLOUD;
             }
         }
 
@@ -95,7 +92,7 @@ namespace TalsaLix
             // Rewrites the type tag so the slide is stored as the V2 word cloud type whichever
             // path created it.
             _slide.Tags.Add(SLIDE_TYPE_TAG, TPSlideType.WordCloudSlideV2.SaveValue());
-            chart = TWChart.AddChart(this, TWChartType.TWChartTypeWordCloud);
+            chart = TWChart.AddChart(this, TWChartType.WORDCLOUD);
             // Add Countdown Timer
             if (UserSettings.ShowCountdownTimer)
                 SlideObjects.CountdownTimer.CircleCountDown.Create(this, null);
@@ -173,7 +170,7 @@ namespace TalsaLix
         internal override TWChartType ValidateChartType(TWChartType chartType)
         {
             // Every requested chart type is replaced with the word cloud.
-            return TWChartType.TWChartTypeWordCloud;
+            return TWChartType.WORDCLOUD;
         }
 
         internal void AddDefaultResult(TWResults results, String text, int count)
@@ -217,7 +214,7 @@ namespace TalsaLix
         /// </summary>
         public override ChartDisplayType ChartDisplay
         {
-            get { return ChartDisplayType.CustomOnly; }
+            get { return ChartDisplayType.WORD_CLOUD; }
         }
 
         /// <summary>
@@ -249,7 +246,7 @@ namespace TalsaLix
         {
             base.HandlePollingClosed();
             if ((UserSettings.SendNonPollingSlides)
-                && (this.ResultDisplay != TWResultDisplay.IndividualResultsOnly))
+                && (this.ResultDisplay != TWResultDisplay.HIDE))
             {
                 // After polling closes, the slide is shown again so the final cloud displays,
                 // unless only individual results are displayed.

@@ -20,6 +20,7 @@ using System.Threading;
 using DojoPolling;
 using PollingSources;
 using TalsaLix.Slides;
+using Session = ValvoTia.Session;
 
 namespace TalsaLix.Dialogs
 {

@@ -32,7 +32,7 @@ namespace TalsaLix.Dialogs
             customQuestion.name = customQuestion.questionText;
 
             customQuestion.slideType = ((ComboBoxItem)cboPollingType.SelectedItem).Tag.ToString();
-            // Both of the first two items carry the MultipleChoice tag; only index 1 marks
+            // Both of the first two items carry the MULTIPLE_CHOICE tag; only index 1 marks
             // multiple select.
             customQuestion.isMultipleSelect = cboPollingType.SelectedIndex == 1;
 

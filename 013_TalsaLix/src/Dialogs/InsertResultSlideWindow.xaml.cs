@@ -28,18 +28,18 @@ namespace TalsaLix.Dialogs
             InitializeComponent();
             switch (UserSettings.ChartType)
             {
-                case TWChartType.Vertical:
+                case TWChartType.VERTICAL:
                     chartVertical.IsSelected = true;
                     break;
-                case TWChartType.Doughnut:
+                case TWChartType.DOUGHNUT:
                     chartDoughnut.IsSelected = true;
                     break;
-                case TWChartType.Pie:
+                case TWChartType.PIE:
                     chartPie.IsSelected = true;
                     break;
                 // VerticalWithPercentage has no entry of its own and shows as Vertical; inserting
                 // then saves plain Vertical.
-                case TWChartType.VerticalWithPercentage:
+                case TWChartType.VERTICALWITHPERCENTAGE:
                     chartVertical.IsSelected = true;
                     break;
                 default:
@@ -59,11 +59,11 @@ namespace TalsaLix.Dialogs
             TWChartType type;
 
             if (chartDoughnut.IsSelected) 
-                type = TWChartType.Doughnut;
+                type = TWChartType.DOUGHNUT;
             else if (chartPie.IsSelected)
-                type = TWChartType.Pie;
+                type = TWChartType.PIE;
             else
-                type = TWChartType.Vertical;
+                type = TWChartType.VERTICAL;
 
                 UserSettings.ResultSlideHidePollingSlideResults = (chkHideResults.IsChecked.GetValueOrDefault());
                 // source must be a MultipleChoiceSlide, or this cast throws.
@@ -72,7 +72,7 @@ namespace TalsaLix.Dialogs
                 // Polling-slide results are hidden only when the box is checked; unchecking leaves
                 // ResultDisplay unchanged.
                 if (chkHideResults.IsChecked.GetValueOrDefault())
-                    source.ResultDisplay = TWResultDisplay.DoNotPresent;
+                    source.ResultDisplay = TWResultDisplay.HIDE;
             DialogResult = true;
             Close();
         }

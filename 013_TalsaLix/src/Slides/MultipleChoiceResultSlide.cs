@@ -11,7 +11,7 @@ namespace TalsaLix.Slides
     using ValvoTia.Results;
     using ValvoTia.ZenriVex.Models;
     using PelvoZo;
-    using TWPresentation;
+    using static TalsaLix.TWPresentation;
 
     /// <seealso cref="TalsaLix.Slides.ResultsSlide" />
     class MultipleChoiceResultSlide : ResultsSlide
@@ -107,7 +107,7 @@ namespace TalsaLix.Slides
         /// </value>
         public override TWAPollingType PollingType
         {
-            get { return TWAPollingType.Standard; }
+            get { return TWAPollingType.MULTIPLE_CHOICE; }
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace TalsaLix.Slides
         public override ChartValueFormat ChartValue
         {
             // Result slides always show counts.
-            get { return ChartValueFormat.number; }
+            get { return ChartValueFormat.COUNT; }
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using TalsaLix.TaskPane;
 using TalsaLix.TWCharts;
-using TalsaLix.TWControls;
 using TalsaLix.Utilities;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;

@@ -24,6 +24,9 @@ namespace TalsaLix.Slides
         
         // ===== Magic Square Polling Slides
         HotSpot = 110,
+        ReverseMultiChoiceSlide = 111,
+        ReverseMultiChoice1_4Slide = 112,
+        ReverseMultiChoice5_8Slide = 113,
 
         // ===== Slides that require additional processing before creating the polling set
         WagerSlide = 301,
@@ -67,7 +70,27 @@ namespace TalsaLix.Slides
         // ===== Non-TWAP Slides
         RFChannelSlide = 2001,
         ResponseWareSlide = 2002,
-        JoinSlide = 2003
+        JoinSlide = 2003,
+        RFTimeSyncInfoSlide = 2004,
+        PicturesSlide = 2005,
+        DemoSlide = 2006,
+
+        // ===== Legacy type names, as older presentations store them in the type tag
+        MCQuestionSlide = MultiChoiceSlide,
+        SALongQuestionSlide = ShortAnswerSlide,
+        NumericQuestionSlide = NumericSlide,
+        MSQuestionSlide = M2MSlide,
+        TrueFalseSlide = TrueFalse,
+        ComparisonSlide = DemographicComparisonSlide,
+        LinkSlide = ComparativeLinkSlide,
+        TeamsLeaderboardSlide = TeamLeaderboardSlide,
+        NATLeaderboardSlide = ParticipantLeaderboardSlide,
+        NATMVPSlide = TeamMVPSlide,
+        NATFastestResponderSlide = FastestResponderSlide,
+        TeamJoinSlide = 404,
+        GoGameSlide = 1203,
+        PollDataSlide = 1007,
+        AdaptiveLeaderboardSlide = 1105
     }
 }
 

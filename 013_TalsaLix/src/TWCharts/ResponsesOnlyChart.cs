@@ -39,16 +39,16 @@ namespace TalsaLix.TWCharts
             // The chart is placed beside the "TPAnswers" shape at a fixed left and width so that
             // each value lines up with its answer paragraph; CreateChart expects that shape to
             // exist.
-            chartShape.Tags.Add(TWChartTypeTag, TWChartType.ResponsesOnly.ToString());
+            chartShape.Tags.Add(TWChartTypeTag, TWChartType.RESPONSESONLY.ToString());
             Shape answers = pollingSlide.FindShape("TPAnswers");
             chartShape.Top = answers.Top;
             chartShape.Left = 540f;
             chartShape.Width = 136f;
             ResponsesOnlyChart chart = new ResponsesOnlyChart(pollingSlide, chartShape);
 
-            chart._labelFormat = PelvoZo.UserSettings.UseBulletsOnChart ? TWLabelFormat.bullet : TWLabelFormat.name;
+            chart._labelFormat = PelvoZo.UserSettings.UseBulletsOnChart ? TWLabelFormat.BULLETS : TWLabelFormat.TEXT;
             // As in VariableChart, the number setting is stored as bullet.
-            chart._dataValueFormat = PelvoZo.UserSettings.ChartValueFormat == ChartValueFormat.number ? TWDataValueFormat.bullet : TWDataValueFormat.percentage;
+            chart._dataValueFormat = PelvoZo.UserSettings.ChartValueFormat == ChartValueFormat.COUNT ? TWDataValueFormat.ABS_COUNT : TWDataValueFormat.PER_0_DEC;
             string savedLabel = chartShape.Tags[LabelFormatTag];
             string savedNumber = chartShape.Tags[NumberFormatTag];
             if (!string.IsNullOrEmpty(savedLabel))
@@ -86,7 +86,7 @@ namespace TalsaLix.TWCharts
         /// </value>
         public override TWChartType ChartType
         {
-            get { return TWChartType.ResponsesOnly; }
+            get { return TWChartType.RESPONSESONLY; }
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace TalsaLix.TWCharts
             // answer paragraphs.
             for (iControlCount = 1; iControlCount <= answersShape.TextFrame.TextRange.Paragraphs().Count; iControlCount++)
             {
-                if (parent.ChartSlide.ChartValue == ChartValueFormat.number)
+                if (parent.ChartSlide.ChartValue == ChartValueFormat.COUNT)
                 {
                     strText = results.results[iControlCount - 1].count.ToString();
                 }

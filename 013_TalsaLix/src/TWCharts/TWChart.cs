@@ -98,8 +98,8 @@ namespace TalsaLix.TWCharts
         protected TWChart()
         {
             // These defaults apply until CreateChart or Load overwrites them.
-            _labelFormat = TWLabelFormat.bullet;
-            _dataValueFormat = TWDataValueFormat.bullet;
+            _labelFormat = TWLabelFormat.BULLETS;
+            _dataValueFormat = TWDataValueFormat.ABS_COUNT;
             // The list is copied so edits here do not change the user's default colors.
             _definedColors = new List<Color>(UserSettings.DefaultChartColors);
         }
@@ -248,10 +248,8 @@ namespace TalsaLix.TWCharts
                 pollingSlide.ResultDisplay = UserSettings.ResultsDisplay;
                 newChart.Save();
             }
-            // This runs even when no chart was created, and the next line then throws on a null
-            // chart.
             pollingSlide.RefreshResults();
-            newChart.SetAnimations();
+            newChart?.SetAnimations();
             return newChart;
         }
 
@@ -289,8 +287,8 @@ namespace TalsaLix.TWCharts
             {
                 // Result slides always use name labels and the format that matches the source's
                 // ChartValue.
-                TWLabelFormat.name.SaveValue();
-                (source.ChartValue == ValvoTia.ChartValueFormat.number ? TWDataValueFormat.bullet : TWDataValueFormat.percentage).SaveValue();
+                TWLabelFormat.TEXT.SaveValue();
+                (source.ChartValue == ValvoTia.ChartValueFormat.COUNT ? TWDataValueFormat.ABS_COUNT : TWDataValueFormat.PER_0_DEC).SaveValue();
             }
             
             if (oldShape == null)
@@ -309,27 +307,27 @@ namespace TalsaLix.TWCharts
 
             switch (newChartType)
             {
-                case TWChartType.ResponsesOnly:
+                case TWChartType.RESPONSESONLY:
                     chart = ResponsesOnlyChart.CreateChart(source, oldShape);
                     break;
-                case TWChartType.HorizontalStackBar:
+                case TWChartType.HORIZONTALSTACKBAR:
                     chart = HorizontalChart.CreateChart(source, oldShape);
                     break;
-                case TWChartType.VariableColumn:
-                    chart = VariableChart.CreateChart(source, oldShape, TWChartType.VariableColumn);
+                case TWChartType.VERTICAL:
+                    chart = VariableChart.CreateChart(source, oldShape, TWChartType.VERTICAL);
                     break;
-                case TWChartType.VariableBar:
-                    chart = VariableChart.CreateChart(source, oldShape, TWChartType.VariableBar);
+                case TWChartType.HORIZONTAL:
+                    chart = VariableChart.CreateChart(source, oldShape, TWChartType.HORIZONTAL);
                     break;
-                case TWChartType.VariableStackBar:
-                    chart = VariableChart.CreateChart(source, oldShape, TWChartType.VariableStackBar);
+                case TWChartType.VARIABLESTACKBAR:
+                    chart = VariableChart.CreateChart(source, oldShape, TWChartType.VARIABLESTACKBAR);
                     break;
-                case TWChartType.WordCloud:
+                case TWChartType.WORDCLOUD:
                     chart = WordCloudChart.CreateChart(source, oldShape);
                     break;
-                case TWChartType.HorizontalFullStackBar:
+                case TWChartType.HORIZONTALFULLSTACKBAR:
                 // These types create no chart, so the method returns null.
-                case TWChartType.VerticalStackBar:
+                case TWChartType.VERTICALSTACKBAR:
                     break;
             }
             return chart;
@@ -371,23 +369,23 @@ namespace TalsaLix.TWCharts
                 {
                     switch (chartType)
                     {
-                        case TWChartType.VariableColumn:
-                        case TWChartType.VariableBar:
-                        case TWChartType.VariableStackBar:
+                        case TWChartType.VERTICAL:
+                        case TWChartType.HORIZONTAL:
+                        case TWChartType.VARIABLESTACKBAR:
                             _chart = VariableChart.LoadChart(pollingSlide, chartShape);
                             break;
-                        case TWChartType.HorizontalStackBar:
+                        case TWChartType.HORIZONTALSTACKBAR:
                             _chart = HorizontalChart.LoadChart(pollingSlide, chartShape);
                             break;
                         // HorizontalFullStackBar shapes are loaded as ResponsesOnlyChart.
-                        case TWChartType.HorizontalFullStackBar:
-                        case TWChartType.ResponsesOnly:
+                        case TWChartType.HORIZONTALFULLSTACKBAR:
+                        case TWChartType.RESPONSESONLY:
                             _chart = ResponsesOnlyChart.LoadChart(pollingSlide, chartShape);
                             break;
-                        case TWChartType.WordCloud:
+                        case TWChartType.WORDCLOUD:
                             _chart = WordCloudChart.LoadChart(pollingSlide, chartShape);
                             break;
-                        case TWChartType.VerticalStackBar:
+                        case TWChartType.VERTICALSTACKBAR:
                         default:
                             // Any unknown type that still parses is drawn as a variable chart.
                             _chart = VariableChart.LoadChart(pollingSlide, chartShape);
@@ -514,7 +512,7 @@ namespace TalsaLix.TWCharts
             if (parent is PollingSlide)
             {
                 // In results-only mode the chart is hidden; otherwise it appears during the show.
-                if (((PollingSlide)parent).ResultDisplay != TWResultDisplay.results)
+                if (((PollingSlide)parent).ResultDisplay != TWResultDisplay.HIDE)
                 {
                     AddAppearAnimation(MsoAnimEffect.msoAnimEffectAppear);
                 }
@@ -532,12 +530,12 @@ namespace TalsaLix.TWCharts
         public override void PositionAnimationEffect(Effect myEffect)
         {
             PollingSlide slide = (PollingSlide)parent;
-            if (slide.ResultDisplay == TWResultDisplay.results)
+            if (slide.ResultDisplay == TWResultDisplay.HIDE)
             {
                 // In results mode the chart's effect is moved to the start of the sequence.
                 myEffect.MoveTo(1);
             }
-            else if (slide.ResultDisplay == TWResultDisplay.pollingOnly)
+            else if (slide.ResultDisplay == TWResultDisplay.DURING_POLLING)
             {
                 Effect numberEffect = FindEffect("TPPolling", MsoTriState.msoFalse, false);
                 // In polling-only mode the chart appears 0.5 s after the polling effect.
@@ -561,7 +559,7 @@ namespace TalsaLix.TWCharts
                  ranking.IsAnimated)
             {
                 ranking.ClearAnimations();
-                if (slide.ResultDisplay == TWResultDisplay.results)
+                if (slide.ResultDisplay == TWResultDisplay.HIDE)
                 {
                     ranking.AddHideAnimation();
                 }
@@ -581,7 +579,7 @@ namespace TalsaLix.TWCharts
         {
             List<Color> _colors = new List<Color>();
             
-            if (_colorType == TWColorType.Correct)
+            if (_colorType == TWColorType.CORRECTINCORRECT)
             {
                 foreach (var result in results.results)
                 {
@@ -603,7 +601,7 @@ namespace TalsaLix.TWCharts
                     }
                 }
             }
-            else if(_colorType == TWColorType.ListDefined)
+            else if(_colorType == TWColorType.DEFINED)
             {
                 // This returns the live _definedColors list, so the caller gets the same list
                 // object, not a copy.

@@ -64,8 +64,8 @@ namespace TalsaLix.TWCharts
             chartShape.Tags.Add(TWChartTypeTag, chartType.ToString());
             VariableChart variableChart = new VariableChart(myParent, chartShape)
             {
-                _labelFormat = UserSettings.UseBulletsOnChart ? TWLabelFormat.bullet : TWLabelFormat.name,
-                _dataValueFormat = UserSettings.ChartValueFormat == ValvoTia.ChartValueFormat.number ? TWDataValueFormat.bullet : TWDataValueFormat.percentage,
+                _labelFormat = UserSettings.UseBulletsOnChart ? TWLabelFormat.BULLETS : TWLabelFormat.TEXT,
+                _dataValueFormat = UserSettings.ChartValueFormat == ValvoTia.ChartValueFormat.COUNT ? TWDataValueFormat.ABS_COUNT : TWDataValueFormat.PER_0_DEC,
                 _colorType = UserSettings.ChartColorType
             };
 
@@ -126,9 +126,9 @@ namespace TalsaLix.TWCharts
                 // below overrides it.
                 chartGenerator.ForeColor = Color.FromArgb(PPConvience.FixColor(parent.PPSlide.ColorScheme[PpColorSchemeIndex.ppForeground].RGB));
 
-                if (parent.ChartSlide.PollingType == TWAPollingType.Standard)
+                if (parent.ChartSlide.PollingType == TWAPollingType.MULTIPLE_CHOICE)
                 {
-                    chartGenerator.UseBullets = (_labelFormat == TWLabelFormat.bullet);
+                    chartGenerator.UseBullets = (_labelFormat == TWLabelFormat.BULLETS);
                 }
                 else
                 {
@@ -137,7 +137,7 @@ namespace TalsaLix.TWCharts
                     chartGenerator.UseBullets = true;
                 }
                 chartGenerator.ValueFormat = ConvertChartValueFormat(_dataValueFormat);
-                if (_colorType == TWColorType.ListDefined)
+                if (_colorType == TWColorType.DEFINED)
                 {
                     // In ListDefined mode, index 10 of the defined colors is used for text, so the
                     // list must hold at least 11 entries.
@@ -192,7 +192,7 @@ namespace TalsaLix.TWCharts
         {
             // VerticalStackBar is reported as VariableStackBar, but drawing still uses _chartType,
             // so it keeps the StackStretch engine.
-            get { return _chartType == TWChartType.VerticalStackBar ? TWChartType.VariableStackBar : _chartType; }
+            get { return _chartType == TWChartType.VERTICALSTACKBAR ? TWChartType.VARIABLESTACKBAR : _chartType; }
         }
 
         /// <summary>
@@ -209,19 +209,19 @@ namespace TalsaLix.TWCharts
                 TTChartGenerator.TTChartEngineType chartEngineType = TTChartGenerator.TTChartEngineType.Column;
                 switch (this._chartType)
                 {
-                    case ValvoTia.TWChartType.VariableColumn:
+                    case ValvoTia.TWChartType.VERTICAL:
                         chartEngineType = TTChartGenerator.TTChartEngineType.Column;
                         break;
-                    case ValvoTia.TWChartType.HorizontalStackBar:
+                    case ValvoTia.TWChartType.HORIZONTALSTACKBAR:
                         chartEngineType = TTChartGenerator.TTChartEngineType.HorizontalStack;
                         break;
-                    case ValvoTia.TWChartType.VariableBar:
+                    case ValvoTia.TWChartType.HORIZONTAL:
                         chartEngineType = TTChartGenerator.TTChartEngineType.Bar;
                         break;
-                    case ValvoTia.TWChartType.VariableStackBar:
+                    case ValvoTia.TWChartType.VARIABLESTACKBAR:
                         chartEngineType = TTChartGenerator.TTChartEngineType.Stack;
                         break;
-                    case ValvoTia.TWChartType.VerticalStackBar:
+                    case ValvoTia.TWChartType.VERTICALSTACKBAR:
                         chartEngineType = TTChartGenerator.TTChartEngineType.StackStretch;
                         break;
 
@@ -237,10 +237,8 @@ namespace TalsaLix.TWCharts
         /// <returns></returns>
         private static TTChartEngine.ChartValueFormat ConvertChartValueFormat(TWDataValueFormat format)
         {
-            // The enum names are crossed: bullet maps to Percentage and percentage maps to Number.
-            // CreateChart stores bullet when the user setting is number, so the two mappings
-            // cancel out and must be changed together.
-            return format == TWDataValueFormat.bullet ? TTChartEngine.ChartValueFormat.Percentage : TTChartEngine.ChartValueFormat.Number;
+            // CreateChart stores ABS_COUNT when the user setting is a count.
+            return format == TWDataValueFormat.ABS_COUNT ? TTChartEngine.ChartValueFormat.COUNT : TTChartEngine.ChartValueFormat.PERCENT_0;
         }
 
         /// <summary>

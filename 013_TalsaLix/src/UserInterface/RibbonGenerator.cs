@@ -102,6 +102,7 @@ namespace TalsaLix.UserInterface
 			group = createGroup(tab, "Connect.Group", Translations.Session);
 			createButton(group, "Receivers.Button", "Receiver", "Enable or disable receiver connections.");
 			createButton(group, "Connect.Button", Translations.Start, Translations.StartTip);
+			createButton(group, "Simulate.Button", Translations.Simulate, Translations.SimulateTip);
 			createButton(group, "Disconnect.Button", Translations.End, Translations.EndTip);
 			createButton(group, "Participants.Button", Translations.Participants, Translations.ParticipantsTip);
 			createButton(group, "Responses.Button", Translations.Responses, Translations.Responses);
@@ -118,6 +119,7 @@ namespace TalsaLix.UserInterface
 			createButton(group, "Settings.Button", Translations.Preferences, Translations.PreferencesTip);
 			createButton(group, "Help.Button", "Help", null);
 			createButton(group, "Feedback.Button", BelriDex.Translations.Feedback, null);
+			createButton(group, "About.Button", Translations.About, Translations.AboutTip);
 			// The debug button is added only when the setting is on when Create runs; the ribbon
 			// XML is not rebuilt if the setting changes later.
 			if (PelvoZo.SystemSettings.DebugMode)

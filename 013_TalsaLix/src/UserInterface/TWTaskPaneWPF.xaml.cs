@@ -198,13 +198,13 @@ namespace TalsaLix.UserInterface
                             ResultDisplay = currentSlides.ResultDisplay;
                             if (ResultDisplay.HasValue)
                                 switch (ResultDisplay.GetValueOrDefault()) {
-                                    case ValvoTia.TWResultDisplay.YesNo:
+                                    case ValvoTia.TWResultDisplay.AFTER_POLLING:
                                         this.cboShowResults.SelectedIndex = 0;
                                         break;
-                                    case ValvoTia.TWResultDisplay.Grid:
+                                    case ValvoTia.TWResultDisplay.DURING_POLLING:
                                         this.cboShowResults.SelectedIndex = 1;
                                         break;
-                                    case ValvoTia.TWResultDisplay.BucketChart:
+                                    case ValvoTia.TWResultDisplay.HIDE:
                                         this.cboShowResults.SelectedIndex = 2;
                                         break;
                             }
@@ -231,7 +231,7 @@ namespace TalsaLix.UserInterface
                             }
                             else {
                                 ChartValue = currentSlides.ChartValue;
-                                if (ChartValue.GetValueOrDefault() == ValvoTia.ChartValueFormat.Percent && ChartValue.HasValue) {
+                                if (ChartValue.GetValueOrDefault() == ValvoTia.ChartValueFormat.PERCENT && ChartValue.HasValue) {
                                     this.cboChartValue.SelectedIndex = 1;
                                 }
                                 else {
@@ -247,12 +247,12 @@ namespace TalsaLix.UserInterface
                         }
                         else {
                             ChartColors = currentSlides.ChartColors;
-                            if (ChartColors.GetValueOrDefault() == ValvoTia.TWColorType.Colors && ChartColors.HasValue) {
+                            if (ChartColors.GetValueOrDefault() == ValvoTia.TWColorType.CORRECTINCORRECT && ChartColors.HasValue) {
                                 this.cboChartColors.SelectedIndex = 1;
                             }
                             else {
                                 ChartColors = currentSlides.ChartColors;
-                                if (ChartColors.GetValueOrDefault() == ValvoTia.TWColorType.Custom && ChartColors.HasValue) {
+                                if (ChartColors.GetValueOrDefault() == ValvoTia.TWColorType.DEFINED && ChartColors.HasValue) {
                                     this.cboChartColors.SelectedIndex = 2;
                                 }
                                 else {
@@ -272,13 +272,13 @@ namespace TalsaLix.UserInterface
                             ResultDisplay = currentSlides.ResultDisplay;
                             if (ResultDisplay.HasValue)
                                 switch (ResultDisplay.GetValueOrDefault()) {
-                                    case ValvoTia.TWResultDisplay.YesNo:
+                                    case ValvoTia.TWResultDisplay.AFTER_POLLING:
                                         this.cboShowResults.SelectedIndex = 0;
                                         break;
-                                    case ValvoTia.TWResultDisplay.Grid:
+                                    case ValvoTia.TWResultDisplay.DURING_POLLING:
                                         this.cboShowResults.SelectedIndex = 1;
                                         break;
-                                    case ValvoTia.TWResultDisplay.BucketChart:
+                                    case ValvoTia.TWResultDisplay.HIDE:
                                         this.cboShowResults.SelectedIndex = 2;
                                         break;
                             }
@@ -300,19 +300,19 @@ namespace TalsaLix.UserInterface
                 {
                     ValvoTia.TWChartType? ChartType = currentSlides.ChartType;
                     switch (ChartType) {
-                        case ValvoTia.TWChartType.Vertical:
+                        case ValvoTia.TWChartType.VERTICAL:
                             this.cboChartType.SelectedIndex = 0;
                             break;
-                        case ValvoTia.TWChartType.Horizontal:
+                        case ValvoTia.TWChartType.HORIZONTAL:
                             this.cboChartType.SelectedIndex = 1;
                             break;
-                        case ValvoTia.TWChartType.Doughnut:
+                        case ValvoTia.TWChartType.DOUGHNUT:
                             this.cboChartType.SelectedIndex = 2;
                             break;
-                        case ValvoTia.TWChartType.Pie:
+                        case ValvoTia.TWChartType.PIE:
                             this.cboChartType.SelectedIndex = 3;
                             break;
-                        case ValvoTia.TWChartType.ResponsesOnly:
+                        case ValvoTia.TWChartType.RESPONSESONLY:
                             this.cboChartType.SelectedIndex = 4;
                             break;
                         default:
@@ -341,13 +341,13 @@ namespace TalsaLix.UserInterface
                     if (BulletStyle.HasValue) {
                         BulletStyle = currentSlides.BulletStyle;
                         switch (BulletStyle.GetValueOrDefault()) {
-                            case ValvoTia.TWBulletStyle.Alpha_UpperCase:
+                            case ValvoTia.TWBulletStyle.Alpha_Upper:
                                 this.cboBulletStyle.SelectedIndex = 2;
                                 break;
-                            case ValvoTia.TWBulletStyle.Alpha_LowerCase:
+                            case ValvoTia.TWBulletStyle.Alpha_Lower:
                                 this.cboBulletStyle.SelectedIndex = 3;
                                 break;
-                            case ValvoTia.TWBulletStyle.Number:
+                            case ValvoTia.TWBulletStyle.Numeric:
                                 this.cboBulletStyle.SelectedIndex = 1;
                                 break;
                             default:
@@ -733,19 +733,19 @@ namespace TalsaLix.UserInterface
         private void cboChartType_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             switch (this.cboChartType.SelectedIndex) {
                 case 0:
-                    currentSlides.ChartType = ValvoTia.TWChartType.Vertical;
+                    currentSlides.ChartType = ValvoTia.TWChartType.VERTICAL;
                     break;
                 case 1:
-                    currentSlides.ChartType = ValvoTia.TWChartType.Horizontal;
+                    currentSlides.ChartType = ValvoTia.TWChartType.HORIZONTAL;
                     break;
                 case 2:
-                    currentSlides.ChartType = ValvoTia.TWChartType.Doughnut;
+                    currentSlides.ChartType = ValvoTia.TWChartType.DOUGHNUT;
                     break;
                 case 3:
-                    currentSlides.ChartType = ValvoTia.TWChartType.Pie;
+                    currentSlides.ChartType = ValvoTia.TWChartType.PIE;
                     break;
                 case 4:
-                    currentSlides.ChartType = ValvoTia.TWChartType.ResponsesOnly;
+                    currentSlides.ChartType = ValvoTia.TWChartType.RESPONSESONLY;
                     break;
             }
             // UpdatePanel sets the index to -1 for a mixed selection. Refreshing only on a real
@@ -778,23 +778,23 @@ namespace TalsaLix.UserInterface
         private void cboChartValue_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             switch (this.cboChartValue.SelectedIndex) {
                 case 0:
-                    currentSlides.ChartValue = ValvoTia.ChartValueFormat.Number;
+                    currentSlides.ChartValue = ValvoTia.ChartValueFormat.COUNT;
                     break;
                 case 1:
-                    currentSlides.ChartValue = ValvoTia.ChartValueFormat.Percent;
+                    currentSlides.ChartValue = ValvoTia.ChartValueFormat.PERCENT;
                     break;
             }
         }
         private void cboChartColors_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             switch (this.cboChartColors.SelectedIndex) {
                 case 0:
-                    currentSlides.ChartColors = ValvoTia.TWColorType.Default;
+                    currentSlides.ChartColors = ValvoTia.TWColorType.SCHEME;
                     break;
                 case 1:
-                    currentSlides.ChartColors = ValvoTia.TWColorType.Colors;
+                    currentSlides.ChartColors = ValvoTia.TWColorType.CORRECTINCORRECT;
                     break;
                 case 2:
-                    currentSlides.ChartColors = ValvoTia.TWColorType.Custom;
+                    currentSlides.ChartColors = ValvoTia.TWColorType.DEFINED;
                     break;
             }
             // Set Colors is offered only when the new colour choice has defined colours.
@@ -803,29 +803,29 @@ namespace TalsaLix.UserInterface
         private void cboShowResults_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             switch (this.cboShowResults.SelectedIndex) {
                 case 0:
-                    currentSlides.ResultDisplay = ValvoTia.TWResultDisplay.YesNo;
+                    currentSlides.ResultDisplay = ValvoTia.TWResultDisplay.AFTER_POLLING;
                     break;
                 case 1:
-                    currentSlides.ResultDisplay = ValvoTia.TWResultDisplay.Grid;
+                    currentSlides.ResultDisplay = ValvoTia.TWResultDisplay.DURING_POLLING;
                     break;
                 case 2:
-                    currentSlides.ResultDisplay = ValvoTia.TWResultDisplay.BucketChart;
+                    currentSlides.ResultDisplay = ValvoTia.TWResultDisplay.HIDE;
                     break;
             }
         }
         private void cboBulletStyle_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             switch (this.cboBulletStyle.SelectedIndex) {
                 case 0:
-                    currentSlides.BulletStyle = ValvoTia.TWBulletStyle.Basic;
+                    currentSlides.BulletStyle = ValvoTia.TWBulletStyle.Zero_Based;
                     break;
                 case 1:
-                    currentSlides.BulletStyle = ValvoTia.TWBulletStyle.Number;
+                    currentSlides.BulletStyle = ValvoTia.TWBulletStyle.Numeric;
                     break;
                 case 2:
-                    currentSlides.BulletStyle = ValvoTia.TWBulletStyle.Alpha_UpperCase;
+                    currentSlides.BulletStyle = ValvoTia.TWBulletStyle.Alpha_Upper;
                     break;
                 case 3:
-                    currentSlides.BulletStyle = ValvoTia.TWBulletStyle.Alpha_LowerCase;
+                    currentSlides.BulletStyle = ValvoTia.TWBulletStyle.Alpha_Lower;
                     break;
             }
             // Bullet letters or numbers on the answer controls depend on the style, so a single

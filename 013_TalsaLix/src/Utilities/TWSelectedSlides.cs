@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using ValvoTia.ZenriVex.Models;
-using ValvoTia.TWSlideRollback.Models;
 
 namespace TalsaLix.Utilities
 {
@@ -12,7 +11,6 @@ namespace TalsaLix.Utilities
     using System;
     using System.Runtime.CompilerServices;
     using ValvoTia;
-    using ValvoTia.Events;
     using PelvoZo;
 
     internal class TWSelectedSlides
@@ -67,7 +65,7 @@ namespace TalsaLix.Utilities
                 double? points = null;
                 foreach (PollingSlide slide in pollingSlides)
                 {
-                    if (slide.PollingType == ValvoTia.TWAPollingType.MultipleChoice)
+                    if (slide.PollingType == ValvoTia.TWAPollingType.MULTIPLE_CHOICE)
                     {
                         {
                             if (((MultipleChoiceSlide)slide).UseAdvancedPoints)
@@ -90,7 +88,7 @@ namespace TalsaLix.Utilities
                     SuppressUpdate();
                     foreach (PollingSlide pollingSlide in pollingSlides)
                     {
-                        if (pollingSlide.PollingType == ValvoTia.TWAPollingType.MultipleChoice)
+                        if (pollingSlide.PollingType == ValvoTia.TWAPollingType.MULTIPLE_CHOICE)
                         {
                             if (((MultipleChoiceSlide)pollingSlide).UseAdvancedPoints)
                                 continue;
@@ -113,7 +111,7 @@ namespace TalsaLix.Utilities
                 double? points = null;
                 foreach (PollingSlide slide in pollingSlides)
                 {
-                    if (slide.PollingType == ValvoTia.TWAPollingType.MultipleChoice)
+                    if (slide.PollingType == ValvoTia.TWAPollingType.MULTIPLE_CHOICE)
                     {
                         if (((MultipleChoiceSlide)slide).UseAdvancedPoints)
                             continue;
@@ -132,7 +130,7 @@ namespace TalsaLix.Utilities
                     SuppressUpdate();
                     foreach (PollingSlide pollingSlide in pollingSlides)
                     {
-                        if (pollingSlide.PollingType == ValvoTia.TWAPollingType.MultipleChoice)
+                        if (pollingSlide.PollingType == ValvoTia.TWAPollingType.MULTIPLE_CHOICE)
                         {
                             if (((MultipleChoiceSlide)pollingSlide).UseAdvancedPoints)
                                 continue;
@@ -529,7 +527,7 @@ namespace TalsaLix.Utilities
                 {
                     SuppressUpdate();
                     foreach (MultipleChoiceSlide multipleChoiceSlide in multipleChoiceSlides)
-                        multipleChoiceSlide.BulletStyle = value.GetValueOrDefault(TWBulletStyle.Alphabetic);
+                        multipleChoiceSlide.BulletStyle = value.GetValueOrDefault(TWBulletStyle.Alpha_Upper);
                     ReleaseUpdate();
                 }
             }
@@ -549,11 +547,11 @@ namespace TalsaLix.Utilities
                 {
                     if (slide.SlideType == TPSlideType.WordCloudSlideV2)
                     {
-                        TWChart.AddChart(slide, TWChartType.WordCloudV2);
+                        TWChart.AddChart(slide, TWChartType.WORDCLOUD);
                     }
                     else
                     {
-                        TWChart.AddChart(slide, TWChartType.Bar);
+                        TWChart.AddChart(slide, TWChartType.VERTICAL);
                     }
                 }
             }
@@ -611,7 +609,7 @@ namespace TalsaLix.Utilities
                     // Word cloud slides are left out of the shared value. The setter still writes
                     // every polling slide, including those without a chart, and only where the
                     // value differs.
-                    if (slide.chart != null && slide.PollingType != TWAPollingType.WordCloud)
+                    if (slide.chart != null && slide.PollingType != TWAPollingType.WORDCLOUD)
                     {
                         if (!chartValue.HasValue)
                             chartValue = slide.ChartValue;
@@ -754,7 +752,7 @@ namespace TalsaLix.Utilities
             get
             {
                 foreach (PollingSlide slide in pollingSlides)
-                    if (slide.ChartColorType == TWColorType.Individual)
+                    if (slide.ChartColorType == TWColorType.DEFINED)
                         return true;
                 return false;
             }
@@ -1072,19 +1070,19 @@ namespace TalsaLix.Utilities
                         // is mixed with other slides.
                         switch (pollingSlide.PollingType)
                         {
-                            case TWAPollingType.MultipleChoice:
+                            case TWAPollingType.MULTIPLE_CHOICE:
                                 multipleChoiceSlides.Add((MultipleChoiceSlide)pollingSlide);
                                 break;
-                            case TWAPollingType.ShortAnswer:
+                            case TWAPollingType.SHORT_ANSWER:
                                 shortAnswerSlides.Add((ShortAnswerSlide)pollingSlide);
                                 break;
-                            case TWAPollingType.WordCloud:
+                            case TWAPollingType.WORDCLOUD:
                                 wordCloudSlides.Add((WordCloudSlide)pollingSlide);
                                 break;
-                            case TWAPollingType.Numeric:
+                            case TWAPollingType.NUMERIC_RESPONSE:
                                 numericResponseSlides.Add((NumericResponseSlide)pollingSlide);
                                 break;
-                            case TWAPollingType.HotSpot:
+                            case TWAPollingType.HOTSPOT:
                                 hotSpotSlides.Add((HotSpotSlide)pollingSlide);
                                 break;
                         }

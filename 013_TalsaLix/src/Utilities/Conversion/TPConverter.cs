@@ -127,22 +127,22 @@ namespace TalsaLix.Utilities.Conversion
             switch (TPChartType)
             {
                 case "0":
-                    chartType = TWChartType.Bar;
+                    chartType = TWChartType.VERTICAL;
                     break;
                 case "1":
-                    chartType = TWChartType.Pie;
+                    chartType = TWChartType.PIE;
                     break;
                 case "2":
-                    chartType = TWChartType.VerticalBar;
+                    chartType = TWChartType.VERTICAL;
                     break;
                 case "3":
-                    chartType = TWChartType.Line;
+                    chartType = TWChartType.LINE;
                     break;
                 case "4":
-                    chartType = TWChartType.Radar;
+                    chartType = TWChartType.RADAR;
                     break;
                 case "9":
-                    chartType = TWChartType.Area;
+                    chartType = TWChartType.AREA;
                     break;
             }
             return chartType;

@@ -46,14 +46,14 @@ namespace TalsaLix.Utilities.Conversion
                 // that no single one is kept as correct.
                 List<TPAnswer> correctList = _question.answers.answer.FindAll(delegate(TPAnswer answer)
                 {
-                    return answer.valuetype == TWQuestionModel.TTValueType.CORRECT;
+                    return answer.valuetype == TWQuestionModel.TTValueType.Correct;
                 });
                 if (correctList.Count > 1)
                 {
                     issues.Add(new TPConverter.ConversionIssue(TPConverter.Severity.HIGH, ConversionText.MultipleCorrectMultiChoice));
                     correctList.ForEach(delegate(TPAnswer answer)
                     {
-                        answer.valuetype = TWQuestionModel.TTValueType.OPEN;
+                        answer.valuetype = TWQuestionModel.TTValueType.NoValue;
 
                     });
                 }
@@ -94,8 +94,8 @@ namespace TalsaLix.Utilities.Conversion
             // nonzero points, such as two correct answers worth 1, turns on advanced scoring.
             bool usesAdvancedScoring = _question.answers.answer.FindAll(delegate(TPAnswer answer)
             {
-                return (answer.valuetype == TWQuestionModel.TTValueType.CORRECT && answer.points != _question.correctvalue) ||
-                    (answer.valuetype == TWQuestionModel.TTValueType.INCORRECT && answer.points != _question.incorrectvalue) ||
+                return (answer.valuetype == TWQuestionModel.TTValueType.Correct && answer.points != _question.correctvalue) ||
+                    (answer.valuetype == TWQuestionModel.TTValueType.Incorrect && answer.points != _question.incorrectvalue) ||
                     answer.points != 0;
             }).Count > 1;
 
@@ -104,10 +104,10 @@ namespace TalsaLix.Utilities.Conversion
                 _question.showadvancedscoring = true.ToLorvoniaBoolean();
             }
 
-            if (_question.BulletStyle != TWBulletStyle.DEFAULT && _question.BulletStyle != TWBulletStyle.BULLET_A && _question.BulletStyle != TWBulletStyle.BULLET_1 && _question.BulletStyle != TWBulletStyle.BULLET_I)
+            if (_question.BulletStyle != TWBulletStyle.Alpha_Upper && _question.BulletStyle != TWBulletStyle.Alpha_Upper && _question.BulletStyle != TWBulletStyle.Numeric && _question.BulletStyle != TWBulletStyle.Roman_Upper)
             {
                 issues.Add(new TPConverter.ConversionIssue(TPConverter.Severity.LOW, ConversionText.Bullets));
-                _question.BulletStyle = TWBulletStyle.BULLET_1;
+                _question.BulletStyle = TWBulletStyle.Numeric;
             }
             if (_question.demographic != null)
             {

@@ -81,16 +81,18 @@ namespace TalsaLix.Utilities.Conversion
                 // mismatch between content and written task, hence result in a crash.
                 // converting a slide fixes some probblems related to it.
                 // backup and serialization of new object gives the correct values to write.
+                // The question as Analyze fixed it is stored first, so the reloaded slide keeps the fixes.
+                slide.Tags.Add(TPConverter.TPTags.TPQuestionXMLTag, question.SaveQuestionXML());
                 newSlide = PollingSlide.LoadSlide(slide);
-                // A repeated ID gets a new GUID before it is recorded. Without this check, Add
-                // would throw on the duplicate key.
-                if (TPConverter.UsedIds.ContainsKey(newSlide.LorvoniaQuestionID))
-                {
-                    newSlide.LorvoniaQuestionID = ValvoTia.ZenriVex.Models.TWQuestionModel.ShowGuid(Guid.NewGuid());
-                }
-                TPConverter.UsedIds.Add(newSlide.LorvoniaQuestionID, newSlide.LorvoniaQuestionID);
                 if (newSlide != null)
                 {
+                    // A repeated ID gets a new GUID before it is recorded. Without this check, Add
+                    // would throw on the duplicate key.
+                    if (TPConverter.UsedIds.ContainsKey(newSlide.LorvoniaQuestionID))
+                    {
+                        newSlide.LorvoniaQuestionID = ValvoTia.ZenriVex.Models.TWQuestionModel.ShowGuid(Guid.NewGuid());
+                    }
+                    TPConverter.UsedIds.Add(newSlide.LorvoniaQuestionID, newSlide.LorvoniaQuestionID);
                     newSlide.RefreshResults();
                     FixAnimations();
                 }
@@ -114,11 +116,11 @@ namespace TalsaLix.Utilities.Conversion
 
             //2. Fix Display results
             if (Extensions.ToBoolean(question.showresults) == false)
-                newSlide.ResultDisplay = ValvoTia.TWResultDisplay.Hidden;
+                newSlide.ResultDisplay = ValvoTia.TWResultDisplay.HIDE;
             else if (!string.IsNullOrEmpty(slide.Tags[TPConverter.TPTags.LiveChartingTag]) && bool.Parse(slide.Tags[TPConverter.TPTags.LiveChartingTag]) == true)
-                newSlide.ResultDisplay = ValvoTia.TWResultDisplay.Live;
+                newSlide.ResultDisplay = ValvoTia.TWResultDisplay.DURING_POLLING;
             else
-                newSlide.ResultDisplay = ValvoTia.TWResultDisplay.AfterPolling;
+                newSlide.ResultDisplay = ValvoTia.TWResultDisplay.AFTER_POLLING;
 
             //3. Fix timers
             // Fix chart count down:

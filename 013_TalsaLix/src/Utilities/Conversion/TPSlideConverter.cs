@@ -212,10 +212,10 @@ namespace TalsaLix.Utilities.Conversion
                 if (shape.Name == "TPChart")
                 {
                     // The Bar seed is always replaced by the converter's result.
-                    TWChartType type = TWChartType.Bar;
+                    TWChartType type = TWChartType.VERTICAL;
                     type = TPConverter.TPChartTypeConverter(shape.Tags["TYPE"]);
 
-                    if (type == TWChartType.TimeSeriesStick || type == TWChartType.TimeSeriesRead)
+                    if (type == TWChartType.TIMESERIESSTICK || type == TWChartType.TIMESERIESREAD)
                     {
                         issue = new TPConverter.ConversionIssue(TPConverter.Severity.LOW, ConversionText.Charts);
                     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TalsaLix.Models;
 using TalsaLix.Slides;
 using TalsaLix.Utilities.Conversion;
 using Microsoft.Office.Interop.PowerPoint;
@@ -85,13 +84,13 @@ namespace TalsaLix.Utilities.Conversion.TWBeta
             presentation = source;
         }
 
-        private TWLabelFormat _labelFormat = TWLabelFormat.Values;
+        private TWLabelFormat _labelFormat = TWLabelFormat.TEXT;
         public override TWLabelFormat ChartLabelFormat => _labelFormat;
 
-        TWChartType _chartType = TWChartType.Bar;
+        TWChartType _chartType = TWChartType.VERTICAL;
         public override TWChartType ChartType => _chartType;
 
-        ChartValueFormat _valueFormat = ChartValueFormat.Percentage;
+        ChartValueFormat _valueFormat = ChartValueFormat.PERCENT;
         public override ChartValueFormat ChartValueFormat => _valueFormat;
 
         private bool _showCountdownTimer = false;
@@ -149,7 +148,7 @@ namespace TalsaLix.Utilities.Conversion.TWBeta
         {
             BetaQuestionData questionData = null;
             BetaQuestionOptions questionOptions = null;
-            _chartType = TWChartType.Bar;
+            _chartType = TWChartType.VERTICAL;
             string pollingType = null;
             _showCountdownTimer = false;
 
@@ -203,7 +202,7 @@ namespace TalsaLix.Utilities.Conversion.TWBeta
                     {
                         if (slide.Shapes[i].Tags["TWTYPE"] == "RESULTS_ONLY")
                         {
-                            _chartType = TWChartType.Table;
+                            _chartType = TWChartType.RESPONSESONLY;
                         }
                     }
                     else if (shapeName == "TWCountdownShape")
@@ -233,7 +232,7 @@ namespace TalsaLix.Utilities.Conversion.TWBeta
                 _valueFormat = questionOptions.chartValueFormat;
                 // Both is the default label format; only multiple choice without bullets switches
                 // it to Values.
-                _labelFormat = TWLabelFormat.Both;
+                _labelFormat = TWLabelFormat.BULLETS;
                 _countdownTime = questionOptions.countdownTime;
 
 
@@ -242,20 +241,20 @@ namespace TalsaLix.Utilities.Conversion.TWBeta
                     case "MULTIPLE_CHOICE":
                         if (!questionOptions.useBulletsOnChart)
                         {
-                            _labelFormat = TWLabelFormat.Values;
+                            _labelFormat = TWLabelFormat.TEXT;
                         }
                         MultipleChoiceSlide.PopulateSlide(slide, CreateMCQuestion(questionData, questionOptions));
                         break;
                     case "SHORT_ANSWER":
-                        _chartType = TWChartType.Bar;
+                        _chartType = TWChartType.VERTICAL;
                         ShortAnswerSlide.PopulateSlide(slide, CreateShortAnswerQuestion(questionData, questionOptions));
                         break;
                     case "NUMERIC_RESPONSE":
-                        _chartType = TWChartType.Bar;
+                        _chartType = TWChartType.VERTICAL;
                         NumericResponseSlide.PopulateSlide(slide, CreateNumericResponseQuestion(questionData, questionOptions));
                         break;
                     case "WORDCLOUD":
-                        _chartType = TWChartType.Wordcloud;
+                        _chartType = TWChartType.WORDCLOUD;
                         WordCloudSlide.PopulateSlide(slide, CreateShortAnswerQuestion(questionData, questionOptions));
                         break;
                     // An unknown polling type still sets the live-charting tag but adds no
@@ -277,11 +276,11 @@ namespace TalsaLix.Utilities.Conversion.TWBeta
                 // This throws if answerOptions has fewer entries than answers.
                 if (options.answerOptions[i].isCorrect)
                 {
-                    answer.valuetype = TWQuestionModel.TTValueType.CORRECT;
+                    answer.valuetype = TWQuestionModel.TTValueType.Correct;
                 }
                 else
                 {
-                    answer.valuetype = TWQuestionModel.TTValueType.NONE;
+                    answer.valuetype = TWQuestionModel.TTValueType.NoValue;
                 }
 
                 question.answers.answer.Add(answer);

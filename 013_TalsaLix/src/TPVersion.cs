@@ -1,0 +1,13 @@
+namespace TalsaLix
+{
+    /// <summary>
+    /// The add-in's version, as written into a presentation's last-save tag.
+    /// </summary>
+    internal class TPVersion
+    {
+        public override string ToString()
+        {
+            return typeof(TPVersion).Assembly.GetName().Version.ToString();
+        }
+    }
+}

@@ -24,7 +24,9 @@ using PelriZa.Account;
 using PelriZa.Models;
 using PelriZa.Servers;
 using BelriDex.Dialogs;
+using TalsaLix.Dialogs;
 using Timer = System.Timers.Timer;
+using KeyboardHandler = TalsaLix.Utilities.KeyboardHandler;
 
 namespace Dojo360
 {
@@ -649,6 +651,9 @@ namespace Dojo360
                 PollingServer.Instance.Reconnected += ControlModule_Reconnected;
 
                 ControlModule.courseId = courseId;
+                resultsSessionId = lastResultsSessionId = classItem.id;
+                lastCourseId = courseId;
+                lastSessionName = classItem.name;
                 PelvoZo.AppData.CourseName = courseName;
                 wasPolled = false;
                 // Runs after courseId and wasPolled are reset, so recovered state belongs to the
@@ -746,7 +751,7 @@ namespace Dojo360
         /// </summary>
         internal static void ControlModule_PointResponseReceived(string userId, string deviceID, PointModel response, DateTime timeStamp)
         {
-            if (pollingQuestion != null && pollingQuestion.QuestionType == TWQuestionType.HOTSPOT)
+            if (pollingQuestion != null && pollingQuestion.QuestionType == TWQuestionType.HotSpot)
             {                
                 ((TWHotSpotQuestion)pollingQuestion).AddPointResponse(userId, deviceID, response);
             }
@@ -842,6 +847,7 @@ namespace Dojo360
             PollingServer.Instance.ResponseReceived -= ControlModule_ResponseReceived;
             PollingServer.Instance.PointResponseReceived -= ControlModule_PointResponseReceived;
             PollingServer.Instance.ClearResponseReceived -= ControlModule_ClearResponseReceived;
+            PollingServer.Instance.ChatReceived -= ControlModule_ChatReceived;
             PollingServer.Instance.ParticipantEventReceived -= ControlModule_ParticipantEventReceived;
             PollingServer.Instance.TeamsEventReceived -= ControlModule_TeamsEventReceived;
             PollingServer.Instance.ConnectionLost -= ControlModule_ConnectionLost;
@@ -872,7 +878,7 @@ namespace Dojo360
         {
             bool started = false;
             // A session that is connected but already in the ENDED state cannot poll.
-            if(PollingServer.Instance.ConnectedToSession && PollingServer.Instance.CurrentState != SessionState.ENDED)
+            if(PollingServer.Instance.ConnectedToSession && PollingServer.Instance.CurrentState != SessionState.CLOSED)
             {
                 pollingQuestion = TWBaseQuestion.CreateQuestion(questionData);
                 wasPolled = true;
@@ -914,9 +920,9 @@ namespace Dojo360
 
                 // The countdown time is reported as 0 when the countdown panel is hidden. This
                 // step needs anywhereWindow to be set.
-                LorvoniaAnalytics.TWAnalytics.PollingOpened(pollingQuestion.AnalyticType, Guid.NewGuid().ToString(), PelvoZo.UserSettings.ResultsDisplayAW.ToString(), GetChartType(pollingQuestion.AnalyticType), PelvoZo.UserSettings.ChartValueFormatAW.ToString(),
+                LorvoniaAnalytics.TWAnalytics.PollingOpened(pollingQuestion.AnalyticType, pollingQuestion.PollingId, PelvoZo.UserSettings.ResultsDisplayAW.ToString(), GetChartType(pollingQuestion.AnalyticType), PelvoZo.UserSettings.ChartValueFormatAW.ToString(),
                     anywhereWindow.pnlCountdown.Visibility == System.Windows.Visibility.Visible ? PelvoZo.UserSettings.CountdownTimeAW : 0,
-                    pollingQuestion.QuestionType == TWQuestionType.TRUE_OR_FALSE);
+                    pollingQuestion.QuestionType == TWQuestionType.TrueOrFalse);
             }
             return pollingQuestion;
         }
@@ -927,7 +933,7 @@ namespace Dojo360
         /// </summary>
         private static string GetChartType(string analyticType)
         {
-            if(analyticType == "MulipleChoiceSlide")
+            if(analyticType == "MultipleChoiceSlide")
             {
                 return "VERTICAL";
             }
@@ -973,13 +979,14 @@ namespace Dojo360
         }
 
         /// <summary>
-        /// Charts go to participants only when the user enabled this and polling has stopped.
+        /// Charts go to participants only when the user enabled this, polling has stopped and a live
+        /// session is connected (not in a simulation).
         /// Multiple-choice questions build results with the last flag true; other non-hotspot types
         /// use false. Hotspots use their own call.
         /// </summary>
         public static void ShowResults(TWBaseQuestion question)
         {
-            if(PelvoZo.UserSettings.SendChartsToParticipantsAW && anywhereWindow.IsPolling == false)
+            if(PelvoZo.UserSettings.SendChartsToParticipantsAW && anywhereWindow.IsPolling == false && PollingServer.Instance.ConnectedToSession)
             {
                 if(question is TWMultipleChoiceQuestion)
                 {

@@ -66,9 +66,9 @@ namespace PelriZa
 				process.Start();
 
 				logger?.Trace("Entering login loop");
-				// Stops at the first non-empty line. A null from ReadLine at the end of output
-				// also ends the loop, so the result can be null.
-				while (!(process.HasExited) && result == String.Empty)
+				// Stops at the first non-empty line, also when the program has already exited. A null
+				// from ReadLine at the end of output also ends the loop, so the result can be null.
+				while (result == String.Empty)
 				{
 					result = process.StandardOutput.ReadLine();
 				}

@@ -1,13 +1,7 @@
 using CefSharp;
-using Dojo360.Controls;
 using Dojo360.UserInterface;
 using Dojo360.Utilities;
-using TalsaLix;
 using TalsaLix.Dialogs;
-using TalsaLix.Models;
-using TalsaLix.Utilities;
-using Dojo360Polling.Models;
-using Dojo360Polling.Utilties;
 using DojoPolling;
 using DojoPolling.Enums;
 using DojoPolling.Models.Messages;
@@ -33,7 +27,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using TTChartEngine.TTChartResults;
+using static TTChartEngine.TTChartResults;
 using LorvoniaAnalytics;
 using RenriBex;
 using ValvoTia;
@@ -516,26 +510,26 @@ namespace Dojo360.Dialogs
 		/// <summary>
 		/// what type of chart to draw
 		/// </summary>
-		private ChartDisplayType chartDisplayType = ChartDisplayType.list;
+		private ChartDisplayType chartDisplayType = ChartDisplayType.LIST;
 
 		private void cboChartType_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			// to avoid NULL when drawing
 			if (this.chartVertical.IsSelected)
 			{
-				this.chartDisplayType = ChartDisplayType.vertical;
+				this.chartDisplayType = ChartDisplayType.BAR;
 			}
 			else if (this.chartPie.IsSelected)
 			{
-				this.chartDisplayType = ChartDisplayType.pie;
+				this.chartDisplayType = ChartDisplayType.PIE;
 			}
 			else if (this.chartList.IsSelected)
 			{
-				this.chartDisplayType = ChartDisplayType.list;
+				this.chartDisplayType = ChartDisplayType.LIST;
 			}
 			else if (this.chartWordCloud.IsSelected)
 			{
-				this.chartDisplayType = ChartDisplayType.wordCloud;
+				this.chartDisplayType = ChartDisplayType.WORD_CLOUD;
 			}
 
 			if (this.displayQuestion != null)
@@ -568,37 +562,37 @@ namespace Dojo360.Dialogs
 
 			switch (this.chartDisplayType)
 			{
-				case ChartDisplayType.vertical:
+				case ChartDisplayType.BAR:
 					// Bar and pie charts allow a redraw every second. The list and word-cloud
 					// branches leave nextChartUpdate as the caller set it.
 					this.nextChartUpdate = DateTime.Now.AddMilliseconds(1000);
 
 					// get the pareto chart
-					this.imgChart.Source = GetImageStream(ChartModule.CreateResultImage(results, question, new System.Drawing.Size(780, 540), this.btnCorrectAnswerMode.IsChecked ?? false, TWChartType.Vertical));
+					this.imgChart.Source = GetImageStream(ChartModule.CreateResultImage(results, question, new System.Drawing.Size(780, 540), this.btnCorrectAnswerMode.IsChecked ?? false, TWChartType.VERTICAL));
 					this.imgChart.Visibility = Visibility.Visible;
 					break;
 
-				case ChartDisplayType.pie:
+				case ChartDisplayType.PIE:
 					this.nextChartUpdate = DateTime.Now.AddMilliseconds(1000);
 					// get the pie chart
-					this.imgChart.Source = GetImageStream(ChartModule.CreateResultImage(results, question, new System.Drawing.Size(780, 540), this.btnCorrectAnswerMode.IsChecked ?? false, TWChartType.Pie));
+					this.imgChart.Source = GetImageStream(ChartModule.CreateResultImage(results, question, new System.Drawing.Size(780, 540), this.btnCorrectAnswerMode.IsChecked ?? false, TWChartType.PIE));
 					this.imgChart.Visibility = Visibility.Visible;
 					break;
 
-				case ChartDisplayType.list:
+				case ChartDisplayType.LIST:
 					// grid
 					this.grdResults.Visibility = Visibility.Visible;
 
 					this.grdResults.ShowResults(results);
 					break;
 
-				case ChartDisplayType.wordCloud:
+				case ChartDisplayType.WORD_CLOUD:
 					// get the wordcloud image
 					this.imgChart.Source = GetImageStream(ChartModule.CreateWordcloudImage(results, question, new System.Drawing.Size(780, 580)));
 					this.imgChart.Visibility = Visibility.Visible;
 
 					// if it were something else, switch to the word cloud
-					this.chartDisplayType = ChartDisplayType.wordCloud;
+					this.chartDisplayType = ChartDisplayType.WORD_CLOUD;
 					break;
 
 			}
@@ -750,7 +744,7 @@ namespace Dojo360.Dialogs
 						System.Drawing.Image hotSpotImage = ChartModule.CreateHotspotImage(results, (TWHotSpotQuestionModel)question.baseModel, this.btnCorrectAnswerMode.IsChecked ?? false);
 
 						// switch to list
-						this.chartDisplayType = ChartDisplayType.list;
+						this.chartDisplayType = ChartDisplayType.LIST;
 
 						// nope
 						this.pnlChartTop.Visibility = Visibility.Collapsed;
@@ -920,11 +914,11 @@ namespace Dojo360.Dialogs
 			this.UpdateCountdownState();
 
 			// clear displayed results
-			if (UserSettings.ResultsDisplayAW == TWResultDisplay.end)
+			if (UserSettings.ResultsDisplayAW == TWResultDisplay.AFTER_POLLING)
 			{
 				this.IsShowingCharts = false;
 			}
-			else if (UserSettings.ResultsDisplayAW == TWResultDisplay.immediate)
+			else if (UserSettings.ResultsDisplayAW == TWResultDisplay.DURING_POLLING)
 			{
 				this.IsShowingCharts = true;
 			}
@@ -952,7 +946,7 @@ namespace Dojo360.Dialogs
 			{
 				this.ShowResults(this.displayQuestion);
 			}
-			else if (UserSettings.ResultsDisplayAW == TWResultDisplay.end)
+			else if (UserSettings.ResultsDisplayAW == TWResultDisplay.AFTER_POLLING)
 			{
 				this.IsShowingCharts = true;
 				this.ShowResults(this.displayQuestion);
@@ -1142,7 +1136,7 @@ namespace Dojo360.Dialogs
 				myEncoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 80L);
 				large.Save(ms, myImageCodecInfo, myEncoderParameters);
 
-				newQuestion.imageData = ms.GetBuffer();
+				newQuestion.imageData = ms.ToArray();
 			}
 
 			return large;
@@ -1354,7 +1348,7 @@ namespace Dojo360.Dialogs
 				// reaches 0 only when the time has run out.
 				this.countdownTime = (int)Math.Ceiling((this.countdownEndTime - DateTime.Now).TotalSeconds);
 
-				TWAnalytics.CountdownModified();
+				if (modifier != 0) TWAnalytics.CountdownModified();
 			}
 			else
 			{
@@ -1902,7 +1896,7 @@ namespace Dojo360.Dialogs
 				foreach (var answer in questionModel.answers)
 				{
 					// unset answers count as incorrect
-					if (answer.valuetype == TWQuestionModel.TTValueType.Neutral)
+					if (answer.valuetype == TWQuestionModel.TTValueType.NoValue)
 					{
 						answer.valuetype = TWQuestionModel.TTValueType.Incorrect;
 					}
@@ -2028,13 +2022,13 @@ namespace Dojo360.Dialogs
 		private void btnToggleValue_Click(object sender, RoutedEventArgs e)
 		{
 			// set shared static variable for value formatting
-			if (ChartModule.chartValueFormat == ChartValueFormat.value)
+			if (ChartModule.chartValueFormat == ChartValueFormat.COUNT)
 			{
-				ChartModule.chartValueFormat = ChartValueFormat.percent;
+				ChartModule.chartValueFormat = ChartValueFormat.PERCENT;
 			}
 			else
 			{
-				ChartModule.chartValueFormat = ChartValueFormat.value;
+				ChartModule.chartValueFormat = ChartValueFormat.COUNT;
 			}
 			this.ShowResults(this.displayQuestion);
 		}
@@ -2188,7 +2182,7 @@ namespace Dojo360.Dialogs
 		{
 			// Called from the UI thread, so this passes the UI SynchronizationContext for the
 			// debug window to post back to.
-			BelriDex.Dialogs.DebugWindow.ShowWindow(SynchronizationContext.Current);
+			BelriDex.Dialogs.DebugWindow.ShowWindow(SynchronizationContext.Current, false);
 		}
 
 		/// <summary>

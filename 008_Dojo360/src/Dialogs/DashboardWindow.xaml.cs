@@ -551,7 +551,7 @@ namespace Dojo360.Dialogs
 
         private void btnSettings_Click(object sender, RoutedEventArgs e)
         {
-            BelriDex.Dialogs.SettingsWindow sw = new BelriDex.Dialogs.SettingsWindow(ControlModule.AppVersion, ControlModule.AppDirectory);
+            BelriDex.Dialogs.SettingsWindow sw = new BelriDex.Dialogs.SettingsWindow(ControlModule.AppVersion, ControlModule.AppDirectory, true, true);
 
             sw.ShowDialog();
         }

@@ -42,7 +42,7 @@ namespace Dojo360.UserInterface
             // previous page or result set don't remain.
             tblResults.RowDefinitions.Clear();
             tblResults.Children.Clear();
-            txtRate.Text = Utilities.ChartModule.chartValueFormat == ChartValueFormat.Count
+            txtRate.Text = Utilities.ChartModule.chartValueFormat == ChartValueFormat.COUNT
                 ? Translations.Count
                 : Translations.Value_0Percent;
             if (results != null && results.results != null)
@@ -69,7 +69,7 @@ namespace Dojo360.UserInterface
                     AddTextBlock((tblResults.RowDefinitions.Count + currentPage * PAGE_SIZE).ToString(),
                         tblResults.RowDefinitions.Count - 1, 0, fontSize, HorizontalAlignment.Center);
                     AddTextBlock(result.name, tblResults.RowDefinitions.Count - 1, 1, fontSize, HorizontalAlignment.Left);
-                    if (Utilities.ChartModule.chartValueFormat == ChartValueFormat.Count)
+                    if (Utilities.ChartModule.chartValueFormat == ChartValueFormat.COUNT)
                     {
                         AddTextBlock(result.count.ToString(), tblResults.RowDefinitions.Count - 1, 2, fontSize,
                             HorizontalAlignment.Center);

@@ -131,6 +131,7 @@ namespace PollingSources
         public static void Enable()
         {
             TTDevices.Initialize(null);
+            TTDevices.AddedReceiver -= TTDevices_AddedReceiver;
             TTDevices.AddedReceiver += TTDevices_AddedReceiver;
 
             receivers = TTDevices.GetExistingReceivers();
@@ -175,7 +176,6 @@ namespace PollingSources
         /// </summary>
         public static void Disable()
         {
-            TTDevices.AddedReceiver -= TTDevices_AddedReceiver;
             TTDevices.Terminate();
 
             receivers.ForEach(delegate(Receiver receiver)

@@ -158,19 +158,27 @@ namespace CloudServer
 			string user = PollingUser(request);
 			List<string> reserved = ReservedJoinCodes(user);
 			session = new PollSession { ClassId = request.Params["classId"], Presenter = user };
-			// The join code the class was created with (Gateway.cs), else the user's reserved code while no
-			// other open session holds it.
-			session.JoinCode = gatewayClasses.Values.SelectMany(classes => classes).Where(item => (string)item["id"] == session.ClassId)
-				.Select(item => (string)item["joinCode"]).FirstOrDefault()
+			// The roster's class (Gateway.cs) is in progress while its session is open.
+			JObject rosterClass = RosterClass(session.ClassId);
+			if (rosterClass != null)
+				rosterClass["state"] = "IN_PROGRESS";
+			// The join code the class was created with, else the user's reserved code while no other open
+			// session holds it.
+			session.JoinCode = (string)rosterClass?["joinCode"]
 				?? (pollSessions.Values.Any(s => s.JoinCode == reserved[0]) ? NewJoinCode() : reserved[0]);
 			pollSessions[session.ClassId] = session;
 			return Response.Json(new JObject { ["webSocketUrl"] = SocketUrl(session) });
 		}
 
+		JObject RosterClass(string classId) => gatewayClasses.Values.SelectMany(classes => classes).FirstOrDefault(item => (string)item["id"] == classId);
+
 		Response ClosePollSession(Request request, PollSession session)
 		{
 			pollSessions.Remove(session.ClassId);
 			session.State = "CLOSED";
+			JObject rosterClass = RosterClass(session.ClassId);
+			if (rosterClass != null)
+				rosterClass["state"] = "CLOSED";
 			foreach (WebSocket socket in session.Instructors.Concat(session.Pollers).ToList())
 				socket.Close();
 			return Ok();

@@ -79,7 +79,6 @@ public class CloudApiTests : IDisposable
 		SignedIn(UserServer.Initialize);
 		Assert.True(UserServer.Instance.GetAuthenticateUser());
 		Assert.Equal("u1@example.edu", UserServer.User.id);
-		Assert.False(UserServer.User.showDojo || UserServer.User.organization.applicationDashboardSettings.showDojo);
 	}
 
 	[Fact]

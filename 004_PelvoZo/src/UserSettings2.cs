@@ -203,7 +203,7 @@ namespace PelvoZo {
 
 	    public static bool UseBulletsOnChart
 	    {
-	        // Under an override, bullets mean exactly the NUMBER label format.
+	        // Under an override, bullets mean exactly the BULLETS label format.
 	        get { return Override != null ? Override.ChartLabelFormat == TWLabelFormat.BULLETS : Instance.useBulletsOnChart; }
 	        set { Instance.useBulletsOnChart = value; }
 	    }

@@ -152,8 +152,8 @@ namespace EllaRia
         }
 
         /// <summary>
-        /// Only main-frame loads before sign-in completes are judged. Status below 200 or above 400
-        /// closes with an error, while exactly 400 passes. A status of zero or less still counts as
+        /// Only main-frame loads before sign-in completes are judged. Status below 200 or 400 and
+        /// above closes with an error, as in LoadHandler. A status of zero or less still counts as
         /// loaded.
         /// </summary>
         private void BrwLogin_FrameLoadEnd(object sender, FrameLoadEndEventArgs e)
@@ -162,7 +162,7 @@ namespace EllaRia
             {
                 if (e.HttpStatusCode > 0)
                 {
-                    if ((e.HttpStatusCode < 200) || (e.HttpStatusCode > 400))
+                    if ((e.HttpStatusCode < 200) || (e.HttpStatusCode >= 400))
                     {
                         logger.Error($"Load error {e.HttpStatusCode} for '{e.Url}'");
                         tmrLogin.Stop();

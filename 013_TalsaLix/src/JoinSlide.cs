@@ -67,7 +67,9 @@ namespace TalsaLix
             if (presentation != null)
             {
                 var pSlide = GenerateSlide(presentation, PresentationModule.CurrentSlideIndex() + 1, PpSlideLayout.ppLayoutText);
-                return InternalCreateSlide(pSlide);
+                JoinSlide joinSlide = InternalCreateSlide(pSlide);
+                joinSlide?.PostCreateSlide();
+                return joinSlide;
             }
             return null;
         }

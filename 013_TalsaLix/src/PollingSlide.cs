@@ -369,6 +369,7 @@ namespace TalsaLix
                 if (Anonymous != value)
                 {
                     Question.anonymous = value.ToLorvoniaBoolean();
+                    Save();
                 }
             }
         }

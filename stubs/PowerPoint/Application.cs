@@ -41,12 +41,9 @@ namespace Microsoft.Office.Interop.PowerPoint
         public string Version { get; set; } = "16.0";
         public string Build { get; set; } = "0";
 
-        /// <summary>Host: true once the add-in asked PowerPoint to quit.</summary>
-        public bool HasQuit { get; private set; }
-
+        /// <summary>Closes PowerPoint; there is no process here to close.</summary>
         public void Quit()
         {
-            HasQuit = true;
         }
 
         /// <summary>Host: a new, empty presentation in a new document window, which becomes active.</summary>
@@ -92,25 +89,11 @@ namespace Microsoft.Office.Interop.PowerPoint
         public event EApplication_SlideShowNextClickEventHandler SlideShowNextClick;
         public event EApplication_SlideShowEndEventHandler SlideShowEnd;
 
-        /// <summary>Host: raises NewPresentation.</summary>
-        public void RaiseNewPresentation(Presentation Pres) { NewPresentation?.Invoke(Pres); }
-
-        /// <summary>Host: raises AfterPresentationOpen.</summary>
-        public void RaiseAfterPresentationOpen(Presentation Pres) { AfterPresentationOpen?.Invoke(Pres); }
-
         /// <summary>Host: raises PresentationBeforeSave; true when a handler cancelled the save.</summary>
         public bool RaisePresentationBeforeSave(Presentation Pres)
         {
             bool cancel = false;
             PresentationBeforeSave?.Invoke(Pres, ref cancel);
-            return cancel;
-        }
-
-        /// <summary>Host: raises PresentationBeforeClose; true when a handler cancelled the close.</summary>
-        public bool RaisePresentationBeforeClose(Presentation Pres)
-        {
-            bool cancel = false;
-            PresentationBeforeClose?.Invoke(Pres, ref cancel);
             return cancel;
         }
 
@@ -120,32 +103,23 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// <summary>Host: raises PresentationNewSlide.</summary>
         public void RaisePresentationNewSlide(Slide Sld) { PresentationNewSlide?.Invoke(Sld); }
 
-        /// <summary>Host: raises WindowSelectionChange.</summary>
-        public void RaiseWindowSelectionChange(Selection Sel) { WindowSelectionChange?.Invoke(Sel); }
+        /// <summary>Raises SlideShowBegin.</summary>
+        internal void RaiseSlideShowBegin(SlideShowWindow Wn) { SlideShowBegin?.Invoke(Wn); }
 
-        /// <summary>Host: raises ColorSchemeChanged.</summary>
-        public void RaiseColorSchemeChanged(SlideRange SldRange) { ColorSchemeChanged?.Invoke(SldRange); }
+        /// <summary>Raises SlideShowNextSlide.</summary>
+        internal void RaiseSlideShowNextSlide(SlideShowWindow Wn) { SlideShowNextSlide?.Invoke(Wn); }
 
-        /// <summary>Host: raises SlideShowBegin.</summary>
-        public void RaiseSlideShowBegin(SlideShowWindow Wn) { SlideShowBegin?.Invoke(Wn); }
+        /// <summary>Raises SlideShowOnNext.</summary>
+        internal void RaiseSlideShowOnNext(SlideShowWindow Wn) { SlideShowOnNext?.Invoke(Wn); }
 
-        /// <summary>Host: raises SlideShowNextSlide.</summary>
-        public void RaiseSlideShowNextSlide(SlideShowWindow Wn) { SlideShowNextSlide?.Invoke(Wn); }
+        /// <summary>Raises SlideShowOnPrevious.</summary>
+        internal void RaiseSlideShowOnPrevious(SlideShowWindow Wn) { SlideShowOnPrevious?.Invoke(Wn); }
 
-        /// <summary>Host: raises SlideShowOnNext.</summary>
-        public void RaiseSlideShowOnNext(SlideShowWindow Wn) { SlideShowOnNext?.Invoke(Wn); }
+        /// <summary>Raises SlideShowNextBuild.</summary>
+        internal void RaiseSlideShowNextBuild(SlideShowWindow Wn) { SlideShowNextBuild?.Invoke(Wn); }
 
-        /// <summary>Host: raises SlideShowOnPrevious.</summary>
-        public void RaiseSlideShowOnPrevious(SlideShowWindow Wn) { SlideShowOnPrevious?.Invoke(Wn); }
-
-        /// <summary>Host: raises SlideShowNextBuild.</summary>
-        public void RaiseSlideShowNextBuild(SlideShowWindow Wn) { SlideShowNextBuild?.Invoke(Wn); }
-
-        /// <summary>Host: raises SlideShowNextClick.</summary>
-        public void RaiseSlideShowNextClick(SlideShowWindow Wn, Effect nEffect) { SlideShowNextClick?.Invoke(Wn, nEffect); }
-
-        /// <summary>Host: raises SlideShowEnd.</summary>
-        public void RaiseSlideShowEnd(Presentation Pres) { SlideShowEnd?.Invoke(Pres); }
+        /// <summary>Raises SlideShowEnd.</summary>
+        internal void RaiseSlideShowEnd(Presentation Pres) { SlideShowEnd?.Invoke(Pres); }
     }
 
     public class DocumentWindow
@@ -162,8 +136,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// <summary>The slides pane and the slide pane.</summary>
         public Panes Panes { get; } = new Panes();
 
-        /// <summary>What is selected; the host may set it.</summary>
-        public Selection Selection { get; set; } = new Selection(PpSelectionType.ppSelectionNone);
+        /// <summary>What Select last selected.</summary>
+        public Selection Selection { get; internal set; } = new Selection(PpSelectionType.ppSelectionNone);
     }
 
     public class View
@@ -206,19 +180,16 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class Pane
     {
-        /// <summary>Host: true for the pane activated last.</summary>
-        public bool Active { get; private set; }
-
+        /// <summary>Gives the pane the focus; there is no window here.</summary>
         public void Activate()
         {
-            Active = true;
         }
     }
 
     public class Selection
     {
-        /// <summary>Host: a selection of the given kind (shapes, or text within the first shape).</summary>
-        public Selection(PpSelectionType type, ShapeRange shapes = null)
+        /// <summary>A selection of the given kind (shapes, or text within the first shape).</summary>
+        internal Selection(PpSelectionType type, ShapeRange shapes = null)
         {
             Type = type;
             ShapeRange = shapes;

@@ -91,7 +91,6 @@ namespace Microsoft.Office.Core
 
     public enum MsoCTPDockPosition
     {
-        msoCTPDockPositionLeft = 0,
         msoCTPDockPositionRight = 2
     }
 
@@ -218,9 +217,9 @@ namespace Microsoft.Office.Core
         }
 
         /// <summary>Host: registers an add-in in the list the add-ins can read.</summary>
-        public COMAddIn Add(string progId, string description, bool connect)
+        public COMAddIn Add(string description, bool connect)
         {
-            COMAddIn addIn = new COMAddIn { ProgId = progId, Description = description, Connect = connect };
+            COMAddIn addIn = new COMAddIn { Description = description, Connect = connect };
             addIns.Add(addIn);
             return addIn;
         }
@@ -233,7 +232,6 @@ namespace Microsoft.Office.Core
 
     public class COMAddIn
     {
-        public string ProgId { get; set; }
         public string Description { get; set; }
         public bool Connect { get; set; }
     }
@@ -243,27 +241,20 @@ namespace Microsoft.Office.Core
         public LanguageIDs LanguageID { get; } = new LanguageIDs();
     }
 
-    /// <summary>The indexed LanguageID property: the language in use for each part of the application.</summary>
+    /// <summary>The indexed LanguageID property: the language in use for each part of the application (English, 1033).</summary>
     public class LanguageIDs
     {
-        private readonly Dictionary<MsoAppLanguageID, int> ids = new Dictionary<MsoAppLanguageID, int>();
-
-        /// <summary>Host: sets a language id (1033, English, unless set).</summary>
         public int this[MsoAppLanguageID id]
         {
-            get { return ids.TryGetValue(id, out int value) ? value : 1033; }
-            set { ids[id] = value; }
+            get { return 1033; }
         }
     }
 
     public class CommandBars
     {
-        /// <summary>Host: the built-in commands run, in order.</summary>
-        public List<string> Executed { get; } = new List<string>();
-
+        /// <summary>Runs a built-in command (e.g. an animation preview); nothing is drawn here.</summary>
         public void ExecuteMso(string idMso)
         {
-            Executed.Add(idMso);
         }
     }
 
@@ -329,27 +320,19 @@ namespace Microsoft.Office.Core
         public event _CustomTaskPaneEvents_VisibleStateChangeEventHandler VisibleStateChange;
     }
 
-    /// <summary>Host: the ribbon the host built from the add-in's XML; it records what the add-in invalidates.</summary>
+    /// <summary>Host: the ribbon the host built from the add-in's XML. It draws nothing, so there is nothing to refresh.</summary>
     public class RibbonUI : IRibbonUI
     {
-        public bool AllInvalidated { get; private set; }
-        public List<string> InvalidatedControls { get; } = new List<string>();
-
         public void Invalidate()
         {
-            AllInvalidated = true;
         }
 
         public void InvalidateControl(string ControlID)
         {
-            InvalidatedControls.Add(ControlID);
         }
-
-        public string ActiveTab { get; private set; }
 
         public void ActivateTab(string ControlID)
         {
-            ActiveTab = ControlID;
         }
     }
 

@@ -18,7 +18,7 @@ namespace PowerPointHost
         private static void Main()
         {
             Application app = new Application();
-            app.COMAddIns.Add("_TalsaLix.Connect", "EchoPoll for PowerPoint", true);
+            app.COMAddIns.Add("EchoPoll for PowerPoint", true);
             Presentation presentation = app.AddPresentation();
 
             TalsaLix.Connect addIn = new TalsaLix.Connect();

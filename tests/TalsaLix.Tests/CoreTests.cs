@@ -51,6 +51,16 @@ namespace TalsaLix.Tests
         }
 
         [Fact]
+        public void HostsBeforeSaveEventWritesTheAddinsVersionTags()
+        {
+            presentation.Tags.Add(TWPresentation.VersionTag, "7");
+
+            app.RaisePresentationBeforeSave(presentation);
+
+            Assert.Equal(ControlModule.AppLongName, presentation.Tags[TWPresentation.LastSaveProduct]);
+        }
+
+        [Fact]
         public void SelectedSlidesReportTheSelectedPollingSlidesSettings()
         {
             MultipleChoiceSlide first = (MultipleChoiceSlide)PollingSlide.CreateSlide(TPSlideType.MultiChoiceSlide, null);

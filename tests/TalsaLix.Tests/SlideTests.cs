@@ -14,9 +14,8 @@ using Xunit;
 namespace TalsaLix.Tests
 {
     /// <summary>
-    /// Slides on the PowerPoint stand-in. ControlModule has fields of WPF types, so Mono cannot
-    /// load it: these tests stay on paths that do not touch it (slides filled in place by
-    /// PopulateSlide, as the converters do, rather than inserted by CreateSlide).
+    /// Slides on the PowerPoint stand-in: inserted as the ribbon inserts them, filled in place as
+    /// the converters do, charted and converted.
     /// </summary>
     public class SlideTests
     {
@@ -58,35 +57,41 @@ namespace TalsaLix.Tests
         }
 
         [Fact]
-        public void EachPollingSlideTypeLoadsBackFromItsTags()
+        public void EachPollingSlideTypeInsertedLoadsBackFromItsTags()
         {
             TWMultipleChoiceQuestionModel capital = McQuestion("Capital of France?", "Paris", "Rome");
             capital.answers.answer[0].valuetype = TWQuestionModel.TTValueType.Correct;
             capital.correctanswerindicator = "True";
             capital.countdowntime = 75;
             UserSettings.ShowCountdownTimer = true;
-            PollingSlide[] created =
+            UserSettings.ChartType = TWChartType.NONE;
+            ControlModule.powerPointApp = new Application();
+            ControlModule.powerPointApp.AddPresentation();
+            // The types the ribbon's insert buttons pass to PollingSlide.CreateSlide.
+            (TPSlideType type, TWQuestionModel question, Type loadsAs)[] inserts =
             {
-                MultipleChoiceSlide.PopulateSlide(NewSlide(true), capital),
-                MultipleChoiceSlide.PopulateSlide(NewSlide(true), McQuestion("Sky is blue?", "True", "False")),
-                ShortAnswerSlide.PopulateSlide(NewSlide(false), new TWShortAnswerQuestionModel { questiontext = "Name a colour" }),
-                WordCloudSlide.PopulateSlide(NewSlide(false, TWChartType.WORDCLOUD), new TWShortAnswerQuestionModel { questiontext = "One word" }),
-                NumericResponseSlide.PopulateSlide(NewSlide(false), new TWNumericResponseQuestionModel { questiontext = "How many?" }),
+                (TPSlideType.MultiChoiceSlide, capital, typeof(MultipleChoiceSlide)),
+                (TPSlideType.TrueFalse, null, typeof(MultipleChoiceSlide)),
+                (TPSlideType.ShortAnswerSlide, null, typeof(ShortAnswerSlide)),
+                (TPSlideType.WordCloudSlideV2, null, typeof(WordCloudSlide)),
+                (TPSlideType.NumericSlide, null, typeof(NumericResponseSlide)),
             };
-            Type[] types = { typeof(MultipleChoiceSlide), typeof(MultipleChoiceSlide), typeof(ShortAnswerSlide), typeof(WordCloudSlide), typeof(NumericResponseSlide) };
 
-            for (int i = 0; i < created.Length; i++)
+            foreach (var insert in inserts)
             {
-                TWASlide loaded = TWASlide.LoadSlide(created[i].PPSlide);
-                Assert.IsType(types[i], loaded);
-                Assert.Equal(created[i].Question.questiontext, loaded.PollingSlide.Question.questiontext);
+                PollingSlide created = (PollingSlide)PollingSlide.CreateSlide(insert.type, insert.question);
+                TWASlide loaded = TWASlide.LoadSlide(created.PPSlide);
+                Assert.IsType(insert.loadsAs, loaded);
+                Assert.Equal(created.Question.questiontext, loaded.PollingSlide.Question.questiontext);
                 Assert.NotNull(loaded.FindShape(TWPolling.shapeName));
             }
-            Assert.True(((MultipleChoiceSlide)TWASlide.LoadSlide(created[1].PPSlide)).IsTrueFalse);
-            Assert.NotNull(created[0].FindShape("CAI_1"));
-            Assert.Null(created[0].FindShape("CAI_2"));
-            Assert.Equal("1:15", created[0].FindShape("TPCountdown").TextFrame.TextRange.Text);
-            Assert.Equal(75, created[0].CountdownTime);
+            var slides = ControlModule.powerPointApp.ActivePresentation.Slides;
+            Assert.True(((MultipleChoiceSlide)TWASlide.LoadSlide(slides[2])).IsTrueFalse);
+            MultipleChoiceSlide mc = (MultipleChoiceSlide)TWASlide.LoadSlide(slides[1]);
+            Assert.NotNull(mc.FindShape("CAI_1"));
+            Assert.Null(mc.FindShape("CAI_2"));
+            Assert.Equal("1:15", mc.FindShape("TPCountdown").TextFrame.TextRange.Text);
+            Assert.Equal(75, mc.CountdownTime);
             Assert.Null(TWASlide.LoadSlide(NewSlide(true)));
         }
 
@@ -113,6 +118,20 @@ namespace TalsaLix.Tests
                         painted = drawn.GetPixel(x, y).A > 0;
                 Assert.True(painted);
             }
+        }
+
+        [Fact]
+        public void ResultSlideChartsWithNameLabelsWhateverTheUsersDefault()
+        {
+            ControlModule.powerPointApp = new Application();
+            ControlModule.powerPointApp.AddPresentation();
+            UserSettings.ChartType = TWChartType.NONE;
+            UserSettings.UseBulletsOnChart = true;
+            MultipleChoiceSlide source = (MultipleChoiceSlide)PollingSlide.CreateSlide(TPSlideType.MultiChoiceSlide, null);
+
+            MultipleChoiceResultSlide results = MultipleChoiceResultSlide.CreateSlide(source, TWChartType.VERTICAL);
+
+            Assert.Equal(TWLabelFormat.TEXT, results.chart.LabelFormat);
         }
 
         [Fact]

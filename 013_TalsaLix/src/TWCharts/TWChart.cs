@@ -286,9 +286,10 @@ namespace TalsaLix.TWCharts
             if (slide is MultipleChoiceResultSlide)
             {
                 // Result slides always use name labels and the format that matches the source's
-                // ChartValue.
-                TWLabelFormat.TEXT.SaveValue();
-                (source.ChartValue == ValvoTia.ChartValueFormat.COUNT ? TWDataValueFormat.ABS_COUNT : TWDataValueFormat.PER_0_DEC).SaveValue();
+                // ChartValue: written as tags for the new chart shape (PowerPoint gives tag names
+                // back upper-case).
+                newTags[LabelFormatTag.ToUpperInvariant()] = TWLabelFormat.TEXT.SaveValue();
+                newTags[NumberFormatTag.ToUpperInvariant()] = (source.ChartValue == ValvoTia.ChartValueFormat.COUNT ? TWDataValueFormat.ABS_COUNT : TWDataValueFormat.PER_0_DEC).SaveValue();
             }
             
             if (oldShape == null)

@@ -877,7 +877,7 @@ namespace Dojo360
         public static TWBaseQuestion StartPolling(TWQuestionModel questionData)
         {
             bool started = false;
-            // A session that is connected but already in the ENDED state cannot poll.
+            // A session that is connected but already in the CLOSED state cannot poll.
             if(PollingServer.Instance.ConnectedToSession && PollingServer.Instance.CurrentState != SessionState.CLOSED)
             {
                 pollingQuestion = TWBaseQuestion.CreateQuestion(questionData);

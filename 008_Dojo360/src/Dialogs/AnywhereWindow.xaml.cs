@@ -951,6 +951,7 @@ namespace Dojo360.Dialogs
 				this.IsShowingCharts = true;
 				this.ShowResults(this.displayQuestion);
 			}
+			this.ShowCorrectEditor();
 
 			// enable anonymous toggle
 			this.mnuAnonymous.IsEnabled = true;
@@ -1616,6 +1617,7 @@ namespace Dojo360.Dialogs
 			this.lblStopText.Visibility = Visibility.Visible;
 
 			this.pnlChartDrawer.Visibility = Visibility.Visible;
+			this.pnlInfo.Visibility = Visibility.Visible;
 			this.lblResponsesText.Visibility = Visibility.Visible;
 
 			this.lblResponses.Margin = new Thickness(0);

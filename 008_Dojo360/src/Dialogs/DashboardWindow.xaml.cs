@@ -122,7 +122,7 @@ namespace Dojo360.Dialogs
             // "corporate" content is used.
             if (PelriZa.AuthenticationModule.MyAccount != null)
             {
-                switch (PelriZa.AuthenticationModule.MyAccount.MarketType)
+                switch (PelriZa.Servers.UserServer.User.marketType.ToString())
                 {
                     case "HIGHER_EDUCATION":
                         marketType = "higher-ed";
@@ -551,7 +551,7 @@ namespace Dojo360.Dialogs
 
         private void btnSettings_Click(object sender, RoutedEventArgs e)
         {
-            BelriDex.Dialogs.SettingsWindow sw = new BelriDex.Dialogs.SettingsWindow(ControlModule.AppVersion, ControlModule.AppDirectory, true, true);
+            BelriDex.Dialogs.SettingsWindow sw = new BelriDex.Dialogs.SettingsWindow(ControlModule.AppVersion, ControlModule.AppDirectory, false, true);
 
             sw.ShowDialog();
         }

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using TTChartEngine;
 using ValvoTia;
@@ -78,12 +76,7 @@ namespace Dojo360.Utilities
         public static Image CreateHotspotImage(TWResults results, TWHotSpotQuestionModel question, bool showCorrect)
         {
             lastResults = null;
-            Image background = hotspotImage;
-            if (background == null && question.imageData != null)
-            {
-                background = Image.FromStream(new MemoryStream(question.imageData));
-            }
-            Size size = background?.Size ?? new Size(780, 540);
+            Size size = hotspotImage.Size;
 
             TTChartGenerator generator = new TTChartGenerator
             {
@@ -96,7 +89,7 @@ namespace Dojo360.Utilities
                 generator.correctAreas = question.areas.group.SelectMany(g => g.shapes).Select(s => s.RawRectangle).ToList();
             }
             Image plot = generator.GenerateImage(new TTChartResults(), size, EngineType.Plot);
-            return OnWhite(plot, size, background);
+            return OnWhite(plot, size, hotspotImage);
         }
 
         /// <summary>

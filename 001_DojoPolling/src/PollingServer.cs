@@ -374,7 +374,8 @@ namespace DojoPolling
             }
             catch (Exception ex)
             {
-                return Failure(ex).Success;
+                Failure(ex);
+                return false;
             }
         }
         #endregion

@@ -41,7 +41,7 @@ namespace CloudServer
 				userSettings[user + "/" + request.Params["key"]] = request.Text;
 				return Response.Json("{}");
 			});
-			Gateway("GET", "courses", (request, user) => GatewayPage(request, "courses", gatewayCourses.Where(course => Owner(course, user))));
+			Gateway("GET", "courses", (request, user) => Page(request, "courses", GatewayPageSize, gatewayCourses.Where(course => Owner(course, user))));
 			Gateway("POST", "courses/manual", (request, user) =>
 			{
 				JObject owner = GatewayUser(user);
@@ -63,7 +63,7 @@ namespace CloudServer
 					return Refused(404, "COURSE_NOT_FOUND");
 				List<JObject> classes = gatewayClasses[(string)course["id"]];
 				string state = request.Query["state"];
-				return GatewayPage(request, "classes", classes.Where(item => state == null || (string)item["state"] == state));
+				return Page(request, "classes", GatewayPageSize, classes.Where(item => state == null || (string)item["state"] == state));
 			});
 			Gateway("POST", "courses/{courseId}/classes", (request, user) =>
 			{
@@ -169,13 +169,17 @@ namespace CloudServer
 			},
 		};
 
-		/// <summary>One page from "offset" (default 0) of "pageSize" items (default 10), with the total count.</summary>
-		static Response GatewayPage(Request request, string name, IEnumerable<JObject> items)
+		/// <summary>One page from "offset" (default 0) of "pageSize" items (default the given pageSize), with the total count,
+		/// added to page (a new object when none is given).</summary>
+		static Response Page(Request request, string name, int pageSize, IEnumerable<JObject> items, JObject page = null)
 		{
 			List<JObject> all = items.ToList();
 			int offset = int.TryParse(request.Query["offset"], out int o) ? o : 0;
-			int size = int.TryParse(request.Query["pageSize"], out int p) ? p : GatewayPageSize;
-			return Response.Json(new JObject { [name] = new JArray(all.Skip(offset).Take(size)), ["paginginfo"] = new JObject { ["maxResults"] = all.Count } });
+			int size = int.TryParse(request.Query["pageSize"], out int p) ? p : pageSize;
+			page = page ?? new JObject();
+			page[name] = new JArray(all.Skip(offset).Take(size));
+			page["paginginfo"] = new JObject { ["maxResults"] = all.Count };
+			return Response.Json(page);
 		}
 	}
 }

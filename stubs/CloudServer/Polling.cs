@@ -14,6 +14,7 @@ namespace CloudServer
 	public partial class CloudServer
 	{
 		const string InstructorPolling = "/polling/instructor-polling/";
+		const int PollingPageSize = 50;
 		readonly Dictionary<string, PollSession> pollSessions = new Dictionary<string, PollSession>();
 		readonly Dictionary<string, List<string>> reservedJoinCodes = new Dictionary<string, List<string>>();
 		readonly Dictionary<string, PollSession> remotePollers = new Dictionary<string, PollSession>();
@@ -42,10 +43,10 @@ namespace CloudServer
 			Instructor("POST", "class/{classId}/session", OpenPollSession, false);
 			Instructor("PUT", "class/{classId}/session", (r, s) => { s.SlideCount = (int?)r.Json["slideCount"] ?? 0; s.State = "WAITING"; return Ok(); });
 			Instructor("DELETE", "class/{classId}/session", ClosePollSession);
-			Instructor("POST", "class/{classId}/session/instructors", (r, s) => Response.Json(new JObject { ["webSocketUrl"] = SocketUrl(s), ["isPresenter"] = s.Presenter == PollingUser(r), ["webConferenceType"] = "NONE" }));
+			Instructor("POST", "class/{classId}/session/instructors", (r, s) => Response.Json(new JObject { ["webSocketUrl"] = SocketUrl(s), ["isPresenter"] = s.Presenter == UserFromCookies(r), ["webConferenceType"] = "NONE" }));
 			Instructor("PUT", "class/{classId}/session/presenter", (r, s) =>
 			{
-				s.Presenter = PollingUser(r);
+				s.Presenter = UserFromCookies(r);
 				Push(s, new JObject { ["type"] = "NEW_PRESENTER", ["timeStamp"] = DateTime.UtcNow, ["sender"] = new JObject { ["userId"] = s.Presenter } });
 				return Ok();
 			});
@@ -57,20 +58,20 @@ namespace CloudServer
 				["lastPolledContentQuestionId"] = s.LastQuestionId == null ? null : s.Questions[s.LastQuestionId]["contentQuestionId"],
 				["currentPresenter"] = new JObject { ["userId"] = s.Presenter }, ["joinCode"] = s.JoinCode, ["teamsEnabled"] = s.TeamsEnabled
 			}));
-			Instructor("GET", "class/{classId}/session/participants", (r, s) => Page(r, "participants", s.Participants));
-			Instructor("GET", "class/{classId}/session/slide", (r, s) => Page(r, "slides", s.Slides));
+			Instructor("GET", "class/{classId}/session/participants", (r, s) => Page(r, "participants", PollingPageSize, s.Participants));
+			Instructor("GET", "class/{classId}/session/slide", (r, s) => Page(r, "slides", PollingPageSize, s.Slides));
 			Instructor("PUT", "class/{classId}/session/slide", PollSlide);
 			Instructor("GET", "class/{classId}/session/slide/{questionId}", (r, s) =>
-				s.Questions.TryGetValue(r.Params["questionId"], out JObject question) ? Response.Json(question.ToString(Formatting.None)) : Error(404, "VALIDATION_ERROR"));
+				s.Questions.TryGetValue(r.Params["questionId"], out JObject question) ? Response.Json(question) : Refused(404, "VALIDATION_ERROR"));
 			Instructor("PUT", "class/{classId}/session/slide/{questionId}/close", (r, s) =>
 			{
 				if (s.OpenQuestionId == null || s.OpenQuestionId != r.Params["questionId"])
-					return Error(400, "POLLING_CLOSED");
+					return Refused(400, "POLLING_CLOSED");
 				ClosePolling(s);
 				return Ok();
 			});
 			Instructor("GET", "class/{classId}/session/slide/{questionId}/response", (r, s) =>
-				Page(r, "participantResponses", s.Responses.TryGetValue(r.Params["questionId"], out List<JObject> responses) ? responses : new List<JObject>()));
+				Page(r, "participantResponses", PollingPageSize, s.Responses.TryGetValue(r.Params["questionId"], out List<JObject> responses) ? responses : new List<JObject>()));
 			foreach (string review in new[] { "chart", "correct", "hotspot" })
 				Instructor("POST", "class/{classId}/session/slide/{questionId}/review/" + review, (r, s) => { s.State = "REVIEW"; return Ok(); });
 			Instructor("POST", "class/{classId}/session/teams", (r, s) =>
@@ -85,10 +86,10 @@ namespace CloudServer
 			Instructor("GET", "class/{classId}/session/teams", (r, s) => Response.Json(new JObject { ["teams"] = s.Teams, ["clientJsonData"] = new JObject() }));
 			Instructor("GET", "class/{classId}/session/leaderboards/participant", ParticipantLeaders);
 			Instructor("GET", "class/{classId}/session/leaderboards/teamLeaders", TeamLeaders);
-			Map("GET", InstructorPolling + "reservedSessions", r => PollingUser(r) == null ? Error(401, "UNAUTHORIZED") :
-				Response.Json(new JObject { ["reservedSessions"] = new JArray(ReservedJoinCodes(PollingUser(r))) }));
-			Map("POST", InstructorPolling + "legacy/participantApi/getDefaultReservedSession", r => PollingUser(r) == null ? Error(401, "UNAUTHORIZED") :
-				Response.Json(new JObject { ["id"] = ReservedJoinCodes(PollingUser(r))[0] }));
+			Map("GET", InstructorPolling + "reservedSessions", r => UserFromCookies(r) == null ? Refused(401, "UNAUTHORIZED") :
+				Response.Json(new JObject { ["reservedSessions"] = new JArray(ReservedJoinCodes(UserFromCookies(r))) }));
+			Map("POST", InstructorPolling + "legacy/participantApi/getDefaultReservedSession", r => UserFromCookies(r) == null ? Refused(401, "UNAUTHORIZED") :
+				Response.Json(new JObject { ["id"] = ReservedJoinCodes(UserFromCookies(r))[0] }));
 			MapWebSocket("/polling/polling-server/instructor/{classId}/websocket", InstructorSocket);
 
 			Map("POST", "/polling/student-polling/class/{joinCode}/remotePoll", JoinRemotePoll);
@@ -100,37 +101,20 @@ namespace CloudServer
 		void Instructor(string method, string path, Func<Request, PollSession, Response> handler, bool needsSession = true) =>
 			Map(method, InstructorPolling + path, request =>
 			{
-				if (PollingUser(request) == null)
-					return Error(401, "UNAUTHORIZED");
+				if (UserFromCookies(request) == null)
+					return Refused(401, "UNAUTHORIZED");
 				lock (Sync)
 				{
 					pollSessions.TryGetValue(request.Params["classId"], out PollSession session);
 					if (needsSession && session == null)
-						return Error(404, "SESSION_NOT_FOUND");
+						return Refused(404, "SESSION_NOT_FOUND");
 					return handler(request, session);
 				}
 			});
 
-		/// <summary>The signed-in user named by the access cookie that the sign-in stand-in sets.</summary>
-		string PollingUser(Request request) =>
-			request.Cookies.TryGetValue("A_T", out string token) && token.StartsWith("at-") && KnownUsers.Contains(token.Substring(3)) ? token.Substring(3) : null;
-
 		static Response Ok() => Response.Json("{}");
 
-		static Response Error(int status, string type) => Response.Json(new JObject { ["type"] = type }, status);
-
 		string SocketUrl(PollSession session) => BaseUrl + "polling/polling-server/instructor/" + Uri.EscapeDataString(session.ClassId) + "/websocket";
-
-		static Response Page(Request request, string name, IEnumerable<JObject> items, JObject page = null)
-		{
-			List<JObject> all = items.ToList();
-			int offset = int.TryParse(request.Query["offset"], out int o) ? o : 0;
-			int size = int.TryParse(request.Query["pageSize"], out int p) ? p : 50;
-			page = page ?? new JObject();
-			page[name] = new JArray(all.Skip(offset).Take(size));
-			page["paginginfo"] = new JObject { ["maxResults"] = all.Count };
-			return Response.Json(page.ToString(Formatting.None));
-		}
 
 		List<string> ReservedJoinCodes(string user)
 		{
@@ -154,8 +138,8 @@ namespace CloudServer
 		Response OpenPollSession(Request request, PollSession session)
 		{
 			if (session != null)
-				return Error(409, "SESSION_IN_USE");
-			string user = PollingUser(request);
+				return Refused(409, "SESSION_IN_USE");
+			string user = UserFromCookies(request);
 			List<string> reserved = ReservedJoinCodes(user);
 			session = new PollSession { ClassId = request.Params["classId"], Presenter = user };
 			// The roster's class (Gateway.cs) is in progress while its session is open.
@@ -238,7 +222,7 @@ namespace CloudServer
 				["id"] = p["userId"], ["email"] = p["email"], ["firstName"] = p["firstName"], ["lastName"] = p["lastName"],
 				["score"] = scores[(string)p["userId"]].score, ["correctQuestions"] = scores[(string)p["userId"]].correct, ["rank"] = i + 1
 			});
-			return Page(request, "participants", ranked, new JObject { ["totalGradedQuestions"] = graded, ["totalPossiblePoints"] = possible });
+			return Page(request, "participants", PollingPageSize, ranked, new JObject { ["totalGradedQuestions"] = graded, ["totalPossiblePoints"] = possible });
 		}
 
 		Response TeamLeaders(Request request, PollSession session)
@@ -256,7 +240,7 @@ namespace CloudServer
 			int rank = 0;
 			foreach (JObject team in ranked)
 				team["rank"] = ++rank;
-			return Page(request, "teams", ranked, new JObject { ["totalGradedQuestions"] = graded, ["totalPossiblePoints"] = possible });
+			return Page(request, "teams", PollingPageSize, ranked, new JObject { ["totalGradedQuestions"] = graded, ["totalPossiblePoints"] = possible });
 		}
 
 		/// <summary>Sends the messages to the session's instructors as one bundle in Atmosphere framing.</summary>
@@ -274,7 +258,7 @@ namespace CloudServer
 		{
 			PollSession session;
 			lock (Sync)
-				if (PollingUser(request) == null || !pollSessions.TryGetValue(request.Params["classId"], out session))
+				if (UserFromCookies(request) == null || !pollSessions.TryGetValue(request.Params["classId"], out session))
 				{
 					socket.Close();
 					return;
@@ -319,7 +303,7 @@ namespace CloudServer
 			{
 				PollSession session = pollSessions.Values.FirstOrDefault(s => string.Equals(s.JoinCode, request.Params["joinCode"], StringComparison.OrdinalIgnoreCase));
 				if (session == null)
-					return Error(404, "SESSION_NOT_FOUND");
+					return Refused(404, "SESSION_NOT_FOUND");
 				string presenterId = Guid.NewGuid().ToString();
 				remotePollers[presenterId] = session;
 				return Response.Json(new JObject { ["responseWareSessionId"] = session.ClassId, ["presenterId"] = presenterId }).SetCookie("RP_ID", presenterId);
@@ -354,11 +338,11 @@ namespace CloudServer
 		{
 			PollSession session = RemotePoller(request);
 			if (session == null)
-				return Error(404, "SESSION_NOT_FOUND");
+				return Refused(404, "SESSION_NOT_FOUND");
 			lock (Sync)
 			{
 				if (session.OpenQuestionId == null)
-					return Error(400, "POLLING_CLOSED");
+					return Refused(400, "POLLING_CLOSED");
 				List<JObject> messages = new List<JObject>();
 				foreach (JToken answer in (JArray)request.Json["bundledResponses"] ?? new JArray())
 				{

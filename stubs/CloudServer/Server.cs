@@ -332,13 +332,6 @@ namespace CloudServer
 			stream.Close();
 		}
 
-		/// <summary>Drops the connection without a close frame, as a broken network would.</summary>
-		public void Abort()
-		{
-			IsOpen = false;
-			stream.Close();
-		}
-
 		void SendFrame(int opcode, byte[] payload)
 		{
 			lock (sendLock)

@@ -20,7 +20,7 @@ namespace TTChartEngine.ChartEngines
 			foreach (var entry in data.results)
 			{
 				labelWidth = Math.Max(labelWidth, graphic.MeasureString(Label(entry), font).Width);
-				valueWidth = Math.Max(valueWidth, graphic.MeasureString(ValueText(Value(entry)), font).Width);
+				valueWidth = Math.Max(valueWidth, graphic.MeasureString(ValueText(Value(entry.count)), font).Width);
 			}
 			// Labels take at most a third of the width and end in an ellipsis when longer. Each row
 			// is 1.2 bar heights, and 30 pixels are kept at the right for the correct marks.
@@ -34,7 +34,7 @@ namespace TTChartEngine.ChartEngines
 			int k = 0;
 			foreach (var entry in data.results)
 			{
-				double value = Value(entry);
+				double value = Value(entry.count);
 				string text = ValueText(value);
 				float top = Margin + rowHeight * k;
 				int width = (int)(length * value / max);

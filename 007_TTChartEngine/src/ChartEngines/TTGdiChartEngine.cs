@@ -9,7 +9,7 @@ namespace TTChartEngine.ChartEngines
 	/// <summary>
 	/// Shared part of the GDI+ engines drawn in one pass (bars and stacks): an image of the
 	/// requested size at 96 DPI, so fonts keep their pixel size on every machine; colours padded to
-	/// ten as in TTVerticalChartEngine3; values as counts or as shares of the responses.
+	/// ten by TTVerticalChartEngine3.PadColors; values as counts or as shares of the responses.
 	/// </summary>
 	internal abstract class TTGdiChartEngine : iTTChartEngine
 	{
@@ -27,16 +27,9 @@ namespace TTChartEngine.ChartEngines
 			this.chartData = chartData;
 			data = chartData.mainDataSet;
 			textBrush = new SolidBrush(chartData.ForeColor);
-			colors = chartData.Colors == null || chartData.Colors.Length == 0 ? TTVerticalChartEngine3.defaultColors : chartData.Colors;
+			colors = chartData.Colors;
 			stopColors = chartData.StopColors;
-			if (colors.Length < 10)
-			{
-				colors = DrawingCommon.GenerateColors(colors, 10);
-				if (stopColors != null)
-				{
-					stopColors = DrawingCommon.GenerateColors(stopColors, 10);
-				}
-			}
+			TTVerticalChartEngine3.PadColors(ref colors, ref stopColors);
 
 			image = new Bitmap(chartData.DesiredSize.Width, chartData.DesiredSize.Height, PixelFormat.Format32bppArgb);
 			image.SetResolution(96, 96);
@@ -55,13 +48,13 @@ namespace TTChartEngine.ChartEngines
 		/// <summary>
 		/// The count, or in percent formats its share of the responses (0 with no responses).
 		/// </summary>
-		protected double Value(TTChartResults.TTChartResult entry)
+		protected double Value(int count)
 		{
 			if (chartData.ValueFormat == ChartValueFormat.COUNT)
 			{
-				return entry.count;
+				return count;
 			}
-			return data.responseCount > 0 ? (double)entry.count / data.responseCount : 0;
+			return data.responseCount > 0 ? (double)count / data.responseCount : 0;
 		}
 
 		/// <summary>
@@ -70,10 +63,10 @@ namespace TTChartEngine.ChartEngines
 		/// </summary>
 		protected double MaxValue()
 		{
-			double max = Value(new TTChartResults.TTChartResult(null, null, data.highest, false, null));
+			double max = Value(data.highest);
 			foreach (var entry in data.results)
 			{
-				max = Math.Max(max, Value(entry));
+				max = Math.Max(max, Value(entry.count));
 			}
 			return max > 0 ? max : 1;
 		}

@@ -26,7 +26,7 @@ namespace TTChartEngine.ChartEngines
 			double total = 0;
 			foreach (var entry in data.results)
 			{
-				total += Value(entry);
+				total += Value(entry.count);
 			}
 			double scale = stretch ? total : Math.Max(total, chartData.ValueFormat == ChartValueFormat.COUNT ? data.responseCount : 1);
 			if (scale == 0)
@@ -43,7 +43,7 @@ namespace TTChartEngine.ChartEngines
 			int k = 0;
 			foreach (var entry in data.results)
 			{
-				double value = Value(entry);
+				double value = Value(entry.count);
 				int start = (int)(length * done / scale);
 				done += value;
 				int end = (int)(length * done / scale);

@@ -73,7 +73,7 @@ namespace TTChartEngine.ChartEngines
 		private SizeF dpiScale = new SizeF(1, 1);
 
 		#region default vlaues
-		internal static readonly Color[] defaultColors =
+		private static readonly Color[] defaultColors =
 		{
 			Color.Blue,
 			Color.Red,
@@ -105,10 +105,6 @@ namespace TTChartEngine.ChartEngines
 			_maxResult = 0;
 			_barCount = 0;
 			_sectionTotals.Clear();
-			_sectionLabels.Clear();
-			_dataLabelWidth = 0;
-			_miniumBarThickness = 10;
-			_marginThickness = 15;
 			#endregion
 
 			#region Translate
@@ -130,21 +126,7 @@ namespace TTChartEngine.ChartEngines
 			_stopColors = chartData.StopColors;
 			_showCorrectIndicators = chartData.ShowCorrectIndicators;
 
-			if (_colors == null || _colors.Length == 0)
-			{
-				_colors = defaultColors;
-			}
-
-			// Fewer than ten colors are expanded to ten. Stop colors are expanded only in this
-			// branch.
-			if (_colors.Length < 10)
-			{
-				_colors = DrawingCommon.GenerateColors(_colors, 10);
-				if (_stopColors != null)
-				{
-					_stopColors = DrawingCommon.GenerateColors(_stopColors, 10);
-				}
-			}
+			PadColors(ref _colors, ref _stopColors);
 			#endregion
 
 			_image = new Bitmap(_imageWidth, _imageHeight);
@@ -524,6 +506,27 @@ namespace TTChartEngine.ChartEngines
 			if (_labelAtAngle)
 			{
 				_graphic.ResetTransform();
+			}
+		}
+
+		/// <summary>
+		/// No colors give the defaults. Fewer than ten colors are expanded to ten. Stop colors are
+		/// expanded only in this branch.
+		/// </summary>
+		internal static void PadColors(ref Color[] colors, ref Color[] stopColors)
+		{
+			if (colors == null || colors.Length == 0)
+			{
+				colors = defaultColors;
+			}
+
+			if (colors.Length < 10)
+			{
+				colors = DrawingCommon.GenerateColors(colors, 10);
+				if (stopColors != null)
+				{
+					stopColors = DrawingCommon.GenerateColors(stopColors, 10);
+				}
 			}
 		}
 

@@ -529,8 +529,8 @@ namespace TalsaLix
                     switch (chart.ChartType)
                     {
                         case TWChartType.VERTICAL:
-                            // A vertical bar chart is shown as a reversed vertical bar. Any other
-                            // or missing chart uses the plain vertical bar.
+                            // The display has no reversed bar, so a vertical bar chart shows as
+                            // the plain bar, as any other or missing chart does.
                             return ChartDisplayType.BAR;
                         case TWChartType.BAROFPIE:
                         case TWChartType.PIEOFPIE:

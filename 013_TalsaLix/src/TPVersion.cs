@@ -7,7 +7,7 @@ namespace TalsaLix
     {
         public override string ToString()
         {
-            return typeof(TPVersion).Assembly.GetName().Version.ToString();
+            return ControlModule.AppVersion.ToString();
         }
     }
 }

@@ -213,14 +213,14 @@ namespace TalsaLix.SlideObjects.CountdownTimer
         public override void SetAnimations()
         {
             ClearAnimations();
-            Effect open = FindEffect(PollingShapeName, MsoTriState.msoFalse, false);
+            Effect open = FindEffect(TWPolling.shapeName, MsoTriState.msoFalse, false);
             Effect start = AddAppearAnimation(parent.PPSlide, myShape, MsoAnimEffect.msoAnimEffectAppear,
                 AutoStart ? MsoAnimTriggerType.msoAnimTriggerWithPrevious : MsoAnimTriggerType.msoAnimTriggerOnPageClick, 0.5f, 0f);
             if (open != null)
             {
                 start.MoveAfter(open);
             }
-            Effect close = FindEffect(PollingShapeName, MsoTriState.msoTrue, true);
+            Effect close = FindEffect(TWPolling.shapeName, MsoTriState.msoTrue, true);
             Effect end = AddAppearAnimation(parent.PPSlide, myShape, MsoAnimEffect.msoAnimEffectAppear, MsoAnimTriggerType.msoAnimTriggerWithPrevious, 0.5f, 0f);
             end.Exit = MsoTriState.msoTrue;
             if (close != null)

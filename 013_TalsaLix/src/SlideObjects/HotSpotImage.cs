@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using Microsoft.Office.Core;
@@ -68,14 +67,13 @@ namespace TalsaLix.SlideObjects
             ClearAnimations(parent.PPSlide, plot);
             TWResultDisplay display = ((PollingSlide)parent).ResultDisplay;
             Effect effect = AddAppearAnimation(parent.PPSlide, plot, MsoAnimEffect.msoAnimEffectAppear, MsoAnimTriggerType.msoAnimTriggerWithPrevious, 0.5f, 0f);
-            Effect after;
             if (display == TWResultDisplay.HIDE)
             {
                 effect.Exit = MsoTriState.msoTrue;
                 effect.MoveTo(1);
                 return;
             }
-            after = FindEffect(PollingShapeName, display == TWResultDisplay.DURING_POLLING ? MsoTriState.msoFalse : MsoTriState.msoTrue, true);
+            Effect after = FindEffect(TWPolling.shapeName, display == TWResultDisplay.DURING_POLLING ? MsoTriState.msoFalse : MsoTriState.msoTrue, true);
             if (after != null)
             {
                 effect.MoveAfter(after);
@@ -121,7 +119,7 @@ namespace TalsaLix.SlideObjects
             {
                 generator.correctAreas = question.areas.group.SelectMany(g => g.shapes).Select(s => s.RawRectangle).ToList();
             }
-            Draw(plot, generator.GenerateImage(new TTChartResults(), new Size((int)plot.Width * 2, (int)plot.Height * 2), TTChartGenerator.TTChartEngineType.Plot));
+            PPConvience.FillWithPicture(plot, generator.GenerateImage(new TTChartResults(), new Size((int)plot.Width * 2, (int)plot.Height * 2), TTChartGenerator.TTChartEngineType.Plot));
         }
 
         public void Clear()
@@ -129,17 +127,8 @@ namespace TalsaLix.SlideObjects
             Shape plot = PlotShape;
             if (plot != null)
             {
-                Draw(plot, TTChartGenerator.GenerateBlankImage(new Size((int)plot.Width * 2, (int)plot.Height * 2)));
+                PPConvience.FillWithPicture(plot, TTChartGenerator.GenerateBlankImage(new Size((int)plot.Width * 2, (int)plot.Height * 2)));
             }
-        }
-
-        private static void Draw(Shape plot, Image image)
-        {
-            string temp = Common.GetTempFileName("png");
-            image.Save(temp, ImageFormat.Png);
-            plot.Fill.Visible = MsoTriState.msoTrue;
-            plot.Fill.UserPicture(temp);
-            File.Delete(temp);
         }
     }
 }

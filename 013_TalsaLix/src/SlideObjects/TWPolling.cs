@@ -10,7 +10,7 @@ namespace TalsaLix.SlideObjects
     /// </summary>
     internal class TWPolling : TWSlideObject
     {
-        public const string shapeName = PollingShapeName;
+        public const string shapeName = "TPPolling";
 
         private TWPolling(PollingSlide slide, Shape shape)
         {

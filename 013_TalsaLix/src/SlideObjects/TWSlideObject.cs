@@ -10,8 +10,6 @@ namespace TalsaLix.SlideObjects
     /// </summary>
     internal abstract class TWSlideObject
     {
-        internal const string PollingShapeName = "TPPolling";
-
         protected internal TWASlide parent;
         protected internal Shape myShape;
 
@@ -30,7 +28,7 @@ namespace TalsaLix.SlideObjects
         /// </summary>
         public virtual void PositionAnimationEffect(Effect myEffect)
         {
-            Effect closing = FindEffect(PollingShapeName, MsoTriState.msoTrue, true);
+            Effect closing = FindEffect(TWPolling.shapeName, MsoTriState.msoTrue, true);
             if (closing != null)
             {
                 myEffect.MoveAfter(closing);

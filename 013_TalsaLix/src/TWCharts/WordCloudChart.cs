@@ -6,9 +6,7 @@ namespace TalsaLix.TWCharts
     using System.Drawing.Drawing2D;
     using System.Drawing.Imaging;
     using System.Drawing.Text;
-    using System.IO;
     using System.Linq;
-    using Microsoft.Office.Core;
     using Microsoft.Office.Interop.PowerPoint;
     using TalsaLix.Utilities;
     using ValvoTia;
@@ -57,12 +55,7 @@ namespace TalsaLix.TWCharts
                 logger.Error(failed, "Failed to access chart font");
             }
 
-            Image img = Draw(results, colors, fontName, new Size((int)myShape.Width * 2, (int)myShape.Height * 2));
-            string temp = Common.GetTempFileName("png");
-            img.Save(temp, ImageFormat.Png);
-            myShape.Fill.Visible = MsoTriState.msoTrue;
-            myShape.Fill.UserPicture(temp);
-            File.Delete(temp);
+            PPConvience.FillWithPicture(myShape, Draw(results, colors, fontName, new Size((int)myShape.Width * 2, (int)myShape.Height * 2)));
         }
 
         /// <summary>

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
+using System.IO;
 using Microsoft.Office.Interop.PowerPoint;
 
 namespace TalsaLix.Utilities
@@ -48,6 +51,18 @@ namespace TalsaLix.Utilities
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Fills the shape with the image, through a temporary PNG (Fill.UserPicture takes a file).
+        /// </summary>
+        public static void FillWithPicture(Shape shape, Image image)
+        {
+            string temp = Common.GetTempFileName("png");
+            image.Save(temp, ImageFormat.Png);
+            shape.Fill.Visible = Microsoft.Office.Core.MsoTriState.msoTrue;
+            shape.Fill.UserPicture(temp);
+            File.Delete(temp);
         }
 
         public static List<Shape> FindAllShapeStartsWith(Slide slide, string prefix)

@@ -104,7 +104,7 @@ namespace TalsaLix.Utilities.Conversion
                 _question.showadvancedscoring = true.ToLorvoniaBoolean();
             }
 
-            if (_question.BulletStyle != TWBulletStyle.Alpha_Upper && _question.BulletStyle != TWBulletStyle.Alpha_Upper && _question.BulletStyle != TWBulletStyle.Numeric && _question.BulletStyle != TWBulletStyle.Roman_Upper)
+            if (_question.BulletStyle != TWBulletStyle.Alpha_Upper && _question.BulletStyle != TWBulletStyle.Numeric && _question.BulletStyle != TWBulletStyle.Roman_Upper)
             {
                 issues.Add(new TPConverter.ConversionIssue(TPConverter.Severity.LOW, ConversionText.Bullets));
                 _question.BulletStyle = TWBulletStyle.Numeric;

@@ -39,5 +39,5 @@ namespace CefSharp
 		public void SetOffScreenRenderingBestPerformanceArgs() { }
 	}
 
-	public enum LogSeverity { Default, Verbose, Info, Warning, Error, Disable }
+	public enum LogSeverity { Info }
 }

@@ -20,7 +20,6 @@ namespace CefSharp
 	public interface IFrame
 	{
 		bool IsMain { get; }
-		string Url { get; }
 	}
 
 	public interface IRequest
@@ -31,11 +30,7 @@ namespace CefSharp
 		NameValueCollection Headers { get; set; }
 	}
 
-	public interface IResponse
-	{
-		int StatusCode { get; }
-	}
-
+	public interface IResponse { }
 	public interface IRequestCallback { }
 	public interface ISslInfo { }
 	public interface ISelectClientCertificateCallback { }
@@ -57,16 +52,16 @@ namespace CefSharp
 	}
 
 	public enum CefReturnValue { Cancel, Continue }
-	public enum UrlRequestStatus { Success, Canceled, Failed }
-	public enum CefErrorCode { None = 0, Failed = -2, Aborted = -3 }
-	public enum CefTerminationStatus { AbnormalTermination, ProcessWasKilled, ProcessCrashed }
-	public enum WindowOpenDisposition { CurrentTab, NewForegroundTab, NewBackgroundTab, NewPopup, NewWindow }
-	public enum CefFocusSource { FocusSourceNavigation, FocusSourceSystem }
-	public enum KeyType { RawKeyDown, KeyDown, KeyUp, Char }
+	public enum UrlRequestStatus { Success }
+	public enum CefErrorCode { }
+	public enum CefTerminationStatus { }
+	public enum WindowOpenDisposition { }
+	public enum CefFocusSource { }
+	public enum KeyType { }
 	public enum CefMenuCommand { NotFound = -1, Undo = 100, Redo = 101, Print = 131, ViewSource = 132 }
 
 	[Flags]
-	public enum CefEventFlags { None = 0, ShiftDown = 1 << 1, ControlDown = 1 << 2, AltDown = 1 << 3 }
+	public enum CefEventFlags { ControlDown = 1 << 2, AltDown = 1 << 3 }
 
 	public interface IRequestHandler
 	{

@@ -1,7 +1,6 @@
 // Stand-in for the PowerPoint host's animation time line (Microsoft.Office.Interop.PowerPoint): a plain
 // in-memory main sequence of effects. Each effect triggered on a page click starts a new click; click 0
 // holds the effects that run as the slide starts. Nothing is played.
-using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Core;
 
@@ -17,41 +16,29 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Sequence MainSequence { get; }
     }
 
-    public class Sequence
+    public class Sequence : OneBasedCollection<Effect>
     {
-        internal readonly List<Effect> effects = new List<Effect>();
-
-        public int Count
-        {
-            get { return effects.Count; }
-        }
-
-        public Effect this[int Index]
-        {
-            get { return effects[Index - 1]; }
-        }
-
         internal int ClickCount
         {
-            get { return effects.Count(e => e.Timing.TriggerType == MsoAnimTriggerType.msoAnimTriggerOnPageClick); }
+            get { return items.Count(e => e.Timing.TriggerType == MsoAnimTriggerType.msoAnimTriggerOnPageClick); }
         }
 
         internal int ClickOf(Effect effect)
         {
-            return effects.Take(effects.IndexOf(effect) + 1).Count(e => e.Timing.TriggerType == MsoAnimTriggerType.msoAnimTriggerOnPageClick);
+            return items.Take(items.IndexOf(effect) + 1).Count(e => e.Timing.TriggerType == MsoAnimTriggerType.msoAnimTriggerOnPageClick);
         }
 
         /// <summary>The first effect of the given click, or null when that click has none.</summary>
         public Effect FindFirstAnimationForClick(int click)
         {
-            return effects.FirstOrDefault(e => ClickOf(e) == click);
+            return items.FirstOrDefault(e => ClickOf(e) == click);
         }
 
         public Effect AddEffect(Shape Shape, MsoAnimEffect effectId, MsoAnimateByLevel Level = MsoAnimateByLevel.msoAnimateLevelNone, MsoAnimTriggerType trigger = MsoAnimTriggerType.msoAnimTriggerOnPageClick, int Index = -1)
         {
             Effect effect = new Effect(this, Shape);
             effect.Timing.TriggerType = trigger;
-            effects.Insert(Index < 1 || Index > effects.Count ? effects.Count : Index - 1, effect);
+            items.Insert(Index < 1 || Index > items.Count ? items.Count : Index - 1, effect);
             return effect;
         }
     }
@@ -78,24 +65,24 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public int Index
         {
-            get { return sequence.effects.IndexOf(this) + 1; }
+            get { return sequence.items.IndexOf(this) + 1; }
         }
 
         public void MoveTo(int toPos)
         {
-            sequence.effects.Remove(this);
-            sequence.effects.Insert(System.Math.Min(toPos - 1, sequence.effects.Count), this);
+            sequence.items.Remove(this);
+            sequence.items.Insert(System.Math.Min(toPos - 1, sequence.items.Count), this);
         }
 
         public void MoveAfter(Effect Effect)
         {
-            sequence.effects.Remove(this);
-            sequence.effects.Insert(sequence.effects.IndexOf(Effect) + 1, this);
+            sequence.items.Remove(this);
+            sequence.items.Insert(sequence.items.IndexOf(Effect) + 1, this);
         }
 
         public void Delete()
         {
-            sequence.effects.Remove(this);
+            sequence.items.Remove(this);
         }
     }
 

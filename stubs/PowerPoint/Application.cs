@@ -5,7 +5,6 @@
 // clicks and slides and raise the show's events as PowerPoint does: SlideShowOnNext and
 // SlideShowNextBuild (or SlideShowOnPrevious) for a click within the slide, SlideShowNextSlide for
 // a new slide; RunSlideShow raises SlideShowBegin and View.Exit raises SlideShowEnd.
-using System.Collections.Generic;
 using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
@@ -163,18 +162,12 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
     }
 
-    public class Panes
+    public class Panes : OneBasedCollection<Pane>
     {
-        private readonly List<Pane> items = new List<Pane> { new Pane(), new Pane() };
-
-        public int Count
+        internal Panes()
         {
-            get { return items.Count; }
-        }
-
-        public Pane this[int Index]
-        {
-            get { return items[Index - 1]; }
+            items.Add(new Pane());
+            items.Add(new Pane());
         }
     }
 
@@ -199,19 +192,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         public ShapeRange ShapeRange { get; }
     }
 
-    public class SlideShowWindows
+    public class SlideShowWindows : OneBasedCollection<SlideShowWindow>
     {
-        internal readonly List<SlideShowWindow> items = new List<SlideShowWindow>();
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public SlideShowWindow this[int Index]
-        {
-            get { return items[Index - 1]; }
-        }
     }
 
     public class SlideShowWindow

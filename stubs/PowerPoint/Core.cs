@@ -2,7 +2,6 @@
 // a plain in-memory replacement, part of the PowerPoint stand-in. It keeps what the add-in sets
 // and gives it back; it draws nothing. Host-side members are marked "Host:".
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -176,24 +175,8 @@ namespace Microsoft.Office.Core
         }
     }
 
-    public class GradientStops : IEnumerable
+    public class GradientStops : OneBasedCollection<GradientStop>
     {
-        internal readonly List<GradientStop> stops = new List<GradientStop>();
-
-        public int Count
-        {
-            get { return stops.Count; }
-        }
-
-        public GradientStop this[int Index]
-        {
-            get { return stops[Index - 1]; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return stops.GetEnumerator();
-        }
     }
 
     public class GradientStop
@@ -207,26 +190,14 @@ namespace Microsoft.Office.Core
         public float Transparency { get; set; }
     }
 
-    public class COMAddIns : IEnumerable
+    public class COMAddIns : OneBasedCollection<COMAddIn>
     {
-        private readonly List<COMAddIn> addIns = new List<COMAddIn>();
-
-        public int Count
-        {
-            get { return addIns.Count; }
-        }
-
         /// <summary>Host: registers an add-in in the list the add-ins can read.</summary>
         public COMAddIn Add(string description, bool connect)
         {
             COMAddIn addIn = new COMAddIn { Description = description, Connect = connect };
-            addIns.Add(addIn);
+            items.Add(addIn);
             return addIn;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return addIns.GetEnumerator();
         }
     }
 
@@ -291,16 +262,12 @@ namespace Microsoft.Office.Core
     {
         private bool visible;
 
-        internal CustomTaskPane(string title, object content, object window)
+        internal CustomTaskPane(object content)
         {
-            Title = title;
             ContentControl = content;
-            Window = window;
         }
 
-        public string Title { get; }
         public object ContentControl { get; }
-        public object Window { get; }
         public int Width { get; set; }
         public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
 
@@ -354,8 +321,6 @@ namespace Microsoft.Office.Core
     /// </summary>
     public class CTPFactory : ICTPFactory
     {
-        public List<CustomTaskPane> Panes { get; } = new List<CustomTaskPane>();
-
         public CustomTaskPane CreateCTP(string CTPAxID, string CTPTitle, object CTPParentWindow = null)
         {
             Type type = AppDomain.CurrentDomain.GetAssemblies()
@@ -365,9 +330,7 @@ namespace Microsoft.Office.Core
             {
                 throw new COMException("Class not registered: " + CTPAxID, unchecked((int)0x80040154));
             }
-            CustomTaskPane pane = new CustomTaskPane(CTPTitle, Activator.CreateInstance(type), CTPParentWindow);
-            Panes.Add(pane);
-            return pane;
+            return new CustomTaskPane(Activator.CreateInstance(type));
         }
     }
 }

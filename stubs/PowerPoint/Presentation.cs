@@ -11,6 +11,28 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
 {
+    /// <summary>What the host's collections share: 1-based, with Count, the Index-th item and foreach, which runs
+    /// over a copy, so the loop may delete what it visits.</summary>
+    public abstract class OneBasedCollection<T> : IEnumerable
+    {
+        internal readonly List<T> items = new List<T>();
+
+        public int Count
+        {
+            get { return items.Count; }
+        }
+
+        public T this[int Index]
+        {
+            get { return items[Index - 1]; }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return items.ToList().GetEnumerator();
+        }
+    }
+
     public class Presentation
     {
         internal readonly Application application;
@@ -63,24 +85,13 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
     }
 
-    public class Slides : IEnumerable
+    public class Slides : OneBasedCollection<Slide>
     {
         private readonly Presentation presentation;
-        internal readonly List<Slide> items = new List<Slide>();
 
         internal Slides(Presentation presentation)
         {
             this.presentation = presentation;
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public Slide this[object Index]
-        {
-            get { return items[Convert.ToInt32(Index) - 1]; }
         }
 
         /// <summary>Inserts a slide at Index; a ppLayoutText slide comes with its title and body placeholders.</summary>
@@ -98,36 +109,14 @@ namespace Microsoft.Office.Interop.PowerPoint
             }
             return slide;
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.ToList().GetEnumerator();
-        }
     }
 
-    public class SlideRange : IEnumerable
+    public class SlideRange : OneBasedCollection<Slide>
     {
-        private readonly List<Slide> items;
-
         /// <summary>Host: the slides of a selection or of an event.</summary>
         public SlideRange(params Slide[] slides)
         {
-            items = slides.ToList();
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public Slide this[object Index]
-        {
-            get { return items[Convert.ToInt32(Index) - 1]; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.GetEnumerator();
+            items.AddRange(slides);
         }
     }
 

@@ -11,10 +11,9 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
 {
-    public class Shapes : IEnumerable
+    public class Shapes : OneBasedCollection<Shape>
     {
         private readonly Slide slide;
-        internal readonly List<Shape> items = new List<Shape>();
 
         internal Shapes(Slide slide)
         {
@@ -28,28 +27,18 @@ namespace Microsoft.Office.Interop.PowerPoint
             return shape;
         }
 
-        internal static Shape Get(List<Shape> items, object index)
+        /// <summary>The shape of that name.</summary>
+        public Shape this[string Name]
         {
-            if (index is string name)
+            get
             {
-                Shape shape = items.FirstOrDefault(s => s.Name == name);
+                Shape shape = items.FirstOrDefault(s => s.Name == Name);
                 if (shape == null)
                 {
-                    throw new ArgumentException("The item with the specified name wasn't found: " + name);
+                    throw new ArgumentException("The item with the specified name wasn't found: " + Name);
                 }
                 return shape;
             }
-            return items[Convert.ToInt32(index) - 1];
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public Shape this[object Index]
-        {
-            get { return Get(items, Index); }
         }
 
         public Shape AddShape(MsoAutoShapeType Type, float Left, float Top, float Width, float Height)
@@ -102,32 +91,15 @@ namespace Microsoft.Office.Interop.PowerPoint
         public ShapeRange Range(object Index)
         {
             IEnumerable keys = Index is string ? new[] { Index } : (IEnumerable)Index;
-            return new ShapeRange(keys.Cast<object>().Select(key => Get(items, key)));
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.ToList().GetEnumerator();
+            return new ShapeRange(keys.Cast<object>().Select(key => key is string name ? this[name] : this[Convert.ToInt32(key)]));
         }
     }
 
-    public class ShapeRange : IEnumerable
+    public class ShapeRange : OneBasedCollection<Shape>
     {
-        private readonly List<Shape> items;
-
         internal ShapeRange(IEnumerable<Shape> shapes)
         {
-            items = shapes.ToList();
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public Shape this[object Index]
-        {
-            get { return Shapes.Get(items, Index); }
+            items.AddRange(shapes);
         }
 
         /// <summary>Groups the shapes of one slide; the group takes the place of the topmost of them.</summary>
@@ -148,31 +120,10 @@ namespace Microsoft.Office.Interop.PowerPoint
             }
             return group;
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
     }
 
-    public class GroupShapes : IEnumerable
+    public class GroupShapes : OneBasedCollection<Shape>
     {
-        internal readonly List<Shape> items = new List<Shape>();
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public Shape this[object Index]
-        {
-            get { return Shapes.Get(items, Index); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.ToList().GetEnumerator();
-        }
     }
 
     public class Shape
@@ -341,7 +292,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         private void MarkDeleted()
         {
             deleted = true;
-            slide.TimeLine.MainSequence.effects.RemoveAll(e => e.shape == this);
+            slide.TimeLine.MainSequence.items.RemoveAll(e => e.shape == this);
             foreach (Shape shape in groupItems?.items ?? new List<Shape>())
             {
                 shape.MarkDeleted();
@@ -368,22 +319,22 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void Solid()
         {
-            GradientStops.stops.Clear();
+            GradientStops.items.Clear();
             PictureData = null;
         }
 
         public void TwoColorGradient(MsoGradientStyle Style, int Variant)
         {
             PictureData = null;
-            GradientStops.stops.Clear();
-            GradientStops.stops.Add(new GradientStop(owner));
-            GradientStops.stops.Add(new GradientStop(owner));
+            GradientStops.items.Clear();
+            GradientStops.items.Add(new GradientStop(owner));
+            GradientStops.items.Add(new GradientStop(owner));
         }
 
         /// <summary>Reads the picture file now; the caller may delete it right after.</summary>
         public void UserPicture(string PictureFile)
         {
-            GradientStops.stops.Clear();
+            GradientStops.items.Clear();
             PictureData = File.ReadAllBytes(PictureFile);
         }
     }
@@ -632,19 +583,13 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
     }
 
-    public class Rows
+    public class Rows : OneBasedCollection<Row>
     {
         private readonly Table table;
-        internal readonly List<Row> items = new List<Row>();
 
         internal Rows(Table table)
         {
             this.table = table;
-        }
-
-        public Row this[int Index]
-        {
-            get { return items[Index - 1]; }
         }
 
         public Row Add(int BeforeRow = -1)
@@ -670,24 +615,13 @@ namespace Microsoft.Office.Interop.PowerPoint
         public float Height { get; set; }
     }
 
-    public class Columns
+    public class Columns : OneBasedCollection<Column>
     {
         private readonly Table table;
-        internal readonly List<Column> items = new List<Column>();
 
         internal Columns(Table table)
         {
             this.table = table;
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
-
-        public Column this[int Index]
-        {
-            get { return items[Index - 1]; }
         }
 
         public Column Add(int BeforeColumn = -1)

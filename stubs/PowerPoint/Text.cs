@@ -143,23 +143,23 @@ namespace Microsoft.Office.Interop.PowerPoint
             set { length = frame.Replace(start, length, value); }
         }
 
-        private IEnumerable<Paragraph> Touched
+        private List<Paragraph> Touched
         {
             get
             {
                 frame.Span(start, length, out int first, out int last);
-                return frame.paragraphs.Skip(first).Take(last - first + 1).ToList();
+                return frame.paragraphs.GetRange(first, last - first + 1);
             }
         }
 
         public Font Font
         {
-            get { return new Font(frame.shape, Touched.ToList()); }
+            get { return new Font(frame.shape, Touched); }
         }
 
         public ParagraphFormat ParagraphFormat
         {
-            get { return new ParagraphFormat(Touched.ToList()); }
+            get { return new ParagraphFormat(Touched); }
         }
 
         /// <summary>Paragraphs of this range, 1-based: (-1, -1) all of them, (i) or (i, -1) the i-th, (i, n) n from the i-th.</summary>

@@ -37,7 +37,7 @@ namespace RemotePollLib
 		public static bool IsRunning { get; private set; }
 		public static bool HasFailed { get; private set; }
 		/// <summary>Connected to the receiver hub; never, as none is attached.</summary>
-		public static bool IsConnected { get; private set; }
+		public static bool IsConnected => false;
 		/// <summary>Joined to a polling session's remote-poll server.</summary>
 		public static bool IsJoined { get; private set; }
 		/// <summary>The hub is up but has not joined the session's server.</summary>
@@ -60,7 +60,6 @@ namespace RemotePollLib
 		public static void Start()
 		{
 			IsRunning = true;
-			IsConnected = false;
 			HasFailed = true;
 			StatusChanged?.Invoke(null, EventArgs.Empty);
 		}
@@ -68,10 +67,8 @@ namespace RemotePollLib
 		public static void Stop()
 		{
 			IsRunning = false;
-			IsConnected = false;
 			IsJoined = false;
 			HasFailed = false;
-			Receivers.Clear();
 			StatusChanged?.Invoke(null, EventArgs.Empty);
 			ReceiversChanged?.Invoke(null, EventArgs.Empty);
 		}

@@ -58,7 +58,7 @@ namespace CefSharp.Internals
 					ICookieAccessFilter filter = resourceHandler?.GetCookieAccessFilter(owner, this, mainFrame, request);
 					if (resourceHandler != null && resourceHandler.OnBeforeResourceLoad(owner, this, mainFrame, request, null) == CefReturnValue.Cancel)
 					{
-						Fail(CefErrorCode.Aborted, "Aborted", url);
+						Fail();
 						break;
 					}
 
@@ -72,14 +72,15 @@ namespace CefSharp.Internals
 						message.Headers.TryAddWithoutValidation("Cookie", string.Join("; ", sent.Select(c => c.Name + "=" + c.Value)));
 					HttpResponseMessage reply = http.SendAsync(message).Result;
 					byte[] body = reply.Content.ReadAsByteArrayAsync().Result;
-					Response response = new Response((int)reply.StatusCode);
+					int status = (int)reply.StatusCode;
+					Response response = new Response();
 					if (reply.Headers.TryGetValues("Set-Cookie", out IEnumerable<string> setCookies))
 						foreach (string header in setCookies)
 							cookies.Set(uri, header, c => filter == null || filter.CanSaveCookie(owner, this, mainFrame, request, response, c));
 					if (Stopped(run))
 						break;
 
-					if (response.StatusCode >= 300 && response.StatusCode < 400 && reply.Headers.Location != null)
+					if (status >= 300 && status < 400 && reply.Headers.Location != null)
 					{
 						string newUrl = new Uri(uri, reply.Headers.Location).AbsoluteUri;
 						resourceHandler?.OnResourceRedirect(owner, this, mainFrame, request, response, ref newUrl);
@@ -89,11 +90,10 @@ namespace CefSharp.Internals
 					}
 
 					resourceHandler?.OnResourceResponse(owner, this, mainFrame, request, response);
-					mainFrame.Url = url;
-					AddressChanged?.Invoke(owner, new AddressChangedEventArgs(this, url));
-					owner.LoadHandler?.OnFrameLoadStart(owner, new FrameLoadStartEventArgs(this, mainFrame));
+					AddressChanged?.Invoke(owner, new AddressChangedEventArgs(url));
+					owner.LoadHandler?.OnFrameLoadStart(owner, new FrameLoadStartEventArgs());
 					resourceHandler?.OnResourceLoadComplete(owner, this, mainFrame, request, response, UrlRequestStatus.Success, body.Length);
-					FrameLoadEndEventArgs end = new FrameLoadEndEventArgs(this, mainFrame, response.StatusCode);
+					FrameLoadEndEventArgs end = new FrameLoadEndEventArgs(mainFrame, url, status);
 					owner.LoadHandler?.OnFrameLoadEnd(owner, end);
 					FrameLoadEnd?.Invoke(owner, end);
 					break;
@@ -101,22 +101,22 @@ namespace CefSharp.Internals
 			}
 			catch (Exception e) when (e is AggregateException || e is HttpRequestException || e is UriFormatException)
 			{
-				Fail(CefErrorCode.Failed, e.GetBaseException().Message, url);
+				Fail();
 			}
 			if (loading)
 				RaiseLoadingState(false);
 		}
 
-		void Fail(CefErrorCode code, string text, string url)
+		void Fail()
 		{
-			LoadErrorEventArgs error = new LoadErrorEventArgs(this, mainFrame, code, text, url);
+			LoadErrorEventArgs error = new LoadErrorEventArgs();
 			owner.LoadHandler?.OnLoadError(owner, error);
 			LoadError?.Invoke(owner, error);
 		}
 
 		void RaiseLoadingState(bool isLoading)
 		{
-			LoadingStateChangedEventArgs args = new LoadingStateChangedEventArgs(this, isLoading);
+			LoadingStateChangedEventArgs args = new LoadingStateChangedEventArgs(isLoading);
 			owner.LoadHandler?.OnLoadingStateChange(owner, args);
 			LoadingStateChanged?.Invoke(owner, args);
 		}
@@ -124,7 +124,6 @@ namespace CefSharp.Internals
 		class Frame : IFrame
 		{
 			public bool IsMain => true;
-			public string Url { get; set; } = "";
 		}
 
 		class Request : IRequest
@@ -148,12 +147,6 @@ namespace CefSharp.Internals
 
 		class Response : IResponse
 		{
-			public Response(int statusCode)
-			{
-				StatusCode = statusCode;
-			}
-
-			public int StatusCode { get; }
 		}
 	}
 }

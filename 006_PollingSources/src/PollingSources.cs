@@ -437,47 +437,6 @@ namespace PollingSources
             }
         }
 
-        /// <summary>
-        /// The answer a due simulated device gives to the question, or null when it has none to
-        /// add (an unsupported question type, or a multiple-choice pick it already holds).
-        /// </summary>
-        internal static String[] NextResponse(TWQuestion.TWBaseQuestion question, DeviceResponse deviceResponse)
-        {
-            switch (question.QuestionType)
-            {
-                case TWQuestion.TWQuestionType.MultipleChoice:
-                    TWQuestion.TWMultipleChoiceQuestion mcq = (TWQuestion.TWMultipleChoiceQuestion)question;
-                    // Choices are numbered 1 to N; for example, with 4 answers, Next() % 4 + 1
-                    // gives "1" to "4".
-                    String answer = ((random.Next() % mcq.answers.Count) + 1).ToString();
-                    if (deviceResponse.Response.Contains(answer))
-                    {
-                        return null;
-                    }
-                    deviceResponse.Response.Add(answer);
-                    // The oldest picks are dropped until the count fits ResponseLimit, so a limit
-                    // of 1 behaves like a change of answer.
-                    while (deviceResponse.Response.Count > mcq.ResponseLimit)
-                    {
-                        deviceResponse.Response.RemoveAt(0);
-                    }
-                    return deviceResponse.Response.ToArray();
-
-                case TWQuestion.TWQuestionType.ShortAnswer:
-                    return new String[] { shortAnswerResponses[random.Next() % shortAnswerResponses.Length] };
-
-                case TWQuestion.TWQuestionType.NumericResponse:
-                    return new String[] { ((random.Next() % 10) + 1).ToString() };
-
-                case TWQuestion.TWQuestionType.HotSpot:
-                    // Written with a '.' decimal point, which is how TWHotSpotQuestion reads "x, y".
-                    return new String[] { (random.NextDouble() * 100).ToString(CultureInfo.InvariantCulture) + ", " + (random.NextDouble() * 100).ToString(CultureInfo.InvariantCulture) };
-
-                default:
-                    return null;
-            }
-        }
-
         private static void ResponseTimer_Tick(object sender, EventArgs e)
         {
             /// Post this to the synchronization context in case we need to update anything in the primary thread.
@@ -499,32 +458,121 @@ namespace PollingSources
                         }
                     }
 
-                    TWQuestion.TWBaseQuestion question = PollingSession.PollingQuestion;
                     int totalResponses = 0;
-                    foreach (DeviceResponse deviceResponse in devices)
+                    switch (PollingSession.PollingQuestion.QuestionType)
                     {
-                        if (deviceResponse.ResponseTime < DateTime.Now)
-                        {
-                            String[] response = NextResponse(question, deviceResponse);
-                            if (response != null)
+                        case TWQuestion.TWQuestionType.MultipleChoice:
+                            TWQuestion.TWMultipleChoiceQuestion mcq = (TWQuestion.TWMultipleChoiceQuestion)PollingSession.PollingQuestion;
+
+                            foreach (DeviceResponse deviceResponse in devices)
                             {
-                                question.AddResponse(deviceResponse.DeviceId, deviceResponse.DeviceId, response);
+                                if (deviceResponse.ResponseTime < DateTime.Now)
+                                {
+                                    // Choices are numbered 1 to N; for example, with 4 answers,
+                                    // Next() % 4 + 1 gives "1" to "4".
+                                    String answer = ((random.Next() % mcq.answers.Count) + 1).ToString();
+                                    if (!deviceResponse.Response.Contains(answer))
+                                    {
+                                        deviceResponse.Response.Add(answer);
+                                        // The oldest picks are dropped until the count fits
+                                        // ResponseLimit, so a limit of 1 behaves like a change of
+                                        // answer.
+                                        while (deviceResponse.Response.Count > mcq.ResponseLimit)
+                                        {
+                                            deviceResponse.Response.RemoveAt(0);
+                                        }
+                                        mcq.AddResponse(deviceResponse.DeviceId, deviceResponse.DeviceId, deviceResponse.Response.ToArray());
+                                    }
+                                    // totalResponses counts every device, due or not, so only
+                                    // devices at positions 0, 20, 40 and so on are scheduled to
+                                    // respond again.
+                                    if ((totalResponses % 20) == 0)
+                                    {
+                                        deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds(random.NextDouble() * 5000);
+                                    }
+                                    else
+                                    {
+                                        // Every other device is pushed 24 hours into the future
+                                        // (3600000 ms × 24), which in practice ends its responses
+                                        // for this poll.
+                                        deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds((double)3600000u * 24);
+                                    }
+                                }
+                                totalResponses++;
                             }
-                            // totalResponses counts every device, due or not, so only devices at
-                            // positions 0, 20, 40 and so on are scheduled to respond again.
-                            if ((totalResponses % 20) == 0)
+                            break;
+
+                        case TWQuestion.TWQuestionType.ShortAnswer:
+                            TWQuestion.TWShortAnswerQuestion saq = (TWQuestion.TWShortAnswerQuestion)PollingSession.PollingQuestion;
+                            
+                            foreach (DeviceResponse deviceResponse in devices)
                             {
-                                deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds(random.NextDouble() * 5000);
+                                if (deviceResponse.ResponseTime < DateTime.Now)
+                                {
+                                    saq.AddResponse(deviceResponse.DeviceId, deviceResponse.DeviceId, 
+                                        new String[] { shortAnswerResponses[random.Next() % shortAnswerResponses.Length] });
+
+                                    if ((totalResponses % 20) == 0)
+                                    {
+                                        deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds(random.NextDouble() * 5000);
+                                    }
+                                    else
+                                    {
+                                        deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds((double)3600000u * 24);
+                                    }
+                                }
+                                totalResponses++;
                             }
-                            else
+                            break;
+
+                        case TWQuestion.TWQuestionType.NumericResponse:
+                            TWQuestion.TWNumericResponseQuestion nrq = (TWQuestion.TWNumericResponseQuestion)PollingSession.PollingQuestion;
+
+                            foreach (DeviceResponse deviceResponse in devices)
                             {
-                                // Every other device is pushed 24 hours into the future
-                                // (3600000 ms × 24), which in practice ends its responses for
-                                // this poll.
-                                deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds((double)3600000u * 24);
+                                if (deviceResponse.ResponseTime < DateTime.Now)
+                                {
+                                    nrq.AddResponse(deviceResponse.DeviceId, deviceResponse.DeviceId, 
+                                        new String[] { ((random.Next() % 10) + 1).ToString() });
+
+                                    if ((totalResponses % 20) == 0)
+                                    {
+                                        deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds(random.NextDouble() * 5000);
+                                    }
+                                    else
+                                    {
+                                        deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds((double)3600000u * 24);
+                                    }
+                                }
+                                totalResponses++;
                             }
-                        }
-                        totalResponses++;
+                            break;
+
+                        case TWQuestion.TWQuestionType.HotSpot:
+                            TWQuestion.TWHotSpotQuestion hsq = (TWQuestion.TWHotSpotQuestion)PollingSession.PollingQuestion;
+
+                            foreach (DeviceResponse deviceResponse in devices)
+                            {
+                                if (deviceResponse.ResponseTime < DateTime.Now)
+                                {
+                                    hsq.AddResponse(deviceResponse.DeviceId, deviceResponse.DeviceId,
+                                        new String[] { (random.NextDouble() * 100).ToString(CultureInfo.InvariantCulture) + ", " + (random.NextDouble() * 100).ToString(CultureInfo.InvariantCulture) });
+
+                                    if ((totalResponses % 20) == 0)
+                                    {
+                                        deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds(random.NextDouble() * 5000);
+                                    }
+                                    else
+                                    {
+                                        deviceResponse.ResponseTime = DateTime.Now.AddMilliseconds((double)3600000u * 24);
+                                    }
+                                }
+                                totalResponses++;
+                            }
+                            break;
+
+                        default:
+                            break;
                     }
                 }
                 else

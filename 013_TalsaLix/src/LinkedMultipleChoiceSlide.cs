@@ -122,9 +122,9 @@ namespace TalsaLix
 
         public void UpdateQuestion(TWResults results, Double correctValue)
         {
-            // Takes the first N results, where N is the current answer count; this throws if the
-            // source has fewer results than that.
-            List<TWResults.TWResult> sorted = new List<TWResults.TWResult>(results.results.GetRange(0, this._question.answers.answer.Count));
+            // Takes the first N results, where N is the current answer count, or all of them when
+            // the source has fewer.
+            List<TWResults.TWResult> sorted = new List<TWResults.TWResult>(results.results.GetRange(0, Math.Min(results.results.Count, this._question.answers.answer.Count)));
             sorted.Sort(delegate(TWResults.TWResult a, TWResults.TWResult b) 
             {
                 // Result names must parse as numbers; a non-numeric name throws here and the sort

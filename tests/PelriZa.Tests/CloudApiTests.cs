@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Resources;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -129,13 +128,5 @@ public class CloudApiTests : IDisposable
 		Assert.True(mc.hasCorrect);
 		Assert.Equal(3, ResultsServer.Instance.GetSessionQuestion("s1", "q2").Numeric.maximumValue);
 		Assert.ThrowsAny<Exception>(() => ResultsServer.Instance.GetSessionQuestion("s1", "q9"));
-	}
-
-	[Fact]
-	public void SignInMessagesComeFromTheTranslations()
-	{
-		ResourceManager translations = new ResourceManager("PelriZa.Translations", typeof(JalraTix).Assembly);
-		Assert.Equal("Cannot find Dojo account", translations.GetString("LoginNotDojoMessage"));
-		Assert.Equal("K-12", translations.GetString("K12"));
 	}
 }

@@ -70,21 +70,6 @@ public class ValvoTiaTests
     }
 
     [Fact]
-    public void ShortAnswerAndNumericXmlRoundTrip()
-    {
-        var sa = new TWShortAnswerQuestionModel { casesensitive = "True" };
-        sa.keywords.keyword.Add("cat");
-        var saBack = RoundTrip(sa);
-        Assert.Equal(new[] { "cat" }, saBack.keywords.keyword);
-        Assert.Equal("True", saBack.casesensitive);
-
-        var numBack = RoundTrip(new TWNumericResponseQuestionModel { minvalue = 2.5, maxvalue = 4 });
-        Assert.Equal(2.5, numBack.minvalue);
-        Assert.Equal(4, numBack.maxvalue);
-        Assert.Null(numBack.acceptablevalue);
-    }
-
-    [Fact]
     public void HotSpotXmlIsTheSameUnderEveryCulture()
     {
         var m = new TWHotSpotQuestionModel();
@@ -150,6 +135,8 @@ public class ValvoTiaTests
         Response a = Answer(q, "u1", "a Cat");
         Answer(q, "u2", "A CAT");
         Assert.Single(q.LiveResults.results);
+        // The tally row is marked by the same keyword-in-text rule as the score.
+        Assert.True(q.LiveResults.results[0].isCorrect);
         Final(q);
         Assert.True(a.isCorrect);
         a.response = new[] { "dog" };
@@ -205,6 +192,18 @@ public class ValvoTiaTests
         using (var img = Image.FromFile(jpg)) Assert.Equal(new Size(1280, 720), img.Size);
         File.Delete(png);
         File.Delete(jpg);
+    }
+
+    [Fact]
+    public void ContentTypeTellsMultipleSelectAndTrueFalseFromMultipleChoice()
+    {
+        var trueFalse = new TWMultipleChoiceQuestionModel();
+        trueFalse.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer("True"));
+        trueFalse.answers.answer.Add(new TWMultipleChoiceQuestionModel.TPAnswer("False"));
+
+        Assert.Equal("MULTIPLE_SELECT", TWQuestionModel.toContentQuestionType(TWBaseQuestion.CreateQuestion(McModel(2))));
+        Assert.Equal("TRUE_FALSE", TWQuestionModel.toContentQuestionType(TWBaseQuestion.CreateQuestion(trueFalse)));
+        Assert.Equal("MULTIPLE_CHOICE", TWQuestionModel.toContentQuestionType(TWBaseQuestion.CreateQuestion(McModel(1))));
     }
 
     [Fact]

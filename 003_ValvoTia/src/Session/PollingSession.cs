@@ -467,11 +467,11 @@ namespace ValvoTia.Session
         }
         /// <summary>
         /// A question can be polled more than once under the same guid; this returns the latest
-        /// instance. Last throws when none matches.
+        /// instance, or null when none matches.
         /// </summary>
         public static TWBaseQuestion FindLastQuestionInstance(string guid)
         {
-            return polledQuestions.Last(test => test.baseModel.guid == guid);
+            return polledQuestions.LastOrDefault(test => test.baseModel.guid == guid);
         }
 
         public static int ParticipantCount

@@ -157,10 +157,9 @@ namespace ValvoTia.ZenriVex
             
             foreach (string key in texts.Keys)
             {
-                // A tally row is marked correct only when the whole text equals a keyword. This is
-                // stricter than the substring rule used for scoring, so a correctly scored
-                // response such as "a cat" is not marked correct in the chart.
-                if (Keywords.Contains(key, caseSensitive ? StringComparer.CurrentCulture : StringComparer.CurrentCultureIgnoreCase))
+                // A tally row is marked correct by the same substring rule used for scoring, so a
+                // correctly scored response such as "a cat" is marked correct in the chart too.
+                if (Keywords.Any(keyword => key.IndexOf(keyword, caseSensitive ? StringComparison.CurrentCulture : StringComparison.CurrentCultureIgnoreCase) >= 0))
                 {
                     TWResults.TWResult result = new TWResults.TWResult(key, null, texts[key]);
                     results.results.Add(result);

@@ -136,7 +136,6 @@ namespace ValvoTia.ZenriVex.Models
         {
             switch(displayQuestion.QuestionType)
             {
-                case TWQuestionType.MultipleChoice: return "MULTIPLE_CHOICE";
                 case TWQuestionType.HotSpot: return "HOT_SPOT";
                 case TWQuestionType.ShortAnswer:
                     if (((TWShortAnswerQuestion)displayQuestion).IsWordcloud)

@@ -8,8 +8,8 @@ namespace Dojo360
 {
     /// <summary>
     /// Readies PowerPoint to load the add-in (013's TalsaLix.Connect) for the current user:
-    /// registers its COM class and its PowerPoint add-in entry, and can keep the user's other
-    /// add-ins from loading while PowerPoint starts.
+    /// registers its and its task pane's COM classes and its PowerPoint add-in entry, and can
+    /// keep the user's other add-ins from loading while PowerPoint starts.
     /// </summary>
     internal class RegisterAddIn
     {
@@ -59,36 +59,44 @@ namespace Dojo360
         }
 
         /// <summary>
-        /// Registers the add-in's COM class for the current user and its PowerPoint entry.
+        /// Registers the add-in's and its task pane's COM classes for the current user and the
+        /// add-in's PowerPoint entry.
         /// </summary>
         public void RegisterTP()
         {
-            string clsid = addInType.GUID.ToString("B").ToUpperInvariant();
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + ProgId + @"\CLSID"))
+            RegisterClass(addInType);
+            RegisterClass(typeof(TalsaLix.Dojo360TaskPane));
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AddInsKey + @"\" + ProgId))
+            {
+                key.SetValue("FriendlyName", ControlModule.AppLongName);
+                key.SetValue("Description", ControlModule.AppLongName);
+            }
+        }
+
+        private static void RegisterClass(Type type)
+        {
+            string progIdName = Marshal.GenerateProgIdForType(type);
+            string clsid = type.GUID.ToString("B").ToUpperInvariant();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + progIdName + @"\CLSID"))
             {
                 key.SetValue(null, clsid);
             }
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Classes\CLSID\" + clsid))
             {
-                key.SetValue(null, addInType.FullName);
+                key.SetValue(null, type.FullName);
                 using (RegistryKey progId = key.CreateSubKey("ProgId"))
                 {
-                    progId.SetValue(null, ProgId);
+                    progId.SetValue(null, progIdName);
                 }
                 using (RegistryKey server = key.CreateSubKey("InprocServer32"))
                 {
                     server.SetValue(null, "mscoree.dll");
                     server.SetValue("ThreadingModel", "Both");
-                    server.SetValue("Class", addInType.FullName);
-                    server.SetValue("Assembly", addInType.Assembly.FullName);
-                    server.SetValue("RuntimeVersion", addInType.Assembly.ImageRuntimeVersion);
-                    server.SetValue("CodeBase", new Uri(addInType.Assembly.Location).AbsoluteUri);
+                    server.SetValue("Class", type.FullName);
+                    server.SetValue("Assembly", type.Assembly.FullName);
+                    server.SetValue("RuntimeVersion", type.Assembly.ImageRuntimeVersion);
+                    server.SetValue("CodeBase", new Uri(type.Assembly.Location).AbsoluteUri);
                 }
-            }
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AddInsKey + @"\" + ProgId))
-            {
-                key.SetValue("FriendlyName", ControlModule.AppLongName);
-                key.SetValue("Description", ControlModule.AppLongName);
             }
         }
 

@@ -686,7 +686,7 @@ namespace TalsaLix
                 case "Settings.Button":
                     var settings = new BelriDex.Dialogs.SettingsWindow(ControlModule.AppVersion, ControlModule.AppDirectory, true, false, ControlModule.applySlideChartSettings, ControlModule.applyCountdownSettings);
                     settings.ShowDialog();
-                    if (BelriDex.Dialogs.AboutWindow.ShutdownRequest)
+                    if (BelriDex.Dialogs.SettingsWindow.ShutdownRequest)
                     {
                         PPConvience.QuitPowerPoint();
                     }

@@ -47,6 +47,7 @@ namespace TalsaLix.SlideObjects.CountdownTimer
             IsRunning = true;
             HasStarted = true;
             timer.Start();
+            UpdateShowbar();
         }
 
         /// <summary>
@@ -56,6 +57,7 @@ namespace TalsaLix.SlideObjects.CountdownTimer
         {
             timer?.Stop();
             IsRunning = false;
+            UpdateShowbar();
         }
 
         /// <summary>
@@ -102,10 +104,23 @@ namespace TalsaLix.SlideObjects.CountdownTimer
         {
         }
 
+        /// <summary>
+        /// Shows the remaining time and the countdown's state on the showbar while this is the
+        /// slide being polled.
+        /// </summary>
+        private void UpdateShowbar()
+        {
+            if (ControlModule.pollingSlide == Slide)
+            {
+                ControlModule.showbar?.UpdateCountdownTime(Math.Max(0, remaining));
+            }
+        }
+
         private void Timer_Elapsed(object sender, EventArgs e)
         {
             remaining--;
             Draw(Math.Max(0, remaining));
+            UpdateShowbar();
             if (remaining <= 0)
             {
                 EndTimer();

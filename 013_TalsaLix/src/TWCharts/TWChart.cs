@@ -323,6 +323,10 @@ namespace TalsaLix.TWCharts
                 case TWChartType.VARIABLESTACKBAR:
                     chart = VariableChart.CreateChart(source, oldShape, TWChartType.VARIABLESTACKBAR);
                     break;
+                case TWChartType.PIE:
+                case TWChartType.DOUGHNUT:
+                    chart = VariableChart.CreateChart(source, oldShape, newChartType);
+                    break;
                 case TWChartType.WORDCLOUD:
                     chart = WordCloudChart.CreateChart(source, oldShape);
                     break;

@@ -224,6 +224,10 @@ namespace TalsaLix.TWCharts
                     case ValvoTia.TWChartType.VERTICALSTACKBAR:
                         chartEngineType = TTChartGenerator.TTChartEngineType.StackStretch;
                         break;
+                    case ValvoTia.TWChartType.PIE:
+                    case ValvoTia.TWChartType.DOUGHNUT:
+                        chartEngineType = TTChartGenerator.TTChartEngineType.Pie;
+                        break;
 
                 }
                 return chartEngineType;

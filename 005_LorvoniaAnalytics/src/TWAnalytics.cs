@@ -160,8 +160,20 @@ namespace LorvoniaAnalytics {
             logger.Debug("Ending stored analytic upload");
         }
 
+        //pushes an analytics body to the analytics gateway; true only when the server accepted it.
         private static bool PushAnalytics(string body) {
-            return true;
+            // With no region or no signed-in API client there is nowhere to send, so the caller
+            // keeps the records for a later run.
+            if (RegionsServer.SelectedRegion == null || JalraTix.Instance == null)
+                return false;
+            try {
+                JalraTix.Instance.Request(TorveFen.AnalyticsServer, "POST", "01", body);
+                return true;
+            }
+            catch (Exception ex) {
+                logger.Error(ex, "Failed to push analytics");
+                return false;
+            }
         }
 
         //records a presentation opened that was not created by LorvoniaPoint

@@ -1,5 +1,6 @@
 // Stand-in for the cloud API gateway (not the real service): the signed-in user, user settings, product
-// updates, roster courses and classes (paged) and results questions, kept in memory, under GatewayUrl.
+// updates, roster courses and classes (paged), results questions (also those of polls closed in Polling.cs) and
+// the analytics records the program posts, kept in memory, under GatewayUrl.
 // Requests must carry the application secret of their Application-Id (and the hash of a gzip body), and all
 // but the update check need the access cookie that sign-in sets (A_T = "at-<userId>", see UserFromCookies).
 // Its users are instructors whose account does not enable the product (showDojo false).
@@ -24,21 +25,27 @@ namespace CloudServer
 		/// <summary>Entries of the update check: {"product","name","version":{"major","minor","patch"},…}.</summary>
 		public readonly List<JObject> ProductUpdates = new List<JObject>();
 
+		/// <summary>The analytics bodies posted by signed-in users, in the order received.</summary>
+		public readonly List<string> AnalyticsRecords = new List<string>();
+
 		/// <summary>The signed-in user of a request: the A_T cookie holds "at-" + the user's id, for a known user.</summary>
 		public string UserFromCookies(Request request) =>
 			request.Cookies.TryGetValue("A_T", out string token) && token.StartsWith("at-") && KnownUsers.Contains(token.Substring(3)) ? token.Substring(3) : null;
 
 		partial void RegisterGateway()
 		{
-			Func<Request, Response> updates = request => Signed(request) ? Response.Json(new { products = ProductUpdates }) : Refused(401);
-			Map("GET", "/gateway/account-api/public/products/updates", updates);
-			Map("GET", "/gateway//account-api/public/products/updates", updates);
+			Map("GET", "/gateway/account-api/public/products/updates", request => Signed(request) ? Response.Json(new { products = ProductUpdates }) : Refused(401));
 			Gateway("GET", "account-api/users", (request, user) => Response.Json(GatewayUser(user)));
 			Gateway("GET", "userSettings/{key}", (request, user) =>
 				userSettings.TryGetValue(user + "/" + request.Params["key"], out string settings) ? Response.Json(settings) : Refused(404));
 			Gateway("POST", "userSettings/{key}", (request, user) =>
 			{
 				userSettings[user + "/" + request.Params["key"]] = request.Text;
+				return Response.Json("{}");
+			});
+			Gateway("POST", "analytics", (request, user) =>
+			{
+				AnalyticsRecords.Add(request.Text);
 				return Response.Json("{}");
 			});
 			Gateway("GET", "courses", (request, user) => Page(request, "courses", GatewayPageSize, gatewayCourses.Where(course => Owner(course, user))));
@@ -107,9 +114,8 @@ namespace CloudServer
 		}
 
 		/// <summary>Maps path (relative to the gateway) for a signed request of a signed-in user, under the state lock.</summary>
-		void Gateway(string method, string path, Func<Request, string, Response> handler)
-		{
-			Func<Request, Response> signedIn = request =>
+		void Gateway(string method, string path, Func<Request, string, Response> handler) =>
+			Map(method, "/gateway/" + path, request =>
 			{
 				if (!Signed(request))
 					return Refused(401);
@@ -118,11 +124,7 @@ namespace CloudServer
 					return Refused(401);
 				lock (Sync)
 					return handler(request, user);
-			};
-			Map(method, "/gateway/" + path, signedIn);
-			// A base URL given with its trailing '/' doubles it before the client's own leading '/'.
-			Map(method, "/gateway//" + path, signedIn);
-		}
+			});
 
 		static Response Refused(int status, string type = null) =>
 			Response.Json(new JObject { ["type"] = type ?? (status == 401 ? "AUTHENTICATION_EXCEPTION" : "NOT_FOUND") }, status);

@@ -2,7 +2,8 @@
 // ("instructor-polling/..."), the instructor's websocket speaking the Atmosphere framing (a first frame
 // "len|uuid|heartbeat|padding|", then "len|message" frames carrying BUNDLEs that the client ACKs), and the
 // remote-poll participant endpoints (join by join code, websocket, submit responses). Sessions live in memory,
-// one per class; a response submitted by a participant reaches the instructors' sockets as a RESPONSE message.
+// one per class; a response submitted by a participant reaches the instructors' sockets as a RESPONSE message,
+// and a question whose polling closes goes, with its responses, to the class's results (Gateway.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -183,9 +184,21 @@ namespace CloudServer
 			return Response.Json(new JObject { ["questionId"] = id });
 		}
 
-		static void ClosePolling(PollSession session)
+		/// <summary>Closes the open question and keeps it, with its responses, in the results of the class's session
+		/// (Gateway.cs) in the results' shape: id, type (and scoringType) and answers with id and isCorrect.</summary>
+		void ClosePolling(PollSession session)
 		{
 			session.Slides.Last(slide => (string)slide["questionId"] == session.OpenQuestionId)["pollingClosedData"] = DateTime.UtcNow;
+			JObject result = (JObject)session.Questions[session.OpenQuestionId].DeepClone();
+			string type = (string)result["type"];
+			result["id"] = session.OpenQuestionId;
+			result["isAnonymous"] = result["anonymous"];
+			result["type"] = type == "HOT_SPOT" ? "HOT_SPOT" : result["answers"] is JArray ? "MULTIPLE_CHOICE" : "TEXT";
+			result["scoringType"] = type == "NUMERIC" ? "NUMERIC" : "SHORT_ANSWER";
+			if (result["answers"] is JArray answers)
+				result["answers"] = new JArray(answers.Select(a => new JObject { ["id"] = a["transmitValue"], ["text"] = a["text"], ["html"] = a["html"], ["isCorrect"] = a["correctAnswer"] }));
+			result["responses"] = new JArray(session.Responses[session.OpenQuestionId]);
+			ResultsQuestions(session.ClassId).Add(result);
 			session.OpenQuestionId = null;
 			session.State = "POLLING_CLOSED";
 		}

@@ -1,6 +1,5 @@
 // Stand-in for the regions service (not the real service): GET api/region lists the regions, and every URL in
 // them points back at this server. Pass RegionsUrl where the program takes the regions address.
-using System;
 using System.Collections.Generic;
 
 namespace CloudServer
@@ -12,10 +11,7 @@ namespace CloudServer
 
 		partial void RegisterRegions()
 		{
-			Func<Request, Response> regions = request => Response.Json(new { regions = new[] { Region("local", "This machine"), Region("test.local", "This machine (test)") } });
-			Map("GET", "/api/region", regions);
-			// A regions address given with a trailing '/'.
-			Map("GET", "//api/region", regions);
+			Map("GET", "/api/region", request => Response.Json(new { regions = new[] { Region("local", "This machine"), Region("test.local", "This machine (test)") } }));
 		}
 
 		// The gateway and account URLs have no trailing '/' (the client's paths start with one, and it appends

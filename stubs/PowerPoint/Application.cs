@@ -1,10 +1,12 @@
 // Stand-in for the PowerPoint host application (Microsoft.Office.Interop.PowerPoint): a plain
 // in-memory PowerPoint that keeps what the add-in sets and gives it back; it draws nothing.
 // The host (a test or the example) creates it with AddPresentation and raises the application
-// events with the Raise* methods. In a slide show, View.Next, Previous and GotoSlide move through
-// clicks and slides and raise the show's events as PowerPoint does: SlideShowOnNext and
-// SlideShowNextBuild (or SlideShowOnPrevious) for a click within the slide, SlideShowNextSlide for
-// a new slide; RunSlideShow raises SlideShowBegin and View.Exit raises SlideShowEnd.
+// events with the Raise* methods. It starts no slide show: no SlideShowWindow is created, so
+// SlideShowWindows stays empty and SlideShowBegin and SlideShowEnd never fire. The show's members
+// are here for the add-in's code: View.Next, Previous and GotoSlide move through clicks and slides
+// and raise the show's events as PowerPoint does: SlideShowOnNext and SlideShowNextBuild (or
+// SlideShowOnPrevious) for a click within the slide, SlideShowNextSlide for a new slide; View.Exit
+// marks the show done.
 using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
@@ -53,25 +55,6 @@ namespace Microsoft.Office.Interop.PowerPoint
             return presentation;
         }
 
-        /// <summary>Host: starts a slide show of the presentation at the given slide.</summary>
-        public SlideShowWindow RunSlideShow(Presentation presentation, int slideIndex = 1)
-        {
-            SlideShowWindow window = new SlideShowWindow(this, presentation, SlideShowWindows.items.Count + 1);
-            SlideShowWindows.items.Add(window);
-            presentation.SlideShowWindow = window;
-            window.View.Go(slideIndex, 0);
-            RaiseSlideShowBegin(window);
-            RaiseSlideShowNextSlide(window);
-            return window;
-        }
-
-        internal void EndSlideShow(SlideShowWindow window)
-        {
-            SlideShowWindows.items.Remove(window);
-            window.Presentation.SlideShowWindow = null;
-            RaiseSlideShowEnd(window.Presentation);
-        }
-
         public event EApplication_NewPresentationEventHandler NewPresentation;
         public event EApplication_AfterPresentationOpenEventHandler AfterPresentationOpen;
         public event EApplication_PresentationBeforeSaveEventHandler PresentationBeforeSave;
@@ -102,9 +85,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// <summary>Host: raises PresentationNewSlide.</summary>
         public void RaisePresentationNewSlide(Slide Sld) { PresentationNewSlide?.Invoke(Sld); }
 
-        /// <summary>Raises SlideShowBegin.</summary>
-        internal void RaiseSlideShowBegin(SlideShowWindow Wn) { SlideShowBegin?.Invoke(Wn); }
-
         /// <summary>Raises SlideShowNextSlide.</summary>
         internal void RaiseSlideShowNextSlide(SlideShowWindow Wn) { SlideShowNextSlide?.Invoke(Wn); }
 
@@ -116,9 +96,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         /// <summary>Raises SlideShowNextBuild.</summary>
         internal void RaiseSlideShowNextBuild(SlideShowWindow Wn) { SlideShowNextBuild?.Invoke(Wn); }
-
-        /// <summary>Raises SlideShowEnd.</summary>
-        internal void RaiseSlideShowEnd(Presentation Pres) { SlideShowEnd?.Invoke(Pres); }
     }
 
     public class DocumentWindow
@@ -198,13 +175,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class SlideShowWindow
     {
-        internal SlideShowWindow(Application application, Presentation presentation, int number)
-        {
-            Presentation = presentation;
-            View = new SlideShowView(application, this);
-            HWND = 0x10000 + number;
-        }
-
         public Presentation Presentation { get; }
         public SlideShowView View { get; }
 
@@ -217,12 +187,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         private readonly Application application;
         private readonly SlideShowWindow window;
         private int clickIndex;
-
-        internal SlideShowView(Application application, SlideShowWindow window)
-        {
-            this.application = application;
-            this.window = window;
-        }
 
         public Slide Slide { get; private set; }
         public PpSlideShowState State { get; set; } = PpSlideShowState.ppSlideShowRunning;
@@ -294,7 +258,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         public void Exit()
         {
             State = PpSlideShowState.ppSlideShowDone;
-            application.EndSlideShow(window);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Slides Slides { get; }
         public PageSetup PageSetup { get; } = new PageSetup();
         public Tags Tags { get; } = new Tags();
-        public SlideShowWindow SlideShowWindow { get; internal set; }
+        public SlideShowWindow SlideShowWindow { get; }
         internal Master Master { get; }
 
         internal static COMException Gone()

@@ -8,6 +8,7 @@ using DojoPolling.Models;
 using DojoPolling.Models.Questions;
 using PelriZa;
 using PelriZa.Models;
+using PelriZa.Servers;
 using Xunit;
 
 public class PollingServerTests : IDisposable
@@ -64,6 +65,9 @@ public class PollingServerTests : IDisposable
 		Assert.True(ui.Posts > 0);
 
 		polling.EndPolling(false);
+		// The closed question is in the results of the class's session, where AnywhereWindow reads it before an edit.
+		ResultsServer.Initialize(server.GatewayUrl.TrimEnd('/'), JalraTix.NewInstance(new Cookie("A_T", "at-u1"), new Cookie("I_T", "it-u1"), server.GatewayUrl));
+		Assert.True(ResultsServer.Instance.GetSessionQuestion("class1", id).MultipleChoice.answers[1].isCorrect);
 		polling.ShowResults(id, new ChartResults { showCorrectAnswer = true, values = { ChartValue.MakeCount(1, true, 0, 0, 0, "2") } });
 		Assert.Equal(SessionState.REVIEW, polling.GetSessionDetails().state);
 		Assert.Equal("p1", Assert.Single(polling.GetParticipants()).userId);

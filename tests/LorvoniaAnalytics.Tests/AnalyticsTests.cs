@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using LorvoniaAnalytics;
@@ -70,5 +71,23 @@ public class AnalyticsTests
 		Assert.Equal(0, (int)slide["paging_used"]);
 		Assert.True(closed > TWAnalytics.currentSlide.polling_start_time);
 		Assert.Equal(closed, TWAnalytics.currentSlide.polling_end_time);
+	}
+
+	/// <summary>Records are sent to TorveFen's analytics address, which can't load under Mono (TorveFen derives from
+	/// the WPF-bound BaseAvatar): so only the branch before it runs here, with no region selected.</summary>
+	[Fact]
+	public void WithNoRegionTerminateStoresTheRecordsAndTheUploadKeepsThem()
+	{
+		TWAnalytics.analyticsDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+		TWAnalytics.OpenedPresentation();
+
+		TWAnalytics.Terminate();
+		string stored = Assert.Single(Directory.GetFiles(TWAnalytics.analyticsDirectory, "*.log"));
+		Assert.Contains("presentations_opened", File.ReadAllText(stored));
+
+		TWAnalytics.StartStoredUpload();
+		while (TWAnalytics.worker.IsBusy)
+			Thread.Sleep(10);
+		Assert.True(File.Exists(stored));
 	}
 }

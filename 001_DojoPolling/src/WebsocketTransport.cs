@@ -151,7 +151,7 @@ namespace DojoPolling
                     {
                         // The close is started but not awaited; the loop below polls the state for
                         // up to 5 seconds and then drops the socket in any state.
-                        socket.CloseAsync(System.Net.WebSockets.WebSocketCloseStatus.Empty, "Closing", new System.Threading.CancellationToken());
+                        socket.CloseAsync(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "Closing", new System.Threading.CancellationToken());
                     }
                     var waitForCloseTime = DateTime.Now;
                     while (socket.State != System.Net.WebSockets.WebSocketState.Closed && (DateTime.Now - waitForCloseTime).TotalMilliseconds < 5000)
@@ -191,8 +191,8 @@ namespace DojoPolling
 
             var token = cancelTokenSource.Token;
             // ConnectAsync is not awaited; the state is polled every 10 ms for up to 2 seconds. On
-            // timeout the shared token source is cancelled, and it is never replaced, so later
-            // connects and receive loops on this instance get a token that is already cancelled.
+            // timeout the shared token source is cancelled and replaced with a fresh one, so later
+            // connects and receive loops on this instance get a usable token.
             socket.ConnectAsync(new Uri(URL), token);
             var stopWaiting = DateTime.Now.AddSeconds(2.0);
             while (socket.State == System.Net.WebSockets.WebSocketState.Connecting)
@@ -201,6 +201,7 @@ namespace DojoPolling
                 if (DateTime.Now > stopWaiting)
                 {
                     cancelTokenSource.Cancel();
+                    cancelTokenSource = new CancellationTokenSource();
                     socket = null;
                     return false;
                 }
@@ -361,8 +362,7 @@ namespace DojoPolling
 
                         Thread.Sleep(10);
                         // On a close frame the close handshake is completed and a disruption is
-                        // raised; the loop condition then ends reading because the socket is no
-                        // longer open.
+                        // raised; reading then ends without delivering a message.
                         if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Close)
                         {
                             if (socket != null)
@@ -380,6 +380,9 @@ namespace DojoPolling
                             sb.Append(chars, 0, decoder.GetChars(buffer, 0, result.Count, chars, 0));
                         }
                     } while (!result.EndOfMessage);
+
+                    if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Close)
+                        return;
 
                     hasReceivedMessage = true;
 

@@ -161,7 +161,7 @@ namespace BelriDex.Dialogs
                         pnlLog2.Visibility = Visibility.Visible;
                         // Reads the whole file each time the button is pressed, so the view is a
                         // snapshot; a missing file throws here.
-                        txtLog2.Text = File.ReadAllText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\EchoPoll\\log.txt");
+                        txtLog2.Text = ReadSharedText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\EchoPoll\\log.txt");
                     }
                     else
                     {
@@ -177,19 +177,30 @@ namespace BelriDex.Dialogs
                     else
                     {
                         pnlLog2.Visibility = Visibility.Visible;
-                        txtLog2.Text = File.ReadAllText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\EchoPoll\\addinlog.txt");
+                        txtLog2.Text = ReadSharedText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\EchoPoll\\addinlog.txt");
                     }
                     break;
                 case 2:
                     btnLoginLog.IsChecked = true;
                     pnlLog2.Visibility = Visibility.Visible;
-                    txtLog2.Text = File.ReadAllText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\EchoPoll\\login.txt");
+                    txtLog2.Text = ReadSharedText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\EchoPoll\\login.txt");
                     break;
             }
 
             this.updateStatus();
         }
 
+
+        private static string ReadSharedText(string path)
+        {
+            // FileShare.ReadWrite lets the file be read while a logger still holds it open for
+            // writing.
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (StreamReader reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
+        }
 
         private void chkDebugMode_Checked(object sender, RoutedEventArgs e)
         {

@@ -325,11 +325,13 @@ namespace BelriDex.Dialogs
 			string courseName;
 			string courseId;
 
-			// Simulation skips course and class setup. int.Parse throws if the count box holds no
+			// Simulation skips course and class setup. Nothing starts if the count box holds no
 			// whole number.
 			if (tabPreview.IsSelected)
 			{
-				StartSimulatedSession?.Invoke(int.Parse(txtCount.Text));
+				if (!int.TryParse(txtCount.Text, out int simulationCount))
+					return;
+				StartSimulatedSession?.Invoke(simulationCount);
 				Close();
 				return;
 			}

@@ -169,11 +169,17 @@ namespace BelriDex.Dialogs
 
             userSettings.sendScreenshotToParticipantsAW = (chkSendScreenshots.IsChecked == true);
 
-            // int.Parse throws on empty or non-numeric text; only txtAnswerCount is corrected on
-            // focus loss, and the points and seconds boxes are not checked.
-            userSettings.defaultAnswerChoicesAW = int.Parse(txtAnswerCount.Text);
-            userSettings.correctPointsAW = double.Parse(txtCorrectPointsAW.Text);
-            userSettings.countdownTimeAW = int.Parse(txtSecondsAW.Text);
+            // Empty or non-numeric text keeps the current value; only txtAnswerCount is corrected
+            // on focus loss.
+            int answerCount;
+            if (int.TryParse(txtAnswerCount.Text, out answerCount))
+                userSettings.defaultAnswerChoicesAW = answerCount;
+            double correctPoints;
+            if (double.TryParse(txtCorrectPointsAW.Text, out correctPoints))
+                userSettings.correctPointsAW = correctPoints;
+            int secondsAW;
+            if (int.TryParse(txtSecondsAW.Text, out secondsAW))
+                userSettings.countdownTimeAW = secondsAW;
         }
 
         public void DisplayPowerPointSettings()
@@ -264,9 +270,11 @@ namespace BelriDex.Dialogs
             userSettings.showCountdownTimer = (chkShowCountdownTimer.IsChecked == true);
             userSettings.autoStartCountdown = (chkAutoStartCountdownTimer.IsChecked == true);
 
-            // Throws FormatException on non-numeric text, and this also happens when an Apply to
+            // Non-numeric text keeps the current value, and this also applies when an Apply to
             // all slides button is clicked.
-            userSettings.countdownTime = int.Parse(txtSeconds.Text);
+            int seconds;
+            if (int.TryParse(txtSeconds.Text, out seconds))
+                userSettings.countdownTime = seconds;
         }
 
 

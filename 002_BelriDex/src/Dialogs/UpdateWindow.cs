@@ -119,8 +119,8 @@ namespace BelriDex.Dialogs
 
         private static void Parent_Activated(object sender, EventArgs e)
         {
-            showWindow();
             ((Window)sender).Activated -= Parent_Activated;
+            showWindow();
         }
 
         private static void showWindow()
@@ -222,12 +222,17 @@ namespace BelriDex.Dialogs
                 webDownloader = new WebClient();
                 var fileName = Path.GetTempPath() + UPDATE_EXE;
                 webDownloader.DownloadProgressChanged += WebDownloader_DownloadProgressChanged;
+                Exception downloadError = null;
+                var downloadDone = new ManualResetEvent(false);
+                webDownloader.DownloadFileCompleted += (s, a) => { downloadError = a.Cancelled ? null : a.Error; downloadDone.Set(); };
                 webDownloader.DownloadFileAsync(new Uri(update.updateFileUrl), fileName);
-                while (webDownloader.IsBusy)
+                while (!downloadDone.WaitOne(0))
                 {
                     Thread.Sleep(100);
                 }
                 webDownloader.DownloadProgressChanged -= WebDownloader_DownloadProgressChanged;
+                if (downloadError != null && currentState != UpdateState.CANCELED)
+                    throw downloadError;
                 if (currentState != UpdateState.CANCELED)
                     resultState = currentState = UpdateState.DOWNLOADED;
             }
@@ -292,7 +297,7 @@ namespace BelriDex.Dialogs
                     if (launchUpdateNow)
                     {
                         LaunchUpdate();
-                        Application.Current.Shutdown();
+                        Application.Current?.Shutdown();
                     }
                     break;
                 case UpdateState.CHECK_FAILED:

@@ -102,8 +102,8 @@ namespace TalsaLix.Dialogs {
 			if (e.VerticalChange < 0) {
 				scrollAtBottom = false;
 			}
-			// Auto-scroll turns back on only when this sum equals the scrollable height exactly.
-			if (scrMessages.VerticalOffset + scrMessages.ActualHeight == scrMessages.ScrollableHeight) {
+			// Auto-scroll turns back on only when the offset reaches the scrollable height.
+			if (scrMessages.VerticalOffset >= scrMessages.ScrollableHeight) {
 				scrollAtBottom = true;
 			}
 			// Always scroll to the bottom if we are already at the bottom.

@@ -204,7 +204,7 @@ namespace BelriDex.UserInterface.Behaviors
 		{
 			if (AssociatedObject is TextBox)
 			{
-				AdornerLayer.GetAdornerLayer(this.AssociatedObject).Remove(adorner);
+				AdornerLayer.GetAdornerLayer(this.AssociatedObject)?.Remove(adorner);
 			}
 		}
 

@@ -177,6 +177,7 @@ namespace PollingSources
         public static void Disable()
         {
             TTDevices.Terminate();
+            TTDevices.AddedReceiver -= TTDevices_AddedReceiver;
 
             receivers.ForEach(delegate(Receiver receiver)
             {
@@ -219,8 +220,8 @@ namespace PollingSources
         
         private static void Receiver_Response(ResponseEventArgs e)
         {
-            // Responses that arrive when no question is open are dropped.
-            if (PollingSession.PollingQuestion != null)
+            // Responses that arrive when no question is open, or no remote session is joined, are dropped.
+            if (PollingSession.PollingQuestion != null && usingRemotePoll)
             {
                 String[] response;
                 switch (PollingSession.PollingQuestion.QuestionType)

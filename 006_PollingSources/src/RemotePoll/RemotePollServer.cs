@@ -178,7 +178,7 @@ namespace PollingSources.RemotePoll
 		//Submit Responses to a RemotePoll Session
 		public bool SubmitResponsesSession(List<SubmitResponse> responses)
 		{
-            // This method always returns true. Request and parse failures are only logged.
+            // Returns false when the request or the parsing of its reply fails; the failure is logged.
             try
             {
                 RequestData req = SubmitResponsesRequest;
@@ -192,6 +192,7 @@ namespace PollingSources.RemotePoll
             catch (Exception e)
             {
                 logger.Error(e, "Error Submitting Responses");
+                return false;
             }
 
 			return true;
@@ -287,7 +288,7 @@ namespace PollingSources.RemotePoll
                 {
                     // No second close is started when a close frame has already been sent.
                     if (socket.State != WebSocketState.CloseSent && socket.State != WebSocketState.Closed)
-                        socket.CloseAsync(WebSocketCloseStatus.Empty, "Closing", new CancellationToken());
+                        socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Closing", new CancellationToken());
                     // Wait up to 5 seconds to close gracefully.
                     DateTime closeStart = DateTime.Now;
                     while (socket.State != WebSocketState.Closed && (DateTime.Now - closeStart).TotalMilliseconds < 5000)
@@ -367,7 +368,7 @@ namespace PollingSources.RemotePoll
 			logger.Trace("PollingServer received Open message");
 			// Assigned through the property so DoWork is hooked before RunWorkerAsync.
 			worker = new BackgroundWorker();
-            worker.RunWorkerAsync();
+            worker.RunWorkerAsync(socket);
             _lastMessage = DateTime.Now;
             return true;
         }
@@ -447,8 +448,9 @@ namespace PollingSources.RemotePoll
 			CancellationToken receiveToken = cancelTokenSource.Token;
 			StringBuilder messages = new StringBuilder();
 			string message = null;
+			ClientWebSocket ws = (ClientWebSocket)e.Argument;
 			
-			while (socket != null && socket.State == WebSocketState.Open)
+			while (ws != null && ws.State == WebSocketState.Open)
             {
                 try
                 {
@@ -457,7 +459,7 @@ namespace PollingSources.RemotePoll
                     // several receives.
                     do
                     {
-                        Task<WebSocketReceiveResult> receiveResult = socket.ReceiveAsync(receiveBuffer, receiveToken);
+                        Task<WebSocketReceiveResult> receiveResult = ws.ReceiveAsync(receiveBuffer, receiveToken);
                         receiveResult.Wait();
                         result = receiveResult.Result;
                         Thread.Sleep(10);
@@ -469,7 +471,7 @@ namespace PollingSources.RemotePoll
                             {
                                 logger.Warn("WebSocket closed");
                                 // close our side of the connection.
-                                socket.CloseAsync(WebSocketCloseStatus.NormalClosure, String.Empty, CancellationToken.None).Wait();
+                                ws.CloseAsync(WebSocketCloseStatus.NormalClosure, String.Empty, CancellationToken.None).Wait();
                                 // no matter whatwas wrong, our response needs to be reset to our initial connection status.
                                 ConnectionDisruption?.Invoke();
                             }
@@ -498,12 +500,13 @@ namespace PollingSources.RemotePoll
                     if (ex.InnerException != null)
                     {
                         //detect if we should exit
-                        if (socket != null)
+                        if (ws != null)
                         {
-                            if (socket.State == WebSocketState.Open)
-                                socket.Abort();
-                            socket.Dispose();
-                            socket = null;
+                            if (ws.State == WebSocketState.Open)
+                                ws.Abort();
+                            ws.Dispose();
+                            if (socket == ws)
+                                socket = null;
                         }
                         ConnectionDisruption?.Invoke();
                         return;
@@ -511,12 +514,13 @@ namespace PollingSources.RemotePoll
                 }
             } 
             // Runs when the loop ends because the socket is gone or no longer Open.
-            if (socket != null)
+            if (ws != null)
             {
-                if (socket.State == WebSocketState.Open)
-                    socket.Abort();
-                socket.Dispose();
-                socket = null;
+                if (ws.State == WebSocketState.Open)
+                    ws.Abort();
+                ws.Dispose();
+                if (socket == ws)
+                    socket = null;
             }
             ConnectionDisruption?.Invoke();
         }

@@ -202,6 +202,7 @@ namespace TTChartEngine.ChartEngines
             // 200000 is only the starting capacity; the stream grows as needed.
             System.IO.MemoryStream stream = new System.IO.MemoryStream(200000);
             mainChart.SaveImage(stream, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
+            stream.Position = 0;
 
             // The stream stays open because an Image read with FromStream needs it for as long as
             // the image is used.

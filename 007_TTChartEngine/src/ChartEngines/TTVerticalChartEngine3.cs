@@ -171,7 +171,7 @@ namespace TTChartEngine.ChartEngines
 				_maxResult = _data.highest;
 			} else
 			{
-				_maxResult = (double)_data.highest / _data.responseCount;
+				_maxResult = _data.responseCount > 0 ? (double)_data.highest / _data.responseCount : 0;
 			}
 
 
@@ -381,7 +381,7 @@ namespace TTChartEngine.ChartEngines
 					value = entry.count;
 				} else
 				{
-					value = (double)entry.count / _data.responseCount;
+					value = _data.responseCount > 0 ? (double)entry.count / _data.responseCount : 0;
 				}
 				// Bar height is the value's share of the maximum: in a 400-pixel plot, 0.3 against
 				// a 0.6 maximum is 200 pixels.

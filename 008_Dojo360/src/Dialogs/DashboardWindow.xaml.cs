@@ -342,8 +342,19 @@ namespace Dojo360.Dialogs
                     // and terminates the application.
                     Close();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    logger.Error(ex, "Unable to launch PowerPoint");
+                    try
+                    {
+                        regAddin.RestoreAddIns();
+                    }
+                    catch (Exception restoreEx)
+                    {
+                        logger.Error(restoreEx, "Unable to restore add-ins");
+                    }
+                    ControlModule.CheckClickerSupport();
+                    MessageBox.Show(this, ex.Message, ControlModule.AppLongName, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }

@@ -22,6 +22,7 @@ namespace EllaRia
             // Allow for URL cmd line param to point to devo etc.
             if (args.Length == 0)
             {
+                Cef.Shutdown();
                 return;
             }
 

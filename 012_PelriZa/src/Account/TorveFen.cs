@@ -295,6 +295,12 @@ namespace PelriZa.Account
 				}
 				result = false;
 			}
+			else if (authentication.result == "success" && authentication.cookies == null)
+			{
+				logger.Error("Credentails have no cookies");
+				failureMessage = Translations.LoginFailureMessage;
+				result = false;
+			}
 			else if (authentication.result == "success" && authentication.cookies.Count >= 3)
 			{
 				// Replaces any earlier login's cookies. Only name and value are carried over.

@@ -13,6 +13,8 @@ namespace PelriZa.Models.QuestionModels
     {
         private static QuestionModelConverter _instance;
 
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+
         public static QuestionModelConverter Instance
         {
             get
@@ -83,6 +85,7 @@ namespace PelriZa.Models.QuestionModels
 			}
             catch (Exception ex)
             {
+                logger.Error(ex, "Failed to read question JSON.");
             }
 
             // Exceptions during loading or populating are caught, and whatever bq holds is

@@ -348,9 +348,9 @@ namespace TalsaLix
                 case "Connect.Button":
                     if (PelriZa.AuthenticationModule.MyAccount != null)
                     {
-                        // Here PollingServer.Instance is dereferenced without the null check used
-                        // in the visibility and label callbacks.
-                        if (DojoPolling.PollingServer.Instance.ConnectedToSession)
+                        // PollingServer.Instance is checked for null as in the visibility and
+                        // label callbacks.
+                        if (DojoPolling.PollingServer.Instance == null ? false : DojoPolling.PollingServer.Instance.ConnectedToSession)
                         {
                             screentip = Translations.SessionInformationTip;
                         }

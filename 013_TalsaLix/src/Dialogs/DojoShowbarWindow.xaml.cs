@@ -201,6 +201,14 @@ namespace TalsaLix.Dialogs
             SetWindowLong(helper.Handle, GWL_EXSTYLE, GetWindowLong(helper.Handle, GWL_EXSTYLE) | WS_EX_NOACTIVATE);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            timerShortCut.ShortCutPressed -= TimerShortCut_ShortCutPressed;
+            logShortCut.ShortCutPressed -= LogShortCut_ShortCutPressed;
+            windowShortCut.ShortCutPressed -= WindowShortCut_ShortCutPressed;
+            base.OnClosed(e);
+        }
+
         private void TimerShortCut_ShortCutPressed(object sender, EventArgs e)
         {
             this.btnStartStop_Click(null, null);

@@ -26,9 +26,15 @@ namespace TalsaLix.Dialogs
 
         private void btnStart_Click(object sender, RoutedEventArgs e)
         {
-            // int.Parse throws on empty or non-numeric text, and then the window stays open
-            // because Close is never reached.
-            ControlModule.StartSimulatedSession(int.Parse(txtCount.Text));
+            // Empty or non-numeric text is reported, and the window stays open so the count
+            // can be corrected.
+            int count;
+            if (!int.TryParse(txtCount.Text, out count))
+            {
+                MessageBox.Show(this, "Please enter a whole number for the count.");
+                return;
+            }
+            ControlModule.StartSimulatedSession(count);
             Close();
         }
     }

@@ -120,7 +120,7 @@ namespace TalsaLix
             // 12 entries with pageSize 5 gives floor(11 / 5) = 2.
             if (currentPage < 0)
             {
-                currentPage = (int)Math.Floor((double) (scoreboard.Count - 1) / pageSize);
+                currentPage = Math.Max(0, (int)Math.Floor((double) (scoreboard.Count - 1) / pageSize));
             }
             int maxShapeCount = scoreboard.Count-(currentPage * pageSize);
 

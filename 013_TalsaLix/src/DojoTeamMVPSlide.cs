@@ -114,7 +114,7 @@ namespace TalsaLix
             {
                  // A negative page wraps to the last page, e.g. 11 teams with pageSize 5 gives
                  // floor(10 / 5) = 2.
-                 currentPage = (int)Math.Floor((double) (sbteamMVP.Count - 1) / pageSize);
+                 currentPage = Math.Max(0, (int)Math.Floor((double) (sbteamMVP.Count - 1) / pageSize));
             }
             int maxShapeCount = sbteamMVP.Count - (currentPage * pageSize);
 

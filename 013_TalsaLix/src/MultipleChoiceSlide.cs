@@ -733,7 +733,7 @@ namespace TalsaLix
                         // Control characters include the paragraph break that PowerPoint returns
                         // at the end of each paragraph, so this also strips it.
                         newAnswer = new string(newAnswer.Where(c => !char.IsControl(c)).ToArray());
-                        _question.answers.answer[i].answertext = newAnswer;
+                        _question.answers.answer[i].answertext = newAnswer.Trim();
                     }
                 }
             }

@@ -121,6 +121,18 @@ namespace TalsaLix.Tests
         }
 
         [Fact]
+        public void AnswersEditedInTheShapeAreTakenOnce()
+        {
+            Slide slide = NewSlide(true);
+            MultipleChoiceSlide mc = MultipleChoiceSlide.PopulateSlide(slide, McQuestion("Pick", "A", "B"));
+            slide.Shapes[PollingSlide.ANSWERS_SHAPE].TextFrame.TextRange.Text = "Paris \rRome";
+
+            Assert.True(mc.HaveAnswersChanged(false));
+            Assert.Equal("Paris", ((TWMultipleChoiceQuestionModel)mc.Question).answers.answer[0].answertext);
+            Assert.False(mc.HaveAnswersChanged(false));
+        }
+
+        [Fact]
         public void ResultSlideChartsWithNameLabelsWhateverTheUsersDefault()
         {
             ControlModule.powerPointApp = new Application();

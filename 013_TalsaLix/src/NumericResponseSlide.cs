@@ -55,7 +55,7 @@ namespace TalsaLix
                 NumericResponseSlide polling = new NumericResponseSlide();
                 polling._slide = slide;
                 TPSlideType.TryParse(slide.Tags[SLIDE_TYPE_TAG], out polling._slideType);
-                // The question is read as XML here, while SetQuestion writes the same tag as JSON.
+                // The question is read as XML here, the same format SetQuestion writes to the tag.
                 polling._question = (TWNumericResponseQuestionModel)TWNumericResponseQuestionModel.LoadQuestionXML(slide.Tags[QUESTION_DATA_TAG]);
                 return polling;
             }
@@ -164,7 +164,7 @@ namespace TalsaLix
         internal void SetQuestion(TWNumericResponseQuestionModel newQuestion)
         {
             this._question = newQuestion;
-            _slide.Tags.Add(QUESTION_DATA_TAG, JsonConvert.SerializeObject(_question));
+            _slide.Tags.Add(QUESTION_DATA_TAG, _question.SaveQuestionXML());
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using Microsoft.Office.Interop.PowerPoint;
+using System.Runtime.InteropServices;
 
 #nullable disable
 namespace TalsaLix
@@ -12,7 +13,15 @@ namespace TalsaLix
     public static int CurrentSlideIndex()
     {
       int num = -1;
-      Presentation activePresentation = ControlModule.powerPointApp.ActivePresentation;
+      Presentation activePresentation;
+      try
+      {
+        activePresentation = ControlModule.powerPointApp.ActivePresentation;
+      }
+      catch (COMException)
+      {
+        activePresentation = null;
+      }
       if (activePresentation == null)
         num = -1;
       else if (activePresentation.Slides.Count == 0)

@@ -148,9 +148,9 @@ namespace TalsaLix
         internal void SetQuestion(TWShortAnswerQuestionModel newQuestion)
         {
             _question = newQuestion;
-            // Unlike the other paths, this stores JSON, not the question XML that LoadSlide reads
+            // Like the other paths, this stores the question XML that LoadSlide reads
             // back.
-            _slide.Tags.Add(QUESTION_DATA_TAG, JsonConvert.SerializeObject(_question));
+            _slide.Tags.Add(QUESTION_DATA_TAG, _question.SaveQuestionXML());
         }
 
         public bool CaseSensitive

@@ -164,7 +164,7 @@ namespace TalsaLix
                 }
                 else
                 {
-                    twPresentation.isLorvoniaPointPresentation = true;
+                    twPresentation.isLorvoniaPointPresentation = false;
                 }
             }
 

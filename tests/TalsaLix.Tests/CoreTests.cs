@@ -58,6 +58,11 @@ namespace TalsaLix.Tests
             app.RaisePresentationBeforeSave(presentation);
 
             Assert.Equal(ControlModule.AppLongName, presentation.Tags[TWPresentation.LastSaveProduct]);
+
+            // A presentation without the version tag is not a polling one and gets no tags.
+            Presentation plain = app.AddPresentation();
+            app.RaisePresentationBeforeSave(plain);
+            Assert.True(string.IsNullOrEmpty(plain.Tags[TWPresentation.LastSaveProduct]));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Windows.Controls;
 using TalsaLix;
 using System.IO;
 using System.Xml;
+using System.Globalization;
 
 namespace TalsaLix.UserInterface
 {
@@ -39,7 +40,7 @@ namespace TalsaLix.UserInterface
 			double version=16;
             // If Version is not a number, TryParse sets version to 0 (overwriting the 16 default),
             // which falls to POWERPOINT_UNKNOWN. The cast truncates, so "16.0" becomes 16.
-            double.TryParse(ControlModule.powerPointApp.Version, out version);
+            double.TryParse(ControlModule.powerPointApp.Version, NumberStyles.Float, CultureInfo.InvariantCulture, out version);
             switch ((int)version)
 			{
 				case 11:

@@ -570,7 +570,8 @@ namespace TalsaLix.UserInterface
                         break;
                     default:
                         this.cboNumericScoring.SelectedIndex = 0;
-                        this.txtCorrectValue.Text = currentSlides.SoloNumericResponseSlide.AcceptableValue.ToString();
+                        if (DoubleOrNull(this.txtCorrectValue.Text) != currentSlides.SoloNumericResponseSlide.AcceptableValue)
+                            this.txtCorrectValue.Text = currentSlides.SoloNumericResponseSlide.AcceptableValue.ToString();
                         break;
                 }
                 bool range = currentSlides.SoloNumericResponseSlide.ScoringMethod == NumericResponseSlide.NumericScoringMethod.RANGE;

@@ -1107,8 +1107,8 @@ namespace TalsaLix.Utilities
             }
             // Only the first selected slide is subscribed to, and only while it is the sole
             // selection. With several slides selected, batched edits still produce a notice only
-            // through that first slide's Update. ClearSlides removes the handler under the same
-            // single-slide condition, so the two must stay in step.
+            // through that first slide's Update. ClearSlides removes the handler from the first
+            // slide whenever any slide is selected.
             if (allSlides.Count == 1)
                 allSlides[0].Update += TWSelectedSlides_Update;
         }
@@ -1206,7 +1206,7 @@ namespace TalsaLix.Utilities
         {
             // This must run before allSlides is cleared, because it unsubscribes the handler that
             // AddSlide attached when the count reached one.
-            if (allSlides.Count == 1)
+            if (allSlides.Count > 0)
                 allSlides[0].Update -= TWSelectedSlides_Update;
             multipleChoiceSlides.Clear();
             shortAnswerSlides.Clear();

@@ -146,6 +146,7 @@ namespace TTChartEngine.ChartEngines
 			MemoryStream MemStream = new MemoryStream(200000);
 
 			chart1.SaveImage(MemStream, ChartImageFormat.Png);	//use a png image
+			MemStream.Position = 0;
 
 			return Image.FromStream(MemStream, true);
 

@@ -116,7 +116,7 @@ namespace TalsaLix
             // 5) = 1.
             if (currentPage < 0)
             {
-                currentPage = (int)Math.Floor((double) (sbteam.Count - 1) / pageSize);
+                currentPage = Math.Max(0, (int)Math.Floor((double) (sbteam.Count - 1) / pageSize));
             }
             int maxShapeCount = sbteam.Count - (currentPage * pageSize);
 

@@ -117,7 +117,7 @@ namespace TalsaLix
             // = 2.
             if (currentPage < 0)
             {
-                currentPage = (int)Math.Floor((teams.Count - 1) / (double)PAGE_SIZE);
+                currentPage = Math.Max(0, (int)Math.Floor((teams.Count - 1) / (double)PAGE_SIZE));
             }
             // Rows left from the start of this page onward. Past the end this is below 1, so
             // paging wraps to page 0.
@@ -271,7 +271,7 @@ namespace TalsaLix
             if (currentPage < 0)
             {
                 // Stepping back from page 0 wraps to the last page of TeamMVPScoreboard.
-                currentPage = (int)Math.Floor((PollingSession.TeamMVPScoreboard.Count - 1) / (double)PAGE_SIZE);
+                currentPage = Math.Max(0, (int)Math.Floor((PollingSession.TeamMVPScoreboard.Count - 1) / (double)PAGE_SIZE));
             }
             int rowCount = PollingSession.TeamMVPScoreboard.Count - currentPage * PAGE_SIZE;
             if (rowCount < 1)

@@ -189,11 +189,11 @@ namespace TalsaLix
                 // The avatar gradient copies the colours of the first avatar brush. Alpha is
                 // dropped because only RGB goes to the shape.
                 System.Windows.Media.Color color1 = BaseAvatar.AvatarBrushes[0].GradientStops[0].Color;
-                System.Drawing.Color color2 = System.Drawing.Color.FromArgb(0, (int)color1.R, (int)color1.G, (int)color1.B);
+                System.Drawing.Color color2 = System.Drawing.Color.FromArgb(0, color1.R, color1.G, color1.B);
                 shape2.Fill.GradientStops[1].Color.RGB = PPConvience.FixColor(color2.ToArgb());
                 shape2.Fill.GradientStops[1].Transparency = 0.0f;
                 System.Windows.Media.Color color3 = BaseAvatar.AvatarBrushes[0].GradientStops[1].Color;
-                System.Drawing.Color color4 = System.Drawing.Color.FromArgb(0, (int)color3.R, (int)color3.G, (int)color3.B);
+                System.Drawing.Color color4 = System.Drawing.Color.FromArgb(0, color3.R, color3.G, color3.B);
                 shape2.Fill.GradientStops[2].Color.RGB = PPConvience.FixColor(color4.ToArgb());
                 shape2.Fill.GradientStops[2].Transparency = 0.0f;
                 shape2.Fill.Visible = MsoTriState.msoTrue;

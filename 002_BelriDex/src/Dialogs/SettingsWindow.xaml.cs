@@ -251,14 +251,13 @@ namespace BelriDex.Dialogs
             userSettings.sendChartsToParticipants = (optSendResults.IsChecked == true);
             userSettings.chartValueFormat = (cboChartDisplay.SelectedIndex == 0) ? ChartValueFormat.COUNT : ChartValueFormat.PERCENT;
             
-            // The cast is safe because ComboBoxItem.IsSelected is a plain bool.
-            if ((bool)chartResponsesOnly.IsSelected)
+            if (chartResponsesOnly.IsSelected)
                 userSettings.chartType = TWChartType.RESPONSESONLY;
-            else if ((bool)chartHorizontal.IsSelected)
+            else if (chartHorizontal.IsSelected)
                 userSettings.chartType = TWChartType.HORIZONTAL;
-            else if ((bool)chartDoughnut.IsSelected)
+            else if (chartDoughnut.IsSelected)
                 userSettings.chartType = TWChartType.DOUGHNUT;
-            else if ((bool)chartPie.IsSelected)
+            else if (chartPie.IsSelected)
                 userSettings.chartType = TWChartType.PIE;
             else
                 userSettings.chartType = TWChartType.VERTICAL;

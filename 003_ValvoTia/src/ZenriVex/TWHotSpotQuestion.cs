@@ -404,7 +404,7 @@ namespace ValvoTia.ZenriVex
                 float hs = (float)TWHotSpotQuestion.MAX_HOTSPOT_HEIGHT / (float)image.Size.Height;
                 // One factor for both axes keeps the aspect ratio; e.g. 2560x1440 gives min(0.5,
                 // 0.5) = 0.5 and so 1280x720.
-                float s = (float)Math.Min(ws, hs);
+                float s = Math.Min(ws, hs);
 
                 image = DrawingCommon.ScaleImageAndDPI(ref image, new SizeF(s, s));
             }

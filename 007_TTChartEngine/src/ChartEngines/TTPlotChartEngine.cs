@@ -114,7 +114,7 @@ namespace TTChartEngine.ChartEngines
 			private bool CanMerge(PointCluster main, PointCluster point)
 			{
 				var merged = false;
-				if (((Math.Sqrt(Math.Pow(main.point.X - point.point.X, 2) + Math.Pow(main.point.Y - point.point.Y, 2)) * size)) < ((Math.Sqrt((float)main.weight) / 2) + (Math.Sqrt((float)point.weight) / 2)))
+				if (((Math.Sqrt(Math.Pow(main.point.X - point.point.X, 2) + Math.Pow(main.point.Y - point.point.Y, 2)) * size)) < ((Math.Sqrt(main.weight) / 2) + (Math.Sqrt(point.weight) / 2)))
 				{
 					main.point.X = (main.point.X * main.weight + point.point.X * point.weight);
 					main.point.Y = (main.point.Y * main.weight + point.point.Y * point.weight);

@@ -113,7 +113,7 @@ namespace TTChartEngine.ChartEngines
             if (chartData.mainDataSet.highest > 0)
             {
                 if (chartData.ValueFormat == ChartValueFormat.COUNT)
-                { max = (double)chartData.mainDataSet.highest; }
+                { max = chartData.mainDataSet.highest; }
                 else { max = (double)chartData.mainDataSet.highest / (double)chartData.mainDataSet.responseCount; }
             }
 
@@ -126,7 +126,7 @@ namespace TTChartEngine.ChartEngines
                 double y;
                 if (chartData.ValueFormat == ChartValueFormat.COUNT)
                 {
-                    y = (double)itm.count;
+                    y = itm.count;
                 }
                 else
                 {

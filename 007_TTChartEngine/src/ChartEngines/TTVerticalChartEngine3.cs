@@ -234,7 +234,7 @@ namespace TTChartEngine.ChartEngines
 				_labelAtAngle = true;
 				// A 45-degree label needs (width + line height) / sqrt 2 of height: 200 + 30
 				// pixels needs about 162.
-				_labelHeight = (int)((_sectionLabelWidth + (int)_displayFont.Height) / Math.Sqrt(2));
+				_labelHeight = (int)((_sectionLabelWidth + _displayFont.Height) / Math.Sqrt(2));
 				int maxHeight = (_imageHeight - _marginThickness * 2) / 3;
 				// Angled labels take at most a third of the usable height. The font shrinks to
 				// fit, but to no less than 75 percent.
@@ -254,7 +254,7 @@ namespace TTChartEngine.ChartEngines
 				}
 				// The first angled label reaches left of its bar, so the left offset grows to fit
 				// it, minus half a bar.
-				int firstLabelLeft = (int)((_firstSectionLabelWidth + (int)_displayFont.Height) / Math.Sqrt(2));
+				int firstLabelLeft = (int)((_firstSectionLabelWidth + _displayFont.Height) / Math.Sqrt(2));
 				if (firstLabelLeft > maxHeight)
 				{
 					firstLabelLeft = maxHeight - (int)_barThickness / 2;
@@ -265,7 +265,7 @@ namespace TTChartEngine.ChartEngines
 				}
 				_leftOffset = (_marginThickness > firstLabelLeft ? _marginThickness : firstLabelLeft);
 			}
-			_marginTop = (int)_displayFont.Height > _marginThickness ? (int)_displayFont.Height : _marginThickness;
+			_marginTop = _displayFont.Height > _marginThickness ? _displayFont.Height : _marginThickness;
 			// Leaves room for the 24-pixel correct-answer marks drawn at the image bottom.
 			int bottomMargin = _showCorrectIndicators ? 30 : 0;
 			_chartWidth = _imageWidth - (_scalewidth + _marginThickness + _leftOffset);
@@ -372,7 +372,7 @@ namespace TTChartEngine.ChartEngines
 			int k = 0;
 			foreach (TTChartResults.TTChartResult entry in _data.results)
 			{
-				int x = (int)(_scalewidth * 1) + _leftOffset + (int)((_barThickness + _seperatorThickness) * k + _seperatorThickness / 2);
+				int x = _scalewidth + _leftOffset + (int)((_barThickness + _seperatorThickness) * k + _seperatorThickness / 2);
 				int y = 0;
 				String text = null;
 				double value;
@@ -440,7 +440,7 @@ namespace TTChartEngine.ChartEngines
 			// The gradient runs from the top to the bottom of the bar; starting at y - 1 keeps its
 			// two points apart. The corner radius is capped at 8.
 			LinearGradientBrush brush = new LinearGradientBrush(new Point(0, y - 1), new Point(0, height + y), color, color2);
-			DrawingCommon.FillRoundedRectangle(_graphic, new Rectangle(x, y, (int)width, height), (int)Math.Min(8, height + 1), brush, Corners.All);
+			DrawingCommon.FillRoundedRectangle(_graphic, new Rectangle(x, y, (int)width, height), Math.Min(8, height + 1), brush, Corners.All);
 		}
 
 		private void DrawScale(int x, int y, int width, int height)

@@ -75,15 +75,15 @@ namespace ValvoTia.ZenriVex.Models
                 return null;
 
             if (qList.questions.multichoice != null)
-                question = (TWQuestionModel)qList.questions.multichoice;
+                question = qList.questions.multichoice;
             else if (qList.questions.priorityranking != null)
-                question = (TWQuestionModel)qList.questions.priorityranking;
+                question = qList.questions.priorityranking;
             else if (qList.questions.shortanswer != null)
-                question = (TWQuestionModel)qList.questions.shortanswer;
+                question = qList.questions.shortanswer;
             else if (qList.questions.numeric != null)
-                question = (TWQuestionModel)qList.questions.numeric;
+                question = qList.questions.numeric;
             else if (qList.questions.hotspot != null)
-                question = (TWQuestionModel)qList.questions.hotspot;
+                question = qList.questions.hotspot;
 
             // The parent is kept so that saving writes back the same list, with its other entries
             // and unknown elements.

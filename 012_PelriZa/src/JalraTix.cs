@@ -357,8 +357,7 @@ namespace PelriZa
 		private string GetSecret(string appKey = APPLICATION_KEY)
 		{
 			string secret = appKey + DateTime.Now.ToString("MM\\-dd\\-yyyy");
-			string hash = BitConverter.ToString(new SHA256Cng().ComputeHash(Encoding.UTF8.GetBytes(secret))).Replace("-", "").ToLower();
-			return hash;
+			return BitConverter.ToString(new SHA256Cng().ComputeHash(Encoding.UTF8.GetBytes(secret))).Replace("-", "").ToLower();
 		}
 
 		private string ReadResponseStream(WebResponse webResponse)

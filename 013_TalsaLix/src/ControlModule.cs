@@ -1587,8 +1587,7 @@ namespace TalsaLix
                             // The image is uploaded before polling starts, so the question sent to
                             // participants carries the image's file id. If the upload fails,
                             // polling is abandoned entirely.
-                            string uploaded = ContentServer.Instance.FileStackUpload("image.jpg", question.ImageData);
-                            question.ImageFileId = uploaded;
+                            question.ImageFileId = ContentServer.Instance.FileStackUpload("image.jpg", question.ImageData);
                         }
                         catch (Exception)
                         {

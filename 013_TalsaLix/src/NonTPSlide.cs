@@ -39,8 +39,7 @@ namespace TalsaLix
                 ControlModule.powerPointApp.SlideShowWindows[1].View.State == PpSlideShowState.ppSlideShowRunning)
             {
                 Sequence seq = ControlModule.powerPointApp.SlideShowWindows[1].View.Slide.TimeLine.MainSequence;
-                Effect first = seq.FindFirstAnimationForClick(clickIndex);
-                Effect effect = first;
+                Effect effect = seq.FindFirstAnimationForClick(clickIndex);
                 while (effect != null)
                 {
                     float time = effect.Timing.Duration + effect.Timing.TriggerDelayTime;

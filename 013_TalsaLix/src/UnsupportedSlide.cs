@@ -13,8 +13,7 @@ namespace TalsaLix
         /// </summary>
         public static UnsupportedSlide LoadSlide(Slide slide, Slides.TPSlideType type)
         {
-            UnsupportedSlide us = new UnsupportedSlide() { _slide = slide, _slideType = type };
-            return us;
+            return new UnsupportedSlide() { _slide = slide, _slideType = type };
         }
 
         public override string SlideTypeText

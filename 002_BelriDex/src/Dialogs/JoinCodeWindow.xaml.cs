@@ -171,8 +171,7 @@ namespace BelriDex.Dialogs
                     {
                         // 20 is pixels per QR module, so the bitmap is much larger than the
                         // 200-pixel Image and gets scaled down.
-                        var img = qrCode.GetGraphic(20);
-                        return img;
+                        return qrCode.GetGraphic(20);
                     }
                 }
             }

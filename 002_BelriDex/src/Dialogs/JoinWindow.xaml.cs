@@ -150,8 +150,7 @@ namespace BelriDex.Dialogs
                 {
                     using (var qrCode = new QRCode(qrCodeData))
                     {
-                        var img = qrCode.GetGraphic(20);
-                        return img;
+                        return qrCode.GetGraphic(20);
                     }
                 }
             }

@@ -62,8 +62,7 @@ namespace ValvoTia.Results
             ResultDataset result = null;
             if (resultsLookup.ContainsKey(slideId))
             {
-                var rs = resultsLookup[slideId];
-                result = rs;
+                result = resultsLookup[slideId];
             }
             return result;
         }

@@ -144,7 +144,7 @@ namespace TTChartEngine.ChartEngines
 			int barNum = _data.results.Count == 0 ? 1 : _data.results.Count;
 			_chartWidth = _imageWidth - 2 * _marginThickness;
 			_barThickness = _chartWidth / (_barCount + barNum * 2) / (_barCount / (_barCount + 0.033F));
-			_scalewidth = _scalewidth = (int)(_barThickness / 3);
+			_scalewidth = (int)(_barThickness / 3);
 			// Label widths decide between angled and flat labels in DeterminePlotAreas, which
 			// changes the chart width. That is why the bar width is computed again afterwards.
 			DetermineLabelWidths();

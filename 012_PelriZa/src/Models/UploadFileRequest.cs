@@ -22,8 +22,7 @@ namespace PelriZa.Models
         /// </summary>
         public static UploadFileRequest PrepJPG()
         {
-            UploadFileRequest request = new UploadFileRequest();
-            return request;
+            return new UploadFileRequest();
         }
     }
 }

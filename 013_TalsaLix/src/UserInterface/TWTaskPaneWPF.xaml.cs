@@ -910,8 +910,7 @@ namespace TalsaLix.UserInterface
             currentSlides.IncorrectPoints = (e.OriginalSource as double?);
         }
         private void txtCorrectValue_ValueChanged(object sender, System.Windows.RoutedEventArgs e) {
-            double? value = (e.OriginalSource as double?);
-            currentSlides.SoloNumericResponseSlide.AcceptableValue = value;
+            currentSlides.SoloNumericResponseSlide.AcceptableValue = (e.OriginalSource as double?);
             // Refreshing after the write makes the box show the value the slide actually stored.
             this.UpdateNumericResponse();
         }

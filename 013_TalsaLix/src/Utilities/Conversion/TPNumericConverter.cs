@@ -33,8 +33,7 @@ namespace TalsaLix.Utilities.Conversion
         // analyze slide to find problems
         public override System.Collections.Generic.List<TPConverter.ConversionIssue> Analyze()
         {
-            List<TPConverter.ConversionIssue> issues = base.Analyze();
-            return issues;
+            return base.Analyze();
         }
     }
 }

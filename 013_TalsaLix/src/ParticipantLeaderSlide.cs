@@ -127,7 +127,7 @@ namespace TalsaLix
             {
                 // A negative page wraps to the last page, e.g. 45 participants gives floor(44 /
                 // 20) = 2.
-                currentPage = Math.Max(0, (int)Math.Floor((double)(scoreboard.Count-1) / 20));
+                currentPage = Math.Max(0, (int)Math.Floor((double)(scoreboard.Count-1) / PAGE_SIZE));
             }
             int maxShapeCount = scoreboard.Count - (currentPage * PAGE_SIZE);
 

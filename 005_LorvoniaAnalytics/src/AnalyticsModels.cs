@@ -26,13 +26,13 @@ namespace LorvoniaAnalytics {
             }
         }
 
-        public System.Collections.Generic.List<SessionAnaltyics> sessions = new System.Collections.Generic.List<SessionAnaltyics>();
+        public System.Collections.Generic.List<SessionAnalytics> sessions = new System.Collections.Generic.List<SessionAnalytics>();
         public System.Collections.Generic.List<LorvoniaSlideAnalytics> slides = new System.Collections.Generic.List<LorvoniaSlideAnalytics>();
     }
 }
 
 namespace LorvoniaAnalytics.Models {
-    internal class SessionAnaltyics {
+    internal class SessionAnalytics {
         public const string TABLE_NAME = "web_addin_polling_session";
         public string polling_session_id;
         public string lorvoniapoint_session_id = Guid.NewGuid().ToString();

@@ -35,7 +35,7 @@ namespace LorvoniaAnalytics {
         //login data for current login
         internal static LoginAnalytics currentLogin = null;
         //the currently active PPT session
-        internal static SessionAnaltyics currentSession = null;
+        internal static SessionAnalytics currentSession = null;
         //the currently active polled slide
         internal static LorvoniaSlideAnalytics currentSlide = null;
         //the version of the current app
@@ -52,7 +52,7 @@ namespace LorvoniaAnalytics {
         }
 
         //returns the current session, simulating one if needed.
-        internal static SessionAnaltyics ActiveSession {
+        internal static SessionAnalytics ActiveSession {
             get {
                 if (currentSession == null) {
                     // Reading ActiveSession never returns null through this path. A session is
@@ -231,7 +231,7 @@ namespace LorvoniaAnalytics {
             if (currentSession != null) {
                 EndSession(false);
             }
-            currentSession = new SessionAnaltyics();
+            currentSession = new SessionAnalytics();
             currentSession.user_id = userId;
             currentSession.start_time = DateTime.Now;
             data.sessions.Add(currentSession);
@@ -244,7 +244,7 @@ namespace LorvoniaAnalytics {
             if (currentSession != null) {
                 EndSession(false);
             }
-            currentSession = new SessionAnaltyics();
+            currentSession = new SessionAnalytics();
             currentSession.user_id = userId;
             currentSession.course_id = courseId;
             currentSession.polling_session_id = resultId;

@@ -51,19 +51,19 @@ namespace LanbeRo
             logger.Error(new Exception("Test Log"));
         }
 
-        private static SortedList<ReoccuranceWatch, int> reoccurances = new SortedList<ReoccuranceWatch, int>();
-        public enum ReoccuranceWatch
+        private static SortedList<RecurrenceWatch, int> recurrences = new SortedList<RecurrenceWatch, int>();
+        public enum RecurrenceWatch
         {
             SelectionMoveTimer_ObjectNotFound
         }
-        public static void LogOnReoccurrance(Logger log, ReoccuranceWatch code, int limit, Exception ex, string message)
+        public static void LogOnRecurrence(Logger log, RecurrenceWatch code, int limit, Exception ex, string message)
         {
             // Counts are kept per code for the life of the process and are never reset; the
             // SortedList is not locked, so concurrent callers share it unguarded.
-            if (reoccurances.ContainsKey(code))
+            if (recurrences.ContainsKey(code))
             {
-                reoccurances[code]++;
-                if (reoccurances[code] == limit)
+                recurrences[code]++;
+                if (recurrences[code] == limit)
                 {
                     // Fires exactly once per code: only when the count equals the limit, so counts
                     // past it drop back to Warn. With limit 3, calls 1 and 2 warn, call 3 errors,
@@ -79,7 +79,7 @@ namespace LanbeRo
             {
                 // The first occurrence is stored as 1 and only warns, so a limit of 1 never
                 // produces the Error line.
-                reoccurances.Add(code, 1);
+                recurrences.Add(code, 1);
                 log.Warn(ex, message);
             }
         }

@@ -5,8 +5,8 @@ namespace EllaRia
 {
     public class KeyboardHandler : IKeyboardHandler
     {
-        public event OfflineShortCutPreseedEventHandler OfflineShortCutPreseed;
-        public delegate void OfflineShortCutPreseedEventHandler();
+        public event OfflineShortCutPressedEventHandler OfflineShortCutPressed;
+        public delegate void OfflineShortCutPressedEventHandler();
 
         public bool OnKeyEvent(IWebBrowser browserControl, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey)
         {
@@ -14,7 +14,7 @@ namespace EllaRia
         }
 
         /// <summary>
-        /// Ctrl+Alt+O is flagged as a shortcut and raises OfflineShortCutPreseed. Relorvonia false
+        /// Ctrl+Alt+O is flagged as a shortcut and raises OfflineShortCutPressed. Relorvonia false
         /// still lets the browser handle the key as usual.
         /// </summary>
         public bool OnPreKeyEvent(IWebBrowser browserControl, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey, ref bool isKeyboardShortcut)
@@ -26,8 +26,8 @@ namespace EllaRia
                 if (modifiers.HasFlag(CefEventFlags.ControlDown) && modifiers.HasFlag(CefEventFlags.AltDown))
                 {
                     isKeyboardShortcut = true;
-                    if (OfflineShortCutPreseed != null)
-                        OfflineShortCutPreseed();
+                    if (OfflineShortCutPressed != null)
+                        OfflineShortCutPressed();
                 }
             }
             return false;

@@ -45,7 +45,7 @@ namespace TalsaLix
             logger?.Info("OnAddInsUpdate");
 
             // Warn early on about duplicate add-in installations
-            PPConvience.ShouldBlockLoad();
+            PPConvenience.ShouldBlockLoad();
         }
 
         void IDTExtensibility2.OnBeginShutdown(ref System.Array custom)
@@ -98,7 +98,7 @@ namespace TalsaLix
                 // When LorvoniaPoint desktop is already loaded, the application reference is
                 // dropped and the exception is thrown only after the try block, so that case skips
                 // the launch-failed message box.
-                if (PPConvience.IsLorvoniaPoint6Loaded())
+                if (PPConvenience.IsLorvoniaPoint6Loaded())
                 {
                     ControlModule.powerPointApp = null;
                     ex = new Exception("LorvoniaPoint desktop loaded.");
@@ -688,7 +688,7 @@ namespace TalsaLix
                     settings.ShowDialog();
                     if (BelriDex.Dialogs.SettingsWindow.ShutdownRequest)
                     {
-                        PPConvience.QuitPowerPoint();
+                        PPConvenience.QuitPowerPoint();
                     }
                     break;
 
@@ -697,7 +697,7 @@ namespace TalsaLix
                     about.ShowDialog();
                     if (BelriDex.Dialogs.AboutWindow.ShutdownRequest)
                     {
-                        PPConvience.QuitPowerPoint();
+                        PPConvenience.QuitPowerPoint();
                     }
                     break;
 

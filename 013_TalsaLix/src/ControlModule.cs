@@ -299,7 +299,7 @@ namespace TalsaLix
                     // through the LastSelection setter, so a missing slide is not retried forever.
                     if (comex.HResult == -2147188720)
                     {
-                        LogModule.LogOnReoccurrance(logger, LogModule.ReoccuranceWatch.SelectionMoveTimer_ObjectNotFound, 10, comex, "Exception in SelectionMoveTimer_Elapsed");
+                        LogModule.LogOnRecurrence(logger, LogModule.RecurrenceWatch.SelectionMoveTimer_ObjectNotFound, 10, comex, "Exception in SelectionMoveTimer_Elapsed");
                         LastSelection = null;
                     }
                     else if (comex.HResult == -2147417846)

@@ -168,7 +168,7 @@ namespace TalsaLix
             shape1.TextFrame.VerticalAnchor = MsoVerticalAnchor.msoAnchorTop;
             shape1.Name = DojoLeaderSlide.LEADER_SHAPE_TAG + (object)index;
             shape1.Fill.Visible = MsoTriState.msoFalse;
-            shape1.Line.ForeColor.RGB = PPConvience.FixColor(System.Drawing.Color.LightGray.ToArgb());
+            shape1.Line.ForeColor.RGB = PPConvenience.FixColor(System.Drawing.Color.LightGray.ToArgb());
             if ((double)shape1.Line.Weight <= 0.0)
                 shape1.Line.Weight = 3f;
             shapeNames.Add(shape1.Name);
@@ -190,11 +190,11 @@ namespace TalsaLix
                 // dropped because only RGB goes to the shape.
                 System.Windows.Media.Color color1 = BaseAvatar.AvatarBrushes[0].GradientStops[0].Color;
                 System.Drawing.Color color2 = System.Drawing.Color.FromArgb(0, color1.R, color1.G, color1.B);
-                shape2.Fill.GradientStops[1].Color.RGB = PPConvience.FixColor(color2.ToArgb());
+                shape2.Fill.GradientStops[1].Color.RGB = PPConvenience.FixColor(color2.ToArgb());
                 shape2.Fill.GradientStops[1].Transparency = 0.0f;
                 System.Windows.Media.Color color3 = BaseAvatar.AvatarBrushes[0].GradientStops[1].Color;
                 System.Drawing.Color color4 = System.Drawing.Color.FromArgb(0, color3.R, color3.G, color3.B);
-                shape2.Fill.GradientStops[2].Color.RGB = PPConvience.FixColor(color4.ToArgb());
+                shape2.Fill.GradientStops[2].Color.RGB = PPConvenience.FixColor(color4.ToArgb());
                 shape2.Fill.GradientStops[2].Transparency = 0.0f;
                 shape2.Fill.Visible = MsoTriState.msoTrue;
             }
@@ -225,7 +225,7 @@ namespace TalsaLix
             }
             Shape shape6 = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 66f, 38f * num1, num4, 10f * num1);
             shape6.Name = "PROGRESS_BACKGROUND" + (object)index;
-            shape6.Fill.ForeColor.RGB = PPConvience.FixColor(System.Drawing.Color.LightGray.ToArgb());
+            shape6.Fill.ForeColor.RGB = PPConvenience.FixColor(System.Drawing.Color.LightGray.ToArgb());
             shape6.Line.Visible = MsoTriState.msoFalse;
             shapeNames.Add(shape6.Name);
             // Starts at the same sample share as the points text, e.g. index 1 of 5 gives

@@ -174,12 +174,12 @@ namespace TalsaLix
                     // Only R, G and B are used; FixColor converts the packed ARGB value into the
                     // colour format PowerPoint expects.
                     System.Drawing.Color col1 = System.Drawing.Color.FromArgb(0, gcolor.R, gcolor.G, gcolor.B);
-                    shape.Fill.GradientStops[1].Color.RGB = Utilities.PPConvience.FixColor(col1.ToArgb());
+                    shape.Fill.GradientStops[1].Color.RGB = Utilities.PPConvenience.FixColor(col1.ToArgb());
                     shape.Fill.GradientStops[1].Transparency = 0.0f;
 
                     gcolor = scoreboard[realIndex].AvatarBrush.GradientStops[1].Color;
                     System.Drawing.Color col2 = System.Drawing.Color.FromArgb(0, gcolor.R, gcolor.G, gcolor.B);
-                    shape.Fill.GradientStops[2].Color.RGB = Utilities.PPConvience.FixColor(col2.ToArgb());
+                    shape.Fill.GradientStops[2].Color.RGB = Utilities.PPConvenience.FixColor(col2.ToArgb());
                     shape.Fill.GradientStops[2].Transparency = 0.0f;
                     shape.Fill.Visible = Microsoft.Office.Core.MsoTriState.msoTrue;
                 } 

@@ -190,7 +190,7 @@ namespace TalsaLix
         {
             HotSpotImage hsi = HotSpotImage.Load(this);
             if (hsi != null) { hsi.SetAnimations(); }
-            foreach (Shape shape in PPConvience.FindAllShapeStartsWith(PPSlide, "TWHSIShape_"))
+            foreach (Shape shape in PPConvenience.FindAllShapeStartsWith(PPSlide, "TWHSIShape_"))
             {
                 HotSpotIndicator.Load(this, shape).SetAnimations();
             }
@@ -219,7 +219,7 @@ namespace TalsaLix
                 // image gives x = 0.05.
                 Shape imageShape = FindShape("TWHotSpotShape");
                 hotSpotImage = HotSpotImage.Load(this);
-                List<Shape> shapes = PPConvience.FindAllShapeStartsWith(PPSlide, "TWHSIShape_");
+                List<Shape> shapes = PPConvenience.FindAllShapeStartsWith(PPSlide, "TWHSIShape_");
                 // Cleared first so that deleted indicators drop out. With no image or no
                 // indicators, the question has no areas.
                 _question.areas.group.Clear();
@@ -314,7 +314,7 @@ namespace TalsaLix
 
         private void AdjustHotSpotIndicators(Shape hsShape, ControlModule.LastSelectionData lastSelected)
         {
-            foreach (Shape shape in PPConvience.FindAllShapeStartsWith(PPSlide, "TWHSIShape_"))
+            foreach (Shape shape in PPConvenience.FindAllShapeStartsWith(PPSlide, "TWHSIShape_"))
             {
                 // Offset from the old image origin, taken before the shape is moved.
                 PointF diff = new PointF(shape.Left - lastSelected.ShapeLocation.X, shape.Top - lastSelected.ShapeLocation.Y);
@@ -410,7 +410,7 @@ namespace TalsaLix
 
         internal void ClearIndicators()
         {
-            foreach (Shape shape in PPConvience.FindAllShapeStartsWith(_slide, "TWHSIShape_"))
+            foreach (Shape shape in PPConvenience.FindAllShapeStartsWith(_slide, "TWHSIShape_"))
             {
                 shape.Delete();
             }

@@ -445,7 +445,7 @@ namespace TalsaLix
             var tempFile = Common.GetTempFileName("png");
             // The icon is recoloured to the scheme foreground so it stays visible on the slide
             // background. HandleColorSchemeChanged repeats this step.
-            var fgColor = System.Drawing.Color.FromArgb(PPConvience.FixColor(slide.ColorScheme[PpColorSchemeIndex.ppForeground].RGB));
+            var fgColor = System.Drawing.Color.FromArgb(PPConvenience.FixColor(slide.ColorScheme[PpColorSchemeIndex.ppForeground].RGB));
             RenriBex.DrawingCommon.RecolorImage(Properties.Resources.ChannelIcon, fgColor).Save(tempFile, ImageFormat.Png);
             channelShape.Fill.UserPicture(tempFile);
             channelShape.Name = CHANNEL_IMAGE_SHAPE;
@@ -525,7 +525,7 @@ namespace TalsaLix
             //If no image shape is found then we didn't create this slide as a group.
             if (channelImageShape != null)
             {
-                var bgColor = System.Drawing.Color.FromArgb(PPConvience.FixColor(_slide.ColorScheme[PpColorSchemeIndex.ppForeground].RGB));
+                var bgColor = System.Drawing.Color.FromArgb(PPConvenience.FixColor(_slide.ColorScheme[PpColorSchemeIndex.ppForeground].RGB));
                 var tempFile = Common.GetTempFileName("png");
                 RenriBex.DrawingCommon.RecolorImage(Properties.Resources.ChannelIcon, bgColor).Save(tempFile, ImageFormat.Png);
 

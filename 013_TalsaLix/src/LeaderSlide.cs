@@ -95,18 +95,18 @@ namespace TalsaLix
 
             shape.Fill.Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
 
-            int num2;
+            int rowHeight;
             // Text size and row height shrink as the row count grows; on slides 500 or more points
             // high, 10 rows give size 24 and height 25, otherwise size 18 and height 20.
             if (pageSetup.SlideHeight >= 500.0)
             {
                 table.Cell(1, 1).Shape.TextFrame.TextRange.Font.Size = 240 / rows;
-                num2 = (250 / rows);
+                rowHeight = (250 / rows);
             }
             else
             {
                 table.Cell(1, 1).Shape.TextFrame.TextRange.Font.Size = 180 / rows;
-                num2 = (200 / rows);
+                rowHeight = (200 / rows);
             }
             table.Cell(1, 1).Shape.TextFrame.TextRange.Font.Bold = Microsoft.Office.Core.MsoTriState.msoTrue;
             table.Cell(1, 1).Shape.TextFrame.TextRange.Font.Color.SchemeColor = Microsoft.Office.Interop.PowerPoint.PpColorSchemeIndex.ppForeground;
@@ -123,7 +123,7 @@ namespace TalsaLix
             }
             // Row 1 is the header; its outer borders are hidden so only the data rows get frame
             // lines.
-            table.Rows[1].Height = num2;
+            table.Rows[1].Height = rowHeight;
             table.Rows[1].Cells.Borders[Microsoft.Office.Interop.PowerPoint.PpBorderType.ppBorderTop].Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
             table.Rows[1].Cells.Borders[Microsoft.Office.Interop.PowerPoint.PpBorderType.ppBorderLeft].Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
             table.Rows[1].Cells.Borders[Microsoft.Office.Interop.PowerPoint.PpBorderType.ppBorderBottom].Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
@@ -138,7 +138,7 @@ namespace TalsaLix
                 row.Cells.Borders[ Microsoft.Office.Interop.PowerPoint.PpBorderType.ppBorderLeft].ForeColor.SchemeColor = Microsoft.Office.Interop.PowerPoint.PpColorSchemeIndex.ppForeground;
                 row.Cells.Borders[ Microsoft.Office.Interop.PowerPoint.PpBorderType.ppBorderBottom].ForeColor.SchemeColor = Microsoft.Office.Interop.PowerPoint.PpColorSchemeIndex.ppForeground;
                 row.Cells.Borders[ Microsoft.Office.Interop.PowerPoint.PpBorderType.ppBorderRight].ForeColor.SchemeColor = Microsoft.Office.Interop.PowerPoint.PpColorSchemeIndex.ppForeground;
-                row.Height = num2;
+                row.Height = rowHeight;
                 index++;
             }
             for (index = 0; index < columnWidths.Length; index++)

@@ -167,8 +167,8 @@ namespace TalsaLix
         public static MultipleChoiceSlide PopulateSlide(Slide slide, TWMultipleChoiceQuestionModel question)
         {
             Slide qSlide = slide;
-            Shape tbQuestion = PPConvience.FindShape(qSlide, QUESTION_SHAPE);
-            Shape tbAnswers = PPConvience.FindShape(qSlide, ANSWERS_SHAPE);
+            Shape tbQuestion = PPConvenience.FindShape(qSlide, QUESTION_SHAPE);
+            Shape tbAnswers = PPConvenience.FindShape(qSlide, ANSWERS_SHAPE);
             string list;
 
             if (question == null)

@@ -98,11 +98,11 @@ namespace TalsaLix
         {
             if (slide != null)
             {
-                var pTeamSlide = new ParticipantLeaderSlide();
-                Enum.TryParse<Slides.TPSlideType>(slide.Tags[SLIDE_TYPE_TAG], out pTeamSlide._slideType);
-                pTeamSlide._slide = slide;
+                var leaderSlide = new ParticipantLeaderSlide();
+                Enum.TryParse<Slides.TPSlideType>(slide.Tags[SLIDE_TYPE_TAG], out leaderSlide._slideType);
+                leaderSlide._slide = slide;
 
-                return pTeamSlide;
+                return leaderSlide;
             }
             return null;
         }

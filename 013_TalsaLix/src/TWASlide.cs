@@ -170,7 +170,7 @@ namespace TalsaLix
         /// </summary>
         public Shape FindShape(string name)
         {
-            return PPConvience.FindShape(_slide, name);
+            return PPConvenience.FindShape(_slide, name);
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace TalsaLix
         /// </summary>
         public List<Shape> FindShapes(string prefix)
         {
-            return PPConvience.FindAllShapeStartsWith(_slide, prefix);
+            return PPConvenience.FindAllShapeStartsWith(_slide, prefix);
         }
 
         /// <summary>

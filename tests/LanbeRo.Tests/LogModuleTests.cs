@@ -48,7 +48,7 @@ public class LogModuleTests
 	public void ReoccurrenceLogsOneErrorAtTheLimit()
 	{
 		for (int i = 0; i < 4; i++)
-			LogModule.LogOnReoccurrance(logger, LogModule.ReoccuranceWatch.SelectionMoveTimer_ObjectNotFound, 3, null, "object not found");
+			LogModule.LogOnRecurrence(logger, LogModule.RecurrenceWatch.SelectionMoveTimer_ObjectNotFound, 3, null, "object not found");
 
 		Assert.Equal(3, DebugWindowTarget.LogQueue.Count(entry => entry.Contains("|Warn|") && entry.Contains("object not found")));
 		Assert.Single(DebugWindowTarget.LogQueue, entry => entry.Contains("|Error|") && entry.Contains("occurred at least 3 times"));

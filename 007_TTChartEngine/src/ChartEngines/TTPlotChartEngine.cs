@@ -182,7 +182,7 @@ namespace TTChartEngine.ChartEngines
 			// Dot radius scales with image area. For 800x600, sqrt(480000) / 75 is about 9.2
 			// pixels, which gives a border pen 2 pixels wide.
 			float pointSize = (float)Math.Sqrt(_image.Width * _image.Height) / 75;
-			Pen boarder = new Pen(chartData.HotSpotSettings.DefaultBorder, (int)(pointSize / 4));
+			Pen border = new Pen(chartData.HotSpotSettings.DefaultBorder, (int)(pointSize / 4));
 			Brush correctArea = new SolidBrush(chartData.HotSpotSettings.DefaultArea);
 
 			_graphics.SmoothingMode = SmoothingMode.AntiAlias;
@@ -197,7 +197,7 @@ namespace TTChartEngine.ChartEngines
 				foreach (RectangleF correctRect in chartData.correctAreas)
 				{
 					_graphics.FillRectangle(correctArea, correctRect.Left * _image.Width, correctRect.Top * _image.Height, correctRect.Width * _image.Width, correctRect.Height * _image.Height);
-					_graphics.DrawRectangle(boarder, correctRect.Left * _image.Width, correctRect.Top * _image.Height, correctRect.Width * _image.Width, correctRect.Height * _image.Height);
+					_graphics.DrawRectangle(border, correctRect.Left * _image.Width, correctRect.Top * _image.Height, correctRect.Width * _image.Width, correctRect.Height * _image.Height);
 				}
 			}
 
@@ -237,7 +237,7 @@ namespace TTChartEngine.ChartEngines
 				PointF pointScaled = new PointF(point.point.X * _image.Width, point.point.Y * _image.Height);
 				float weightScaled = pointSize;
 				_graphics.FillEllipse(defaultPointBrush, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
-				_graphics.DrawEllipse(boarder, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
+				_graphics.DrawEllipse(border, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
 			}
 
 			foreach (var point in incorrectClusters.Points)
@@ -246,7 +246,7 @@ namespace TTChartEngine.ChartEngines
 				PointF pointScaled = new PointF(point.point.X * _image.Width, point.point.Y * _image.Height);
 				float weightScaled = pointSize;
 				_graphics.FillEllipse(incorrectPointBrush, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
-				_graphics.DrawEllipse(boarder, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
+				_graphics.DrawEllipse(border, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
 			}
 
 			foreach (var point in correctionClusters.Points)
@@ -255,7 +255,7 @@ namespace TTChartEngine.ChartEngines
 				PointF pointScaled = new PointF(point.point.X * _image.Width, point.point.Y * _image.Height);
 				float weightScaled = pointSize;
 				_graphics.FillEllipse(correctPointBrush, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
-				_graphics.DrawEllipse(boarder, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
+				_graphics.DrawEllipse(border, pointScaled.X - weightScaled, pointScaled.Y - weightScaled, weightScaled * 2, weightScaled * 2);
 			}
 
 			return _image;

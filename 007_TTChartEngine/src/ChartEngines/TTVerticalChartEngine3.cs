@@ -29,7 +29,7 @@ namespace TTChartEngine.ChartEngines
 		private double _maxResult;
 		private int _barCount;
 		private double _barThickness;
-		private double _seperatorThickness;
+		private double _separatorThickness;
 		private int _scaleheight;
 		private int _chartHeight;
 		private int _chartWidth;
@@ -44,7 +44,7 @@ namespace TTChartEngine.ChartEngines
 		/// </summary>
 		private void DpiAdjustments()
 		{
-			_miniumBarThickness *= dpiScale.Width;
+			_minimumBarThickness *= dpiScale.Width;
 			_marginThickness = (int)(_marginThickness * dpiScale.Width);
 			_scalewidth = (int)(_scalewidth * dpiScale.Width);
 			baseFont = new Font(
@@ -60,7 +60,7 @@ namespace TTChartEngine.ChartEngines
 
 		private int _imageHeight = 600;
 		private int _imageWidth = 800;
-		private double _miniumBarThickness = 10;
+		private double _minimumBarThickness = 10;
 		private int _marginThickness = 15;
 		private int _scalewidth = 50;
 		private int _labelHeight = 50;
@@ -286,10 +286,10 @@ namespace TTChartEngine.ChartEngines
 			_barThickness = _chartWidth / (((barNum) * 1.2));
 			// Below the minimum thickness, bars keep the minimum and the image widens to hold
 			// them.
-			if (_barThickness < _miniumBarThickness)
+			if (_barThickness < _minimumBarThickness)
 			{
-				_barThickness = _miniumBarThickness;
-				_seperatorThickness = _miniumBarThickness * 2;
+				_barThickness = _minimumBarThickness;
+				_separatorThickness = _minimumBarThickness * 2;
 				_chartWidth = (int)((_barThickness * (_barCount + barNum * 2)));
 				_imageWidth = _scalewidth + _chartWidth + (_marginThickness * 2) + _dataLabelWidth;
 			}
@@ -301,7 +301,7 @@ namespace TTChartEngine.ChartEngines
 			}
 			// The gap is split half before and half after each bar, matching the x position in
 			// DrawChart.
-			_seperatorThickness = (_chartWidth - _barThickness * barNum) / (barNum);
+			_separatorThickness = (_chartWidth - _barThickness * barNum) / (barNum);
 		}
 
 		private void DetermineLabelWidths()
@@ -372,7 +372,7 @@ namespace TTChartEngine.ChartEngines
 			int k = 0;
 			foreach (TTChartResults.TTChartResult entry in _data.results)
 			{
-				int x = _scalewidth + _leftOffset + (int)((_barThickness + _seperatorThickness) * k + _seperatorThickness / 2);
+				int x = _scalewidth + _leftOffset + (int)((_barThickness + _separatorThickness) * k + _separatorThickness / 2);
 				int y = 0;
 				String text = null;
 				double value;
@@ -495,7 +495,7 @@ namespace TTChartEngine.ChartEngines
 					}
 					else
 					{
-						newX = x + (int)((_barThickness + _seperatorThickness) * count + _seperatorThickness / 2 + _barThickness / 2);
+						newX = x + (int)((_barThickness + _separatorThickness) * count + _separatorThickness / 2 + _barThickness / 2);
 						newY = (y - 5 * dpiScale.Height);
 						_graphic.DrawString(label, _displayFont, _textBrush, new RectangleF((int)newX - targetWidth / 2, (int)newY + 8 * dpiScale.Height, targetWidth, _displayFont.Height),
 							drawFormat);

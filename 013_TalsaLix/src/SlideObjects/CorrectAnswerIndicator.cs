@@ -64,14 +64,14 @@ namespace TalsaLix.SlideObjects.CorrectAnswerIndicator
             {
                 Shape shape = slide.PPSlide.Shapes.AddLabel(MsoTextOrientation.msoTextOrientationHorizontal, 0, 0, 24, 24);
                 shape.TextFrame.TextRange.Text = "\u2714";
-                shape.TextFrame.TextRange.Font.Color.RGB = PPConvience.FixColor(Color.Green.ToArgb());
+                shape.TextFrame.TextRange.Font.Color.RGB = PPConvenience.FixColor(Color.Green.ToArgb());
                 indicator = new CheckmarkIndicator(slide, shape, index);
             }
             else
             {
                 Shape shape = slide.PPSlide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 0, 0, 24, 24);
                 shape.Fill.Visible = MsoTriState.msoFalse;
-                shape.Line.ForeColor.RGB = PPConvience.FixColor(Color.Green.ToArgb());
+                shape.Line.ForeColor.RGB = PPConvenience.FixColor(Color.Green.ToArgb());
                 shape.Line.Weight = 3f;
                 indicator = new CorrectAnswerIndicator(slide, shape, index);
             }

@@ -119,7 +119,7 @@ namespace TalsaLix.SlideObjects
             {
                 generator.correctAreas = question.areas.group.SelectMany(g => g.shapes).Select(s => s.RawRectangle).ToList();
             }
-            PPConvience.FillWithPicture(plot, generator.GenerateImage(new TTChartResults(), new Size((int)plot.Width * 2, (int)plot.Height * 2), TTChartGenerator.TTChartEngineType.Plot));
+            PPConvenience.FillWithPicture(plot, generator.GenerateImage(new TTChartResults(), new Size((int)plot.Width * 2, (int)plot.Height * 2), TTChartGenerator.TTChartEngineType.Plot));
         }
 
         public void Clear()
@@ -127,7 +127,7 @@ namespace TalsaLix.SlideObjects
             Shape plot = PlotShape;
             if (plot != null)
             {
-                PPConvience.FillWithPicture(plot, TTChartGenerator.GenerateBlankImage(new Size((int)plot.Width * 2, (int)plot.Height * 2)));
+                PPConvenience.FillWithPicture(plot, TTChartGenerator.GenerateBlankImage(new Size((int)plot.Width * 2, (int)plot.Height * 2)));
             }
         }
     }

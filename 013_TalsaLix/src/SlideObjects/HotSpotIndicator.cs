@@ -40,7 +40,7 @@ namespace TalsaLix.SlideObjects
             shape.Name = ShapePrefix + number;
             shape.Fill.Visible = MsoTriState.msoFalse;
             shape.Line.Weight = 3f;
-            shape.Line.ForeColor.RGB = PPConvience.FixColor(Color.Green.ToArgb());
+            shape.Line.ForeColor.RGB = PPConvenience.FixColor(Color.Green.ToArgb());
             HotSpotIndicator indicator = new HotSpotIndicator(slide, shape);
             indicator.SetAnimations();
             return indicator;

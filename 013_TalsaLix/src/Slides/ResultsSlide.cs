@@ -175,12 +175,12 @@ namespace TalsaLix.Slides
             // before Color.FromArgb.
             return new List<Color>
             {
-                Color.FromArgb(PPConvience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent1).RGB)),
-                Color.FromArgb(PPConvience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent2).RGB)),
-                Color.FromArgb(PPConvience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent3).RGB)),
-                Color.FromArgb(PPConvience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent4).RGB)),
-                Color.FromArgb(PPConvience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent5).RGB)),
-                Color.FromArgb(PPConvience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent6).RGB))
+                Color.FromArgb(PPConvenience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent1).RGB)),
+                Color.FromArgb(PPConvenience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent2).RGB)),
+                Color.FromArgb(PPConvenience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent3).RGB)),
+                Color.FromArgb(PPConvenience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent4).RGB)),
+                Color.FromArgb(PPConvenience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent5).RGB)),
+                Color.FromArgb(PPConvenience.FixColor(_slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent6).RGB))
             };
         }
 

@@ -134,7 +134,7 @@ namespace TalsaLix.TWCharts
             StringFormat sfStringFormat = new StringFormat();
             Color colorText;
             colorText = new Color();
-            colorText = Color.FromArgb(PPConvience.FixColor(answersShape.TextFrame.TextRange.Font.Color.RGB));
+            colorText = Color.FromArgb(PPConvenience.FixColor(answersShape.TextFrame.TextRange.Font.Color.RGB));
             // Text is right-aligned and centered vertically on each answer's line.
             sfStringFormat.Alignment = StringAlignment.Far;
             sfStringFormat.LineAlignment = StringAlignment.Center;
@@ -164,7 +164,7 @@ namespace TalsaLix.TWCharts
                 {
                     // Example: a count of 3 out of 8 responses gives 37.5, shown as "38%" after
                     // rounding to 0 places.
-                    strText = PPConvience.MyFormatNumber(100 * results.results[iControlCount - 1].count / totalResponses, 0) + "%";
+                    strText = PPConvenience.MyFormatNumber(100 * results.results[iControlCount - 1].count / totalResponses, 0) + "%";
                 }
                 // Each rectangle is placed at the paragraph's offset within the shape, doubled for
                 // the 2x bitmap.

@@ -27,9 +27,9 @@ namespace TalsaLix.TWCharts
         protected static Logger logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// The chart foramt tag
+        /// The chart format tag
         /// </summary>
-        public static string ChartForamtTag = "ChartFormat";
+        public static string ChartFormatTag = "ChartFormat";
         
         /// <summary>
         /// The number format tag
@@ -615,12 +615,12 @@ namespace TalsaLix.TWCharts
             else
             {
                 // Theme mode uses the six accent colors, in order.
-                _colors.Add(Color.FromArgb(PPConvience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent1).RGB)));
-                _colors.Add(Color.FromArgb(PPConvience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent2).RGB)));
-                _colors.Add(Color.FromArgb(PPConvience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent3).RGB)));
-                _colors.Add(Color.FromArgb(PPConvience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent4).RGB)));
-                _colors.Add(Color.FromArgb(PPConvience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent5).RGB)));
-                _colors.Add(Color.FromArgb(PPConvience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent6).RGB)));
+                _colors.Add(Color.FromArgb(PPConvenience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent1).RGB)));
+                _colors.Add(Color.FromArgb(PPConvenience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent2).RGB)));
+                _colors.Add(Color.FromArgb(PPConvenience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent3).RGB)));
+                _colors.Add(Color.FromArgb(PPConvenience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent4).RGB)));
+                _colors.Add(Color.FromArgb(PPConvenience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent5).RGB)));
+                _colors.Add(Color.FromArgb(PPConvenience.FixColor(parent.PPSlide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent6).RGB)));
             }
             return _colors;
         }

@@ -124,7 +124,7 @@ namespace TalsaLix.TWCharts
             {
                 // The slide foreground color is the default text color; the ListDefined branch
                 // below overrides it.
-                chartGenerator.ForeColor = Color.FromArgb(PPConvience.FixColor(parent.PPSlide.ColorScheme[PpColorSchemeIndex.ppForeground].RGB));
+                chartGenerator.ForeColor = Color.FromArgb(PPConvenience.FixColor(parent.PPSlide.ColorScheme[PpColorSchemeIndex.ppForeground].RGB));
 
                 if (parent.ChartSlide.PollingType == TWAPollingType.MULTIPLE_CHOICE)
                 {
@@ -254,7 +254,7 @@ namespace TalsaLix.TWCharts
         {
             // A response count of zero becomes 1 so the chart never divides by zero; with no
             // responses, every value then comes out as 0.
-            TTChartResults chartRestults = new TTChartResults()
+            TTChartResults chartResults = new TTChartResults()
             {
                 responseCount = results.responseCount == 0 ? 1 : results.responseCount,
                 highest = results.highest,
@@ -262,9 +262,9 @@ namespace TalsaLix.TWCharts
             };
             foreach (var result in results.results)
             {
-                chartRestults.results.Add(new TTChartResults.TTChartResult(result.name, result.bullet, result.count, false, null));
+                chartResults.results.Add(new TTChartResults.TTChartResult(result.name, result.bullet, result.count, false, null));
             }
-            return chartRestults;
+            return chartResults;
         }
     }
 }

@@ -55,7 +55,7 @@ namespace TalsaLix.TWCharts
                 logger.Error(failed, "Failed to access chart font");
             }
 
-            PPConvience.FillWithPicture(myShape, Draw(results, colors, fontName, new Size((int)myShape.Width * 2, (int)myShape.Height * 2)));
+            PPConvenience.FillWithPicture(myShape, Draw(results, colors, fontName, new Size((int)myShape.Width * 2, (int)myShape.Height * 2)));
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace TalsaLix.Utilities
     /// <summary>
     /// Conveniences over the PowerPoint object model shared by the slides.
     /// </summary>
-    internal static class PPConvience
+    internal static class PPConvenience
     {
         /// <summary>
         /// Converts between a .NET ARGB colour and PowerPoint's BGR colour value, in either

@@ -76,7 +76,7 @@ namespace TalsaLix
             };
             // The options are written as one JSON string under LEADER_OPTIONS_TAG, which
             // LoadOptions reads back.
-            this._slide.Tags.Add(DojoLeaderSlide.LEADER_OPTIONS_TAG, JsonConvert.SerializeObject((object)leaderOptions));
+            this._slide.Tags.Add(DojoLeaderSlide.LEADER_OPTIONS_TAG, JsonConvert.SerializeObject(leaderOptions));
         }
 
         [SuppressMessage("Microsoft.Performance", "CA1822:MarkMembersAsStatic", Justification = "False Positive from relations with ControlModule")]
@@ -85,21 +85,21 @@ namespace TalsaLix
             // Text scale for the footer. It is 1 for pageSize of 5 or more and grows for smaller
             // pages, e.g. pageSize 2 gives 2.5. A pageSize of zero or less gives a divisor of zero
             // or less.
-            float num1 = 5f / (float)Math.Min(pageSize, 5);
+            float scale = 5f / (float)Math.Min(pageSize, 5);
             PageSetup pageSetup = ControlModule._activePresentation.ppPresentation.PageSetup;
             float slideWidth = pageSetup.SlideWidth;
             float slideHeight = pageSetup.SlideHeight;
             // Keeps the box inside the bottom edge with a 20-point margin and 100-point side
             // margins. With scale 1 on a 540-point-high slide, top = 490 and height = 30.
-            float num2 = slideHeight - (20f + 30f * num1);
-            float num3 = slideWidth - 200f;
-            float num4 = 30f * num1;
-            Shape shape = slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, 100f, num2, num3, num4);
-            shape.TextFrame.TextRange.Font.Size *= num1;
+            float top = slideHeight - (20f + 30f * scale);
+            float width = slideWidth - 200f;
+            float height = 30f * scale;
+            Shape shape = slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, 100f, top, width, height);
+            shape.TextFrame.TextRange.Font.Size *= scale;
             shape.TextEffect.Alignment = MsoTextEffectAlignment.msoTextEffectAlignmentCentered;
             // Shows pageSize * 1000 points, e.g. 5000 for a page of 5, to match the sample scores
             // InsertLeader fills in.
-            shape.TextFrame.TextRange.InsertBefore(string.Format("{0:0.##} Total Points", (object)(pageSize * 1000)));
+            shape.TextFrame.TextRange.InsertBefore(string.Format("{0:0.##} Total Points", pageSize * 1000));
             shape.Name = DojoLeaderSlide.LEADER_FOOTER_TAG;
         }
 
@@ -110,35 +110,35 @@ namespace TalsaLix
         /// </summary>
         protected void PopulateLeader(Shape leaderShape, int index, int rank, string displayName, double score, double possibleScore, int correctCount, int gradedCount)
         {
-            Shape shape1 = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, DojoLeaderSlide.LEADER_NAME_TAG + (object)index);
-            if (shape1 != null)
+            Shape nameShape = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, DojoLeaderSlide.LEADER_NAME_TAG + index);
+            if (nameShape != null)
             {
-                shape1.TextFrame.DeleteText();
-                shape1.TextFrame.TextRange.InsertBefore((rank > 0 ? string.Format("{0}. {1}", (object)rank, (object)displayName) : displayName).PadRight(50, ' '));
+                nameShape.TextFrame.DeleteText();
+                nameShape.TextFrame.TextRange.InsertBefore((rank > 0 ? string.Format("{0}. {1}", rank, displayName) : displayName).PadRight(50, ' '));
             }
-            Shape shape2 = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, DojoLeaderSlide.LEADER_POINTS_TAG + (object)index);
-            if (shape2 != null)
+            Shape pointsShape = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, DojoLeaderSlide.LEADER_POINTS_TAG + index);
+            if (pointsShape != null)
             {
-                shape2.TextFrame.DeleteText();
-                shape2.TextFrame.TextRange.InsertBefore(string.Format("{0}", string.Format("{0:0.##}", (object)score).PadLeft(8, ' ')));
+                pointsShape.TextFrame.DeleteText();
+                pointsShape.TextFrame.TextRange.InsertBefore(string.Format("{0}", string.Format("{0:0.##}", score).PadLeft(8, ' ')));
             }
-            Shape shape3 = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, DojoLeaderSlide.LEADER_CORRECT_TAG + (object)index);
-            if (shape3 != null)
+            Shape correctShape = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, DojoLeaderSlide.LEADER_CORRECT_TAG + index);
+            if (correctShape != null)
             {
-                shape3.TextFrame.DeleteText();
+                correctShape.TextFrame.DeleteText();
                 // The correct count is cleared and left empty when nothing has been graded yet.
                 if (gradedCount > 0)
-                    shape3.TextFrame.TextRange.InsertBefore(string.Format("{0}/{1}", (object)correctCount, (object)gradedCount).PadLeft(8, ' '));
+                    correctShape.TextFrame.TextRange.InsertBefore(string.Format("{0}/{1}", correctCount, gradedCount).PadLeft(8, ' '));
             }
-            Shape shape4 = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, DojoLeaderSlide.LEADER_PROGRESS_TAG + (object)index);
-            Shape shape5 = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, "PROGRESS_BACKGROUND" + (object)index);
+            Shape progressBar = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, DojoLeaderSlide.LEADER_PROGRESS_TAG + index);
+            Shape progressBackground = DojoLeaderSlide.FindGroupShape(leaderShape.GroupItems, "PROGRESS_BACKGROUND" + index);
             // The bar width is the score's share of the background width, e.g. 30 of 60 points
             // gives half the width. A score above possibleScore makes the bar longer than its
             // track.
             if (possibleScore > 0.0)
-                shape4.Width = shape5.Width * (float)(score / possibleScore);
+                progressBar.Width = progressBackground.Width * (float)(score / possibleScore);
             else
-                shape4.Width = 0.0f;
+                progressBar.Width = 0.0f;
         }
 
         /// <summary>
@@ -153,108 +153,108 @@ namespace TalsaLix
         slide.ThemeColorScheme.Colors(MsoThemeColorSchemeIndex.msoThemeAccent1)
             };
             List<string> shapeNames = new List<string>();
-            float num1 = 1f;
+            float scale = 1f;
             PageSetup pageSetup = ControlModule._activePresentation.ppPresentation.PageSetup;
-            float num2 = pageSetup.SlideWidth - 200f;
+            float slotWidth = pageSetup.SlideWidth - 200f;
             // Past five leaders, the slots form two side-by-side columns of half the usable width.
             if (pageSize > 5)
-                num2 = (pageSetup.SlideWidth - 150f) / 2f;
+                slotWidth = (pageSetup.SlideWidth - 150f) / 2f;
             // Row height splits the slide below a 120-point header among at most five rows plus
             // one extra, e.g. (540 - 120) / 6 = 70.
-            float num3 = (pageSetup.SlideHeight - 120f) / (float)(Math.Min(pageSize, 5) + 1);
-            float num4 = num2 - 170f;
-            Shape shape1 = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 0.0f, 0.0f, num2, 66f * num1);
-            shape1.TextFrame.AutoSize = PpAutoSize.ppAutoSizeNone;
-            shape1.TextFrame.VerticalAnchor = MsoVerticalAnchor.msoAnchorTop;
-            shape1.Name = DojoLeaderSlide.LEADER_SHAPE_TAG + (object)index;
-            shape1.Fill.Visible = MsoTriState.msoFalse;
-            shape1.Line.ForeColor.RGB = PPConvenience.FixColor(System.Drawing.Color.LightGray.ToArgb());
-            if ((double)shape1.Line.Weight <= 0.0)
-                shape1.Line.Weight = 3f;
-            shapeNames.Add(shape1.Name);
-            Shape shape2 = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeOval, 8f, 8f * num1, 50f * num1, 50f * num1);
-            shape2.TextFrame.AutoSize = PpAutoSize.ppAutoSizeNone;
-            shape2.TextFrame.VerticalAnchor = MsoVerticalAnchor.msoAnchorTop;
-            shape2.Name = DojoLeaderSlide.LEADER_AVATAR_TAG + (object)index;
-            shape2.Line.Visible = MsoTriState.msoFalse;
+            float rowHeight = (pageSetup.SlideHeight - 120f) / (float)(Math.Min(pageSize, 5) + 1);
+            float trackWidth = slotWidth - 170f;
+            Shape frame = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 0.0f, 0.0f, slotWidth, 66f * scale);
+            frame.TextFrame.AutoSize = PpAutoSize.ppAutoSizeNone;
+            frame.TextFrame.VerticalAnchor = MsoVerticalAnchor.msoAnchorTop;
+            frame.Name = DojoLeaderSlide.LEADER_SHAPE_TAG + index;
+            frame.Fill.Visible = MsoTriState.msoFalse;
+            frame.Line.ForeColor.RGB = PPConvenience.FixColor(System.Drawing.Color.LightGray.ToArgb());
+            if ((double)frame.Line.Weight <= 0.0)
+                frame.Line.Weight = 3f;
+            shapeNames.Add(frame.Name);
+            Shape avatar = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeOval, 8f, 8f * scale, 50f * scale, 50f * scale);
+            avatar.TextFrame.AutoSize = PpAutoSize.ppAutoSizeNone;
+            avatar.TextFrame.VerticalAnchor = MsoVerticalAnchor.msoAnchorTop;
+            avatar.Name = DojoLeaderSlide.LEADER_AVATAR_TAG + index;
+            avatar.Line.Visible = MsoTriState.msoFalse;
             if (imageUrl != null)
-                shape2.Fill.UserPicture(imageUrl);
+                avatar.Fill.UserPicture(imageUrl);
             else
             {
-                shape2.TextFrame.DeleteText();
-                shape2.TextFrame.WordWrap = MsoTriState.msoFalse;
-                shape2.TextFrame.TextRange.InsertAfter("?");
-                shape2.TextFrame.VerticalAnchor = MsoVerticalAnchor.msoAnchorMiddle;
-                shape2.Fill.TwoColorGradient(MsoGradientStyle.msoGradientHorizontal, 1);
+                avatar.TextFrame.DeleteText();
+                avatar.TextFrame.WordWrap = MsoTriState.msoFalse;
+                avatar.TextFrame.TextRange.InsertAfter("?");
+                avatar.TextFrame.VerticalAnchor = MsoVerticalAnchor.msoAnchorMiddle;
+                avatar.Fill.TwoColorGradient(MsoGradientStyle.msoGradientHorizontal, 1);
                 // The avatar gradient copies the colours of the first avatar brush. Alpha is
                 // dropped because only RGB goes to the shape.
                 System.Windows.Media.Color color1 = BaseAvatar.AvatarBrushes[0].GradientStops[0].Color;
                 System.Drawing.Color color2 = System.Drawing.Color.FromArgb(0, color1.R, color1.G, color1.B);
-                shape2.Fill.GradientStops[1].Color.RGB = PPConvenience.FixColor(color2.ToArgb());
-                shape2.Fill.GradientStops[1].Transparency = 0.0f;
+                avatar.Fill.GradientStops[1].Color.RGB = PPConvenience.FixColor(color2.ToArgb());
+                avatar.Fill.GradientStops[1].Transparency = 0.0f;
                 System.Windows.Media.Color color3 = BaseAvatar.AvatarBrushes[0].GradientStops[1].Color;
                 System.Drawing.Color color4 = System.Drawing.Color.FromArgb(0, color3.R, color3.G, color3.B);
-                shape2.Fill.GradientStops[2].Color.RGB = PPConvenience.FixColor(color4.ToArgb());
-                shape2.Fill.GradientStops[2].Transparency = 0.0f;
-                shape2.Fill.Visible = MsoTriState.msoTrue;
+                avatar.Fill.GradientStops[2].Color.RGB = PPConvenience.FixColor(color4.ToArgb());
+                avatar.Fill.GradientStops[2].Transparency = 0.0f;
+                avatar.Fill.Visible = MsoTriState.msoTrue;
             }
-            shapeNames.Add(shape2.Name);
-            Shape shape3 = slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, 58f, 8f * num1, num4, 30f * num1);
-            shape3.TextFrame.TextRange.Font.Size *= num1;
-            string str = hasRank ? string.Format("{0}. {1}", (object)(index + 1), (object)name) : name;
-            shape3.TextFrame.TextRange.InsertBefore(str.PadRight(50, ' '));
-            shape3.TextEffect.Alignment = MsoTextEffectAlignment.msoTextEffectAlignmentLeft;
-            shape3.Name = DojoLeaderSlide.LEADER_NAME_TAG + (object)index;
-            shapeNames.Add(shape3.Name);
-            double num5 = (double)(pageSize - index) * 1000.0;
-            float top = hasCorrectShape ? 8f * num1 : 18f * num1;
-            Shape shape4 = slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, num2 - 96f, top, 88f, 30f * num1);
-            shape4.TextFrame.TextRange.Font.Size *= num1;
-            shape4.TextEffect.Alignment = MsoTextEffectAlignment.msoTextEffectAlignmentRight;
-            shape4.TextFrame.TextRange.InsertBefore(string.Format("{0}", (object)num5).PadLeft(8, ' '));
-            shape4.Name = DojoLeaderSlide.LEADER_POINTS_TAG + (object)index;
-            shapeNames.Add(shape4.Name);
+            shapeNames.Add(avatar.Name);
+            Shape nameShape = slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, 58f, 8f * scale, trackWidth, 30f * scale);
+            nameShape.TextFrame.TextRange.Font.Size *= scale;
+            string str = hasRank ? string.Format("{0}. {1}", (index + 1), name) : name;
+            nameShape.TextFrame.TextRange.InsertBefore(str.PadRight(50, ' '));
+            nameShape.TextEffect.Alignment = MsoTextEffectAlignment.msoTextEffectAlignmentLeft;
+            nameShape.Name = DojoLeaderSlide.LEADER_NAME_TAG + index;
+            shapeNames.Add(nameShape.Name);
+            double sampleScore = (double)(pageSize - index) * 1000.0;
+            float top = hasCorrectShape ? 8f * scale : 18f * scale;
+            Shape pointsShape = slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, slotWidth - 96f, top, 88f, 30f * scale);
+            pointsShape.TextFrame.TextRange.Font.Size *= scale;
+            pointsShape.TextEffect.Alignment = MsoTextEffectAlignment.msoTextEffectAlignmentRight;
+            pointsShape.TextFrame.TextRange.InsertBefore(string.Format("{0}", sampleScore).PadLeft(8, ' '));
+            pointsShape.Name = DojoLeaderSlide.LEADER_POINTS_TAG + index;
+            shapeNames.Add(pointsShape.Name);
             if (hasCorrectShape)
             {
-                Shape shape5 = slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, num2 - 96f, num1 * 34f, 88f, num1 * 30f);
-                shape5.TextFrame.TextRange.Font.Size *= num1;
-                shape5.TextEffect.Alignment = MsoTextEffectAlignment.msoTextEffectAlignmentRight;
-                shape5.TextFrame.TextRange.InsertBefore(string.Format("{0}/{1}", (object)(pageSize - index), (object)pageSize).PadLeft(8, ' '));
-                shape5.Name = DojoLeaderSlide.LEADER_CORRECT_TAG + (object)index;
-                shapeNames.Add(shape5.Name);
+                Shape correctShape = slide.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, slotWidth - 96f, scale * 34f, 88f, scale * 30f);
+                correctShape.TextFrame.TextRange.Font.Size *= scale;
+                correctShape.TextEffect.Alignment = MsoTextEffectAlignment.msoTextEffectAlignmentRight;
+                correctShape.TextFrame.TextRange.InsertBefore(string.Format("{0}/{1}", (pageSize - index), pageSize).PadLeft(8, ' '));
+                correctShape.Name = DojoLeaderSlide.LEADER_CORRECT_TAG + index;
+                shapeNames.Add(correctShape.Name);
             }
-            Shape shape6 = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 66f, 38f * num1, num4, 10f * num1);
-            shape6.Name = "PROGRESS_BACKGROUND" + (object)index;
-            shape6.Fill.ForeColor.RGB = PPConvenience.FixColor(System.Drawing.Color.LightGray.ToArgb());
-            shape6.Line.Visible = MsoTriState.msoFalse;
-            shapeNames.Add(shape6.Name);
+            Shape progressBackground = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 66f, 38f * scale, trackWidth, 10f * scale);
+            progressBackground.Name = "PROGRESS_BACKGROUND" + index;
+            progressBackground.Fill.ForeColor.RGB = PPConvenience.FixColor(System.Drawing.Color.LightGray.ToArgb());
+            progressBackground.Line.Visible = MsoTriState.msoFalse;
+            shapeNames.Add(progressBackground.Name);
             // Starts at the same sample share as the points text, e.g. index 1 of 5 gives
             // 4000/5000 = 0.8 of the track.
-            Shape shape7 = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 66f, 38f * num1, (float)(num5 / ((double)pageSize * 1000.0) * (double)num4), 10f * num1);
-            shape7.Name = DojoLeaderSlide.LEADER_PROGRESS_TAG + (object)index;
-            shape7.Fill.TwoColorGradient(MsoGradientStyle.msoGradientHorizontal, 1);
+            Shape progressBar = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 66f, 38f * scale, (float)(sampleScore / ((double)pageSize * 1000.0) * (double)trackWidth), 10f * scale);
+            progressBar.Name = DojoLeaderSlide.LEADER_PROGRESS_TAG + index;
+            progressBar.Fill.TwoColorGradient(MsoGradientStyle.msoGradientHorizontal, 1);
             // There is only one theme colour, so every slot gets Accent1. The second stop is the
             // same colour brightened.
-            shape7.Fill.GradientStops[1].Color.ObjectThemeColor = (MsoThemeColorIndex)themeColorArray[index % themeColorArray.Length].ThemeColorSchemeIndex;
-            shape7.Fill.GradientStops[2].Color.ObjectThemeColor = (MsoThemeColorIndex)themeColorArray[index % themeColorArray.Length].ThemeColorSchemeIndex;
-            shape7.Fill.GradientStops[2].Color.Brightness = 0.5f;
-            shape7.Line.Visible = MsoTriState.msoFalse;
-            shapeNames.Add(shape7.Name);
+            progressBar.Fill.GradientStops[1].Color.ObjectThemeColor = (MsoThemeColorIndex)themeColorArray[index % themeColorArray.Length].ThemeColorSchemeIndex;
+            progressBar.Fill.GradientStops[2].Color.ObjectThemeColor = (MsoThemeColorIndex)themeColorArray[index % themeColorArray.Length].ThemeColorSchemeIndex;
+            progressBar.Fill.GradientStops[2].Color.Brightness = 0.5f;
+            progressBar.Line.Visible = MsoTriState.msoFalse;
+            shapeNames.Add(progressBar.Name);
             // The parts are grouped so the slot moves and animates as one shape. PopulateLeader
             // later finds the parts through GroupItems by name.
-            Shape shape8 = slide.Shapes.Range(shapeNames.ToArray()).Group();
-            shape8.Name = DojoLeaderSlide.LEADER_TAG + (object)index;
+            Shape group = slide.Shapes.Range(shapeNames.ToArray()).Group();
+            group.Name = DojoLeaderSlide.LEADER_TAG + index;
             if (pageSize > 5)
             {
                 // Slots 0–4 go in the left column and slots 5 and up in the right column, e.g.
                 // index 7 is column 1, row 2.
-                shape8.Left = 50f + (num2 + 50f) * (float)Math.Floor((double)(index / 5f));
-                shape8.Top = 120f + num3 * (float)(index % 5);
+                group.Left = 50f + (slotWidth + 50f) * (float)Math.Floor((double)(index / 5f));
+                group.Top = 120f + rowHeight * (float)(index % 5);
             }
             else
             {
-                shape8.Left = 100f;
-                shape8.Top = 120f + num3 * (float)index;
+                group.Left = 100f;
+                group.Top = 120f + rowHeight * (float)index;
             }
         }
 
@@ -357,7 +357,7 @@ namespace TalsaLix
             // with no animation.
             for (int index = this.pageSize - 1; index > -1; --index)
             {
-                Shape shape = this.FindShape(DojoLeaderSlide.LEADER_TAG + (object)index);
+                Shape shape = this.FindShape(DojoLeaderSlide.LEADER_TAG + index);
                 TWSlideObject.ClearAnimations(this._slide, shape);
                 if (effectType != TWAnimationEffect.None)
                 {

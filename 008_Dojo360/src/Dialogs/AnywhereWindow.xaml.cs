@@ -689,7 +689,7 @@ namespace Dojo360.Dialogs
 					case TWQuestionType.ShortAnswer:
 						// Short-answer and numeric charts refresh every 5 s. ShowChart shortens
 						// this to 1 s only for bar or pie views.
-						this.nextChartUpdate = DateTime.Now.AddMilliseconds(5000);
+						this.nextChartUpdate = DateTime.Now.AddMilliseconds(DEFAULT_LIVE_POLLING_DELAY);
 
 						TWShortAnswerQuestion sa = (TWShortAnswerQuestion)question;
 
@@ -714,7 +714,7 @@ namespace Dojo360.Dialogs
 
 					case TWQuestionType.NumericResponse:
 						// update less often
-						this.nextChartUpdate = DateTime.Now.AddMilliseconds(5000);
+						this.nextChartUpdate = DateTime.Now.AddMilliseconds(DEFAULT_LIVE_POLLING_DELAY);
 
 						TWNumericResponseQuestion num = (TWNumericResponseQuestion)question;
 						// write out as numeric, show chart and possible numbers
@@ -766,7 +766,7 @@ namespace Dojo360.Dialogs
 
 					default:
 						// update less often
-						this.nextChartUpdate = DateTime.Now.AddMilliseconds(5000);
+						this.nextChartUpdate = DateTime.Now.AddMilliseconds(DEFAULT_LIVE_POLLING_DELAY);
 						this.lblNoResults.Visibility = Visibility.Visible;
 						break;
 				}

@@ -226,10 +226,7 @@ namespace BelriDex.Dialogs
                 var downloadDone = new ManualResetEvent(false);
                 webDownloader.DownloadFileCompleted += (s, a) => { downloadError = a.Cancelled ? null : a.Error; downloadDone.Set(); };
                 webDownloader.DownloadFileAsync(new Uri(update.updateFileUrl), fileName);
-                while (!downloadDone.WaitOne(0))
-                {
-                    Thread.Sleep(100);
-                }
+                downloadDone.WaitOne();
                 webDownloader.DownloadProgressChanged -= WebDownloader_DownloadProgressChanged;
                 if (downloadError != null && currentState != UpdateState.CANCELED)
                     throw downloadError;

@@ -32,7 +32,8 @@ namespace BelriDex.Dialogs
             public bool PreventClose;
 
             /// <summary>
-            /// Set by Show and ShowDialog so repeated calls reuse one window; Hide clears it.
+            /// Set by Show and ShowDialog so repeated calls reuse one window; Hide and closing the
+            /// window clear it.
             /// </summary>
             public MessageBoxWindow instance;
             /// <summary>
@@ -77,8 +78,7 @@ namespace BelriDex.Dialogs
                     WindowBehavior.TrySetOwner(instance);
                     showTime = DateTime.Now;
                 }
-                // Calling ShowDialog on a window that is already showing or already closed throws
-                // in WPF.
+                // Calling ShowDialog on a window that is already showing throws in WPF.
                 instance.ShowDialog();
             }
 
@@ -178,6 +178,7 @@ namespace BelriDex.Dialogs
             if (prompt.TopMost)
                 this.Topmost = true;
             myData = prompt;
+            Closed += (sender, e) => prompt.instance = null;
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

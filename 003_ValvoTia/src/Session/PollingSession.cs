@@ -158,6 +158,8 @@ namespace ValvoTia.Session
             TotalPoints = 0;
             TotalGradedQuestions = 0;
             TotalTeamPoints = 0;
+            TotalTeamGradedQuestions = 0;
+            ZeroRank = 1;
             // Guest numbering starts over for the next session.
             SessionParticipant.GuestIndexBase = 1;
             unreadChat = 0;
@@ -344,6 +346,7 @@ namespace ValvoTia.Session
             // Local team state is cleared on both paths, so the UI drops teams without waiting for
             // the server.
             ClearTeams();
+            IsAutoAssigned = false;
             if (TeamsChanged != null)
                 TeamsChanged(null, null);
         }
@@ -856,11 +859,12 @@ namespace ValvoTia.Session
         }
 
         /// <summary>
-        /// Adds the server's teams to whatever teams are already present, then pulls live team
-        /// scores and leaders.
+        /// Replaces the local teams with the server's teams, then pulls live team scores and
+        /// leaders.
         /// </summary>
         private static void RecoverTeams()
         {
+            ClearTeams();
             foreach (var team in PollingServer.Instance.GetSessionTeams())
             {
                 AddPollingTeam(team);

@@ -330,7 +330,6 @@ namespace PelriZa
 				// On an HTTP error status the response is still present, so its body is logged and kept
 				// with the exception (the stream can't be read twice), which is rethrown to the caller.
 				webResponse = (HttpWebResponse)we.Response;
-				webRequest.Abort();
 				if (webResponse != null)
 				{
 					body = ReadResponseStream(webResponse);
@@ -344,6 +343,7 @@ namespace PelriZa
 				{
 					logger.Error(we, "Error communicating with: " + webRequest.RequestUri.ToString());
 				}
+				webRequest.Abort();
 				throw we;
 			}
 			body = ReadResponseStream(webResponse);
@@ -486,13 +486,14 @@ namespace PelriZa
 
 		/// <summary>
 		/// Drops the first host label and keeps the leading dot, so "api.host.net" gives
-		/// ".host.net". IP addresses and hosts without a dot are returned unchanged.
+		/// ".host.net". IP addresses and hosts with at most one dot, such as "host.net", are
+		/// returned unchanged.
 		/// </summary>
 		private string ExtractDomainFromURL(Uri myUri)
 		{
 			if (!IPAddress.TryParse(myUri.Host, out IPAddress ip4))
 			{
-				if (!myUri.Host.Contains("."))
+				if (myUri.Host.IndexOf('.') == myUri.Host.LastIndexOf('.'))
 				{
 					return (myUri.Host);
 				}

@@ -92,6 +92,8 @@ namespace TalsaLix.Tests
             Assert.Null(mc.FindShape("CAI_2"));
             Assert.Equal("1:15", mc.FindShape("TPCountdown").TextFrame.TextRange.Text);
             Assert.Equal(75, mc.CountdownTime);
+            mc.Anonymous = true;
+            Assert.True(((MultipleChoiceSlide)TWASlide.LoadSlide(slides[1])).Anonymous);
             Assert.Null(TWASlide.LoadSlide(NewSlide(true)));
         }
 
